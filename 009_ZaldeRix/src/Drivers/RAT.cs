@@ -1,0 +1,16 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+
+namespace ZaldeRix.Drivers
+{
+	/// <summary>
+	/// Size keeps the native 8-byte layout.
+	/// </summary>
+	[NativeCppClass]
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
+	internal unsafe struct RAT
+	{
+		private int data;
+	}
+}
