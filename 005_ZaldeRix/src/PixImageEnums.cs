@@ -23,7 +23,19 @@ namespace ZaldeRix
         Pdfa = 1376256,
         PlexusTiff = 1114112,
         Jbig = 1179648,
-        Png = 1245184
+        Png = 1245184,
+        Xps = 1441792,
+        Ascii = 1507328,
+        FILETYPE_INVALID = -1,
+        TIFF = Tiff,
+        TIF = Tiff,
+        PixTIFF = Tiff,
+        PixTIFFBinary = Tiff,
+        PDF = Pdf,
+        IF_PDF = Pdf,
+        IF_BMP = Bmp,
+        IF_XPS = Xps,
+        ASCII = Ascii
     }
 
     public enum PixFillOrder
@@ -41,7 +53,13 @@ namespace ZaldeRix
         StopNoEject = 3,
         StopEject = 4,
         NoStopEjectScan = 5,
-        StopEjectScan = 6
+        StopEjectScan = 6,
+        HaltAllCopies = NoStopNoEject,
+        HaltAndEmptyAllCopies = NoStopEject,
+        Halt = StopNoEject,
+        HaltAndEmpty = StopEject,
+        AllCopies = NoStopEjectScan,
+        AllCopiesDetect = StopEjectScan
     }
 
     /// <summary>
@@ -53,7 +71,10 @@ namespace ZaldeRix
         Read = 0,
         Insert = 1,
         Overwrite = 2,
-        NoModify = 8
+        NoModify = 8,
+        kPixRDONLY = Read,
+        InsertPage = Insert,
+        ReplacePage = Overwrite
     }
 
     public enum PixNewSubfile
@@ -73,7 +94,54 @@ namespace ZaldeRix
         PortM = 5,
         LandM = 6,
         Rotated180M = 7,
-        Rotated270M = 8
+        Rotated270M = 8,
+        // 1: as stored
+        Normal = Portrait,
+        Identity = Portrait,
+        RotateNoneFlipNone = Portrait,
+        Hor1Ver1 = Portrait,
+        Orientation = Portrait,
+        TopLeft = Portrait,
+        // 2..4: turned 90, 180 and 270 degrees clockwise
+        Rotate90 = Landscape,
+        Oriented90 = Landscape,
+        Clockwise90 = Landscape,
+        RotatedRight = Landscape,
+        TopRight = Landscape,
+        Rotate180 = Rotated180,
+        Oriented180 = Rotated180,
+        Clockwise180 = Rotated180,
+        DegNeg180 = Rotated180,
+        BottomRight = Rotated180,
+        Rotate270 = Rotated270,
+        Oriented270 = Rotated270,
+        Counterclockwise90 = Rotated270,
+        RotatedLeft = Rotated270,
+        DegNeg270 = Rotated270,
+        BottomLeft = Rotated270,
+        // 5..8: the same, mirrored left to right
+        Mirrored = PortM,
+        MirroredOrientation = PortM,
+        PortraitMirrored = PortM,
+        InvertedUp = PortM,
+        LeftTopMirrored = PortM,
+        MirroredOriented90 = LandM,
+        MirroredClockwise90 = LandM,
+        LandscapeMirrored = LandM,
+        Rotate90Inverted = LandM,
+        RotatedRightFlipped = LandM,
+        RightTopMirrored = LandM,
+        MirroredOriented180 = Rotated180M,
+        MirroredClockwise180 = Rotated180M,
+        DegNeg180Mirrored = Rotated180M,
+        InvertedDown = Rotated180M,
+        RightBottomMirrored = Rotated180M,
+        MirroredOriented270 = Rotated270M,
+        MirroredCounterclockwise90 = Rotated270M,
+        DegNeg270Mirrored = Rotated270M,
+        Rotate270Inverted = Rotated270M,
+        RotatedLeftFlipped = Rotated270M,
+        LeftBottomMirrored = Rotated270M
     }
 
     public enum PixPDFRendering
@@ -86,7 +154,10 @@ namespace ZaldeRix
     public enum PixPageSide
     {
         Front = 0,
-        Back = 1
+        Back = 1,
+        Side1 = Front,
+        Left = Front,
+        Right = Back
     }
 
     public enum PixPhotometric
@@ -105,7 +176,19 @@ namespace ZaldeRix
         /// </summary>
         Bgr = 120,
         ARgb = 64,
-        ABgr = 65
+        ABgr = 65,
+        LogLuv = 32845,
+        HyperSpectralTiled = 0x7FFF,
+        MinIsWhite = White0,
+        Inv_Gray = White0,
+        MinIsBlack = White1,
+        BlackIsZero = White1,
+        Black0 = White1,
+        MINISBLACK = White1,
+        Gray = White1,
+        RGB = Rgb,
+        Indexed = Palette,
+        Separated = Cmyk
     }
 
     public enum PixPlanarConfiguration
@@ -126,7 +209,9 @@ namespace ZaldeRix
     public enum PixScanAhead
     {
         No = 0,
-        Yes = 1
+        Yes = 1,
+        ePixScanAheadDisabled = No,
+        ePixScanAheadReady = Yes
     }
 
     /// <summary>
@@ -143,7 +228,9 @@ namespace ZaldeRix
         Duplex = 4,
         FrontBack = 4,
         BackFront = 5,
-        BackOnly = 6
+        BackOnly = 6,
+        Simplex = FrontOnly,
+        Reverse = BackFront
     }
 
     public enum SplitRotateMode

@@ -45,6 +45,68 @@ namespace ZaldeRix {
                 resourceCulture = value;
             }
         }
+        /// <summary>
+        ///   Looks up a localized string similar to Paper jam in the scanner.
+        /// </summary>
+        internal static string PaperJam {
+            get {
+                return ResourceManager.GetString("PaperJam", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Double feed detected.
+        /// </summary>
+        internal static string DoubleFeed {
+            get {
+                return ResourceManager.GetString("DoubleFeed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The file cannot be opened in mode {0}.
+        /// </summary>
+        internal static string InvalidOpenMode {
+            get {
+                return ResourceManager.GetString("InvalidOpenMode", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The feeder is empty.
+        /// </summary>
+        internal static string FeederEmpty {
+            get {
+                return ResourceManager.GetString("FeederEmpty", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Tag {0} is not supported.
+        /// </summary>
+        internal static string TagNotSupported {
+            get {
+                return ResourceManager.GetString("TagNotSupported", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Command {0} failed in driver {1}.
+        /// </summary>
+        internal static string MethodRunFailed {
+            get {
+                return ResourceManager.GetString("MethodRunFailed", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Driver {0} is not initialized.
+        /// </summary>
+        internal static string DriverNotInitialized {
+            get {
+                return ResourceManager.GetString("DriverNotInitialized", resourceCulture);
+            }
+        }
         internal static string GetString(string resourceId) {
         	return ResourceManager.GetString(resourceId, resourceCulture);
         }

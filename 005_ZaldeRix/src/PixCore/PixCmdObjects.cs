@@ -52,20 +52,39 @@ namespace ZaldeRix.PixCore
         DriverInitialized = 1804,
         TagSetDefault = 832,
         ScanAheadClear = 1542,
-        GetAutoPipeString = 2457
+        GetAutoPipeString = 2457,
+        TagRestoreMemEx = 843,
+        TrRestoreDefaults = TagSetDefault,
+        PixGeneral = CustomCommand,
+        PIX_START_STACK = StartStack,
+        PIX_START_PAGE = StartPage,
+        PIX_START_ZONE = StartZone,
+        PIX_START_DATA = StartData,
+        PIX_END_STACK = EndStack,
+        PIX_END_PAGE = EndPage,
+        PIX_END_ZONE = EndZone,
+        PIX_FORWARD_TAGS = ForwardTags,
+        PIX_TAG_SET_DEFAULT = TagSetDefault,
+        PIX_AUTOPIPE = GetAutoPipeString
     }
 
     public enum DriverType
     {
         Unknown,
         Scanner,
-        Filter
+        Filter,
+        Main
     }
 
     public enum DriverPlatform
     {
         Platform32Bit,
-        Platform64Bit
+        Platform64Bit,
+        X86 = Platform32Bit,
+        Win32 = Platform32Bit,
+        NativeX86 = Platform32Bit,
+        X64 = Platform64Bit,
+        x64 = Platform64Bit
     }
 
     public enum DialogType
@@ -82,6 +101,7 @@ namespace ZaldeRix.PixCore
     public enum FeederType
     {
         Feed=1,
-        Flat=2
+        Flat=2,
+        Auto=0
     }
 }

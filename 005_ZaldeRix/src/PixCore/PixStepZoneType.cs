@@ -34,7 +34,9 @@ namespace ZaldeRix.PixCore
         YesNoQuestion = 100,
         Message = 101,
         StringRequest = 102,
-        FinalMessage = 108
+        FinalMessage = 108,
+        BoolAnswerRequested = YesNoQuestion,
+        StringAnswerRequested = StringRequest
     }
     #endregion
 }

@@ -158,7 +158,7 @@ namespace ZaldeRix.PixImaging
 
             // The existing tag is updated in place so that it keeps its position in
             // CompressionTags. Equals compares tags in order.
-            var tag = CompressionTags.FirstOrDefault(t => t.TagId == TagId_JpegQuality);
+            var tag = CompressionTags.FirstOrDefault(t => t.TagId == (TagId)TagId_JpegQuality);
 
                 if (tag != null)
             {
@@ -255,7 +255,7 @@ namespace ZaldeRix.PixImaging
         private void SetQualityLevel(Int32 value)
         {
             m_QualityLevel = value;
-            var tag = CompressionTags.FirstOrDefault(t => t.TagId == TagId_JP2CompressionRatio);
+            var tag = CompressionTags.FirstOrDefault(t => t.TagId == (TagId)TagId_JP2CompressionRatio);
 
                 if (tag != null)
             {
