@@ -1,0 +1,96 @@
+/*
+ * Stand-in for the Windows kernel32 calls that 001's worker loader makes (NativeOS, WorkerImports),
+ * each mapped onto what Linux offers: LoadLibrary/GetProcAddress/FreeLibrary onto dlopen/dlsym/
+ * dlclose, GetNativeSystemInfo onto uname/sysconf, GetSystemDirectory onto the system library folder.
+ * A library name "NAME.dll" is looked for as "libNAME.so" (Mono's own rule for DllImport names):
+ * a bare name beside this stand-in, which is copied beside the assemblies, then in the system search;
+ * a name with a folder in that folder. Strings are the UTF-8 Mono passes for ANSI/TStr parameters.
+ */
+#define _GNU_SOURCE
+#include <dlfcn.h>
+#include <stdint.h>
+#include <stdio.h>
+#include <string.h>
+#include <strings.h>
+#include <unistd.h>
+
+#define PROCESSOR_ARCHITECTURE_INTEL 0
+#define PROCESSOR_ARCHITECTURE_AMD64 9
+
+typedef struct
+{
+    uint16_t processorArchitecture;
+    uint16_t reserved;
+    uint32_t pageSize;
+    void *minimumApplicationAddress;
+    void *maximumApplicationAddress;
+    uintptr_t activeProcessorMask;
+    uint32_t numberOfProcessors;
+    uint32_t processorType;
+    uint32_t allocationGranularity;
+    uint16_t processorLevel;
+    uint16_t processorRevision;
+} SYSTEM_INFO;
+
+/* The caller knows the Windows codes of the two worker builds, 32- and 64-bit. The worker
+ * stand-in is built for this machine whatever its processor, so the machine is reported by its
+ * word size as the one of the two that it runs. */
+void GetNativeSystemInfo(SYSTEM_INFO *info)
+{
+    long cpus = sysconf(_SC_NPROCESSORS_ONLN);
+
+    memset(info, 0, sizeof(*info));
+    info->processorArchitecture = sizeof(void *) == 8 ? PROCESSOR_ARCHITECTURE_AMD64 : PROCESSOR_ARCHITECTURE_INTEL;
+    info->pageSize = (uint32_t)sysconf(_SC_PAGESIZE);
+    info->allocationGranularity = info->pageSize;
+    info->numberOfProcessors = cpus > 0 ? (uint32_t)cpus : 1;
+}
+
+void *LoadLibrary(const char *name)
+{
+    char path[4096], base[1024];
+    const char *file = strrchr(name, '/');
+    size_t len;
+    void *handle;
+
+    file = file ? file + 1 : name;
+    len = strlen(file);
+    if (len > 4 && strcasecmp(file + len - 4, ".dll") == 0)
+        len -= 4;
+    snprintf(base, sizeof(base), "lib%.*s.so", (int)len, file);
+    if (file != name)
+    {
+        snprintf(path, sizeof(path), "%.*s%s", (int)(file - name), name, base);
+        return dlopen(path, RTLD_NOW);
+    }
+
+    Dl_info self;
+    if (dladdr((void *)LoadLibrary, &self) && self.dli_fname && strrchr(self.dli_fname, '/'))
+    {
+        snprintf(path, sizeof(path), "%.*s/%s", (int)(strrchr(self.dli_fname, '/') - self.dli_fname), self.dli_fname, base);
+        if ((handle = dlopen(path, RTLD_NOW)))
+            return handle;
+    }
+    return dlopen(base, RTLD_NOW);
+}
+
+void *GetProcAddress(void *module, const char *procName)
+{
+    return dlsym(module, procName);
+}
+
+int FreeLibrary(void *module)
+{
+    return dlclose(module) == 0;
+}
+
+/* Returns the length copied, or the size needed with its terminating zero when the buffer is short. */
+uint32_t GetSystemDirectory(char *buffer, uint32_t size)
+{
+    static const char dir[] = "/usr/lib";
+
+    if (size < sizeof(dir))
+        return sizeof(dir);
+    memcpy(buffer, dir, sizeof(dir));
+    return sizeof(dir) - 1;
+}

@@ -1,0 +1,98 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Drarivan.BarcodeXpressSdk;
+using Xunit;
+
+public class BarcodeTests
+{
+    // EAN-13 from its tables: the left-hand L codes of the digits (R is L inverted, G is R reversed)
+    // and, set by the first digit, which of the six left digits take L or G.
+    static readonly string[] EanL = { "0001101", "0011001", "0010011", "0111101", "0100011", "0110001", "0101111", "0111011", "0110111", "0001011" };
+    static readonly string[] EanParity = { "LLLLLL", "LLGLGG", "LLGGLG", "LLGGGL", "LGLLGG", "LGGLLG", "LGGGLL", "LGLGLG", "LGLGGL", "LGGLGL" };
+    // Code 39: nine elements a character (bar, space, bar, ...); a set bit, first element highest, is wide.
+    const string Code39Chars = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ-. $/+%*";
+    static readonly int[] Code39Wide = { 0x034, 0x121, 0x061, 0x160, 0x031, 0x130, 0x070, 0x025, 0x124, 0x064,
+        0x109, 0x049, 0x148, 0x019, 0x118, 0x058, 0x00D, 0x10C, 0x04C, 0x01C, 0x103, 0x043, 0x142, 0x013, 0x112, 0x052,
+        0x007, 0x106, 0x046, 0x016, 0x181, 0x0C1, 0x1C0, 0x091, 0x190, 0x0D0, 0x085, 0x184, 0x0C4, 0x0A8, 0x0A2, 0x08A, 0x02A, 0x094 };
+
+    // Modules, '1' a bar: start, six left digits, centre, six right digits, end.
+    static string Ean13(string digits)
+    {
+        StringBuilder s = new StringBuilder("101");
+        for (int i = 1; i < 13; i++)
+        {
+            string l = EanL[digits[i] - '0'], r = new string(l.Select(c => c == '0' ? '1' : '0').ToArray());
+            s.Append(i > 6 ? r : EanParity[digits[0] - '0'][i - 1] == 'L' ? l : new string(r.Reverse().ToArray()));
+            if (i == 6)
+                s.Append("01010");
+        }
+        return s.Append("101").ToString();
+    }
+
+    // Modules with wide elements three modules wide and one narrow space between characters.
+    static string Code39(string text)
+    {
+        StringBuilder s = new StringBuilder();
+        foreach (char c in "*" + text + "*")
+        {
+            int wide = Code39Wide[Code39Chars.IndexOf(c)];
+            for (int e = 0; e < 9; e++)
+                s.Append(e % 2 == 0 ? '1' : '0', (wide >> (8 - e) & 1) != 0 ? 3 : 1);
+            s.Append('0');
+        }
+        return s.ToString();
+    }
+
+    static void DrawBars(Graphics g, string modules, int module, int height)
+    {
+        for (int i = 0; i < modules.Length; i++)
+            if (modules[i] == '1')
+                g.FillRectangle(Brushes.Black, i * module, 0, module, height);
+    }
+
+    [Fact]
+    public void J28_ReaderReadsTwoSymbologiesInOneBitmap()
+    {
+        using (Bitmap bitmap = new Bitmap(560, 480, PixelFormat.Format24bppRgb))
+        using (BarcodeXpress engine = new BarcodeXpress())
+        {
+            using (Graphics g = Graphics.FromImage(bitmap))
+            {
+                g.Clear(Color.White);
+                g.TranslateTransform(40, 40);
+                DrawBars(g, Ean13("5901234123457"), 3, 120); // 285 x 120 at (40, 40)
+                g.ResetTransform();
+                g.TranslateTransform(400, 440);
+                g.RotateTransform(-90); // reads from bottom to top
+                DrawBars(g, Code39("J28-39"), 2, 100); // 100 x 254 at (400, 186)
+            }
+            engine.reader.BarcodeTypes = new[] { BarcodeType.EAN13Barcode, BarcodeType.Code39Barcode };
+            Result[] results = engine.reader.Analyze(bitmap).OrderBy(r => r.BarcodeType).ToArray();
+
+            Assert.Equal(2, results.Length);
+            Assert.Equal(BarcodeType.Code39Barcode, results[0].BarcodeType);
+            Assert.Equal(BarcodeType.EAN13Barcode, results[1].BarcodeType);
+            Assert.Equal("J28-39", results[0].BarcodeValue);
+            Assert.Equal("5901234123457", results[1].BarcodeValue);
+            Assert.Equal(OrientationInfo.Vertical, results[0].Orientation);
+            Assert.Equal(90, results[0].Skew);
+            Assert.Equal(OrientationInfo.Horizontal, results[1].Orientation);
+            Assert.Equal(new Rectangle(400, 186, 100, 254), results[0].Area);
+            Assert.Equal(new Point(400, 439), results[0].Point1);
+            Assert.Equal(new Rectangle(40, 40, 285, 120), results[1].Area);
+
+            engine.reader.Orientation = OrientationInfo.Horizontal;
+            Assert.Equal("5901234123457", engine.reader.Analyze(bitmap).Single().BarcodeValue);
+        }
+    }
+
+    [Fact]
+    public void J28_MissingWorkerGivesTheLoadersError()
+    {
+        InternalErrorException e = Assert.Throws<InternalErrorException>(() => new BarcodeXpress(Path.GetTempPath(), NativeLoader.LoadLibrary));
+        Assert.Equal("Could not locate native BarcodeXpress dll at the provided location.", e.Message);
+    }
+}
