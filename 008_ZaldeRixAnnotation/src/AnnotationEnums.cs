@@ -33,6 +33,12 @@ namespace ZaldeRix.Annotation
         Pixel,
         /// <summary>The block is saved as a Wang stream, optimized for graphical reproduction.</summary>
         Wang,
+        /// <summary>The block of the classic TIFF annotation tag: a pixel stream.</summary>
+        Custom = Pixel,
+        /// <summary>The block of the custom TIFF annotation tag, as CommonAnnotationStorage saves it: a Wang stream.</summary>
+        Bintags = Wang,
+        /// <summary>The block CommonAnnotationStorage saves outside a TIFF file: a Wang stream.</summary>
+        Internal = Wang,
     }
 
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 
-using PixRegister = ZaldeRix.CustomerId;
 
 namespace ZaldeRix.Annotation
 {

@@ -78,7 +78,12 @@ namespace ZaldeRix.Annotation
 			/// <summary>
 			/// Creation of new annotation items.
 			/// </summary>
-			Create = 1
+			Create = 1,
+
+			/// <summary>
+			/// Select and edit annotation items; the same as <see cref="Edit"/>.
+			/// </summary>
+			Selection = Edit
 		}
 		#endregion
 

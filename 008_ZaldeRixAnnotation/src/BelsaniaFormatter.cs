@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Drawing;
 using System.Drawing.Imaging;
 
-using ZaldeRix.PixSupport;
 using ZaldeRix.PixCore;
 
 using ZaldeRix.Annotation.Properties;

@@ -266,12 +266,12 @@ namespace ZaldeRix.Annotation.Visualization
         {
             double dAngle = tip.Angle * Math.PI / 180;
             Point ptEnd = Transformer.RoundPoint(
-                point + new SizeF(
+                (PointF) point + new SizeF(
                             (float) Math.Cos( angle + dAngle ) * tip.Length
                             , (float) Math.Sin( angle + dAngle ) * tip.Length
                         ) );
             Point ptArrow2 = Transformer.RoundPoint(
-                point + new SizeF(
+                (PointF) point + new SizeF(
                             (float) Math.Cos( angle - dAngle ) * tip.Length
                             , (float) Math.Sin( angle - dAngle ) * tip.Length
                         ) );
