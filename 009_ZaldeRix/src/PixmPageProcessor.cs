@@ -4,7 +4,7 @@ using ZaldeRix.PixCore;
 
 namespace ZaldeRix
 {
-    internal class PixmPageProcessor : IProcessor
+    internal partial class PixmPageProcessor : IProcessor
     {
         public PixmPageProcessor(PixmPageWrapper page)
         {
@@ -78,7 +78,7 @@ namespace ZaldeRix
         private byte[] m_AllocatedBuffer;
     }
 
-    internal class MemoryBufferProcessor : IProcessor
+    internal partial class MemoryBufferProcessor : IProcessor
     {
         /// <summary>
         /// Keeps a raw pointer to caller memory; the caller must keep that buffer alive and pinned

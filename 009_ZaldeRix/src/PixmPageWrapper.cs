@@ -592,6 +592,7 @@ namespace ZaldeRix
     /// </summary>
     public int Width
     {
+      get { return GetPageValue(256); }
       set
       {
         new RetVal(PixmDln.PixmPageSet(m_PixmPage, 256, value));
@@ -600,6 +601,7 @@ namespace ZaldeRix
 
     public int Height
     {
+      get { return GetPageValue(257); }
       set
       {
         new RetVal(PixmDln.PixmPageSet(m_PixmPage, 257, value));
@@ -608,6 +610,7 @@ namespace ZaldeRix
 
     public Rational XResolution
     {
+      get { return GetPageResolution(282); }
       set
       {
         // The rational is packed into a single int because the native setter only takes int
@@ -618,6 +621,7 @@ namespace ZaldeRix
 
     public Rational YResolution
     {
+      get { return GetPageResolution(283); }
       set
       {
         new RetVal(PixmDln.PixmPageSet(m_PixmPage, 283, Rational.RationalToPackInt(value)));
@@ -639,10 +643,12 @@ namespace ZaldeRix
         }
         return pixPalette;
       }
+      set { SetPalette(value); }
     }
 
     public int BitsPerSample
     {
+      get { return GetPageValue(258); }
       set
       {
         new RetVal(PixmDln.PixmPageSet(m_PixmPage, 258, value));
@@ -651,6 +657,7 @@ namespace ZaldeRix
 
     public int SamplesPerPixel
     {
+      get { return GetPageValue(277); }
       set
       {
         new RetVal(PixmDln.PixmPageSet(m_PixmPage, 277, value));
@@ -659,6 +666,7 @@ namespace ZaldeRix
 
     public PixPhotometric Photometric
     {
+      get { return (PixPhotometric)GetPageValue(262); }
       set
       {
         new RetVal(PixmDln.PixmPageSet(m_PixmPage, 262, (int)value));
@@ -1108,7 +1116,7 @@ namespace ZaldeRix
     #region PixmDln
 
     [System.Security.SuppressUnmanagedCodeSecurity]
-    internal class PixmDln
+    internal partial class PixmDln
     {
       [System.Security.SuppressUnmanagedCodeSecurity]
       [DllImport("pixmdlz.dll")]

@@ -5,7 +5,7 @@ using ZaldeRix.Drivers;
 
 namespace ZaldeRix
 {
-    public class PixmPalette : IDisposable
+    public partial class PixmPalette : IDisposable
     {
         /// <summary>
         /// Zero means no native palette has been obtained; release is skipped in that case.

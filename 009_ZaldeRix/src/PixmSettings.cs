@@ -116,8 +116,6 @@ namespace ZaldeRix
 			{
 				throw new ArgumentException("r, g, b");
 			}
-			// Native return codes are wrapped but not checked here, so a failed set is not
-			// reported to the caller.
 			RetVal retVal;
 			retVal = new RetVal(PixmDln.PixmSettingsSet(m_Settings, (int)PixmDln.TagId.TAG_REDCONTRAST, 0, 0, r));
 			retVal = new RetVal(PixmDln.PixmSettingsSet(m_Settings, (int)PixmDln.TagId.TAG_GREENCONTRAST, 0, 0, g));
@@ -138,6 +136,7 @@ namespace ZaldeRix
 
         public Rational XScale
         {
+            get { return Rational.PackIntToRational(GetValue(PixmDln.TagId.TAG_SCALE_X)); }
             set 
             {
                 // A zero denominator is rejected before packing, since the ratio would be
@@ -153,6 +152,7 @@ namespace ZaldeRix
 
         public Rational YScale
         {
+            get { return Rational.PackIntToRational(GetValue(PixmDln.TagId.TAG_SCALE_Y)); }
             set 
             {
                 if (value.Denominator == 0)
@@ -166,6 +166,7 @@ namespace ZaldeRix
 
         public bool Smoothing
         {
+            get { return GetValue(PixmDln.TagId.TAG_SCALING_EX) != 0; }
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
@@ -190,6 +191,7 @@ namespace ZaldeRix
 
         public bool Invert
         {
+            get { return GetValue(PixmDln.TagId.TAG_INVERT) != 0; }
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
@@ -203,6 +205,7 @@ namespace ZaldeRix
 
         public PixOrientation Orientation
         {
+            get { return (PixOrientation)GetValue(PixmDln.TagId.TAG_ORIENTATION); }
             set 
             {
                 RetVal retVal;
@@ -217,6 +220,7 @@ namespace ZaldeRix
 		/// </summary>
 		public System.Drawing.Color Overscan
 		{
+            get { return GetOverscan(); }
             set 
             {
                 Color c = Color.White;
@@ -253,6 +257,7 @@ namespace ZaldeRix
 
 		public bool Dither 
 		{
+            get { return GetValue(PixmDln.TagId.TAG_DITHER) != 0; }
             [param: MarshalAs(UnmanagedType.U1)]
             set
             {
@@ -266,6 +271,7 @@ namespace ZaldeRix
 
         public int ThresholdMode 
         {
+            get { return GetValue(PixmDln.TagId.TAG_PIXM_THRESHOLDMODE) - 1; }
             set 
             {
                 // The native mode is one above the value given here, so 0 is stored as 1.
@@ -276,6 +282,7 @@ namespace ZaldeRix
         }
         public int ThresholdType 
         {
+            get { return GetValue(PixmDln.TagId.TAG_PIXM_THRESHOLDTYPE); }
             set 
             {
                 RetVal retVal;
@@ -286,6 +293,7 @@ namespace ZaldeRix
 
         public int XOffset
         {
+            get { return GetValue(PixmDln.TagId.TAG_OFFSET_X); }
             set 
             {
                 RetVal retVal;
@@ -296,6 +304,7 @@ namespace ZaldeRix
 
         public int YOffset
         {
+            get { return GetValue(PixmDln.TagId.TAG_OFFSET_Y); }
             set 
             {
                 RetVal retVal;

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
-using PixCore.Text;
 using ZaldeRix.Caching;
 using ZaldeRix.PixCore;
 using ZaldeRix.PixScan;
@@ -125,6 +124,24 @@ namespace ZaldeRix
     /// If scaling of two images is required annotation primitives and image size may be distorted
     /// and exact result of merging is not possible.
     /// </summary>
-    MergeNoAnnotationPrescaling = 4
+    MergeNoAnnotationPrescaling = 4,
+
+    /// <summary>
+    /// Annotations are drawn on an RGB copy when the image is not RGB or BGR; without it such an
+    /// image throws.
+    /// </summary>
+    AlwaysRgb = 8,
+
+    /// <summary>
+    /// Annotations are drawn at the image's own scale, not scaled by the ratio of the image
+    /// resolution to the annotations' referenced resolution.
+    /// </summary>
+    AlwaysFullFovResolution = MergeNoAnnotationPrescaling,
+
+    /// <summary>
+    /// The merged image is returned in the source color format, and monochrome images are drawn
+    /// on as monochrome.
+    /// </summary>
+    ProcessMonochromeAsMonochrome = MergeColorFormatChange
   }
 }

@@ -19,7 +19,7 @@ using ZaldeRix.Annotation;
 using ZaldeRix.PixCore;
 using ZaldeRix.PixImaging;
 using ZaldeRix.PixScan;
-using ZaldeRix.PixScan.Packaging;
+using static ZaldeRix.PixScan.Packaging;
 
 namespace ZaldeRix
 {

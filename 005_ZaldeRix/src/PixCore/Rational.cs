@@ -44,6 +44,14 @@ namespace ZaldeRix.PixCore
 
         #region Public Properties
         /// <summary>
+        /// Gets the rational 0/1
+        /// </summary>
+        public static Rational Zero
+        {
+            get { return new Rational(0, 1); }
+        }
+
+        /// <summary>
         /// Gets and sets numerator
         /// </summary>
         public int Numerator

@@ -11,7 +11,7 @@ namespace ZaldeRix.Drivers
     /// Holds the auto-pipe state of the native library; initialization happens in the constructor
     /// and release in Dispose or the finalizer.
     /// </summary>
-    public class NativeAutoPipe : IDisposable
+    public partial class NativeAutoPipe : IDisposable
     {
         [SuppressUnmanagedCodeSecurity]
         unsafe class NativeMethods      // wraps PixDflt DLL functions

@@ -10,7 +10,7 @@ namespace ZaldeRix.Drivers
     /// <summary>
     /// Wrapps a native Isis driver.
     /// </summary>
-    public class NativeDriver : IsisDriver
+    public partial class NativeDriver : IsisDriver
     {
         private static String INI_APPNAME            = "Scanner";
         private static String INI_DRIVER             = "Driver";
@@ -31,7 +31,7 @@ namespace ZaldeRix.Drivers
         /// Caches driver facts; the connected-scanner list and driver level are read lazily by
         /// opening a temporary driver.
         /// </summary>
-        internal class NativeDriverInformation : IIsisDriverInformation
+        internal partial class NativeDriverInformation : IIsisDriverInformation
         {
             private String m_DriverName;
             private String m_FullPath;

@@ -4,14 +4,16 @@ using System.Runtime.InteropServices;
 namespace ZaldeRix.Drivers
 {
 	/// <summary>
-	/// The Size value fixes the native layout at 532 bytes, and the single int only stands in for
-	/// it.
+	/// The Size value fixes the native layout at 532 bytes: the driver file's path, one model name
+	/// and the driver's name, each a zero-terminated ANSI string.
 	/// </summary>
 	[NativeCppClass]
 	[StructLayout(LayoutKind.Sequential, Size = 532)]
 	[UnsafeValueType]
-	public struct PIXDRIVERINFO
+	public unsafe struct PIXDRIVERINFO
 	{
-		private int data;
+		public fixed sbyte path[260];
+		public fixed sbyte model[256];
+		public fixed sbyte driver[16];
 	}
 }

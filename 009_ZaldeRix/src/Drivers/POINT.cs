@@ -11,6 +11,7 @@ namespace ZaldeRix.Drivers
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
 	unsafe internal struct POINT
 	{
-		private int data;
+		public int x;
+		public int y;
 	}
 }

@@ -4,12 +4,15 @@ using System.Runtime.CompilerServices;
 namespace ZaldeRix.Drivers
 {
 	/// <summary>
-	/// Size keeps the native 48 bytes that the one long stands in for.
+	/// Size keeps the native 48 bytes.
 	/// </summary>
 	[NativeCppClass]
 	[StructLayout(LayoutKind.Sequential, Size = 48)]
 	unsafe internal struct PixAreaPaintInfo
 	{
-		private long data;
+		public long hWnd;
+		public long hDC;
+		public RECT clipRect;
+		public RECT destRect;
 	}
 }

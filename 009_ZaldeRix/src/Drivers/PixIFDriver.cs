@@ -6,7 +6,6 @@ using System.Runtime.ExceptionServices;
 using System.Collections.Generic;
 
 using ZaldeRix.PixCore;
-using ZaldeRix.PixSupport;
 
 namespace ZaldeRix.Drivers
 {
@@ -15,7 +14,7 @@ namespace ZaldeRix.Drivers
     /// wrapper and the pinned notification delegates; all document operations serialize on the
     /// document handle's lock.
     /// </summary>
-    public class PixIFDriver : IDisposable
+    public partial class PixIFDriver : IDisposable
     {
         /// <summary>
         /// These signatures must match what the native library calls for move, delete and insert
@@ -30,7 +29,10 @@ namespace ZaldeRix.Drivers
             Create = 0,
             Append = 1,
             Insert = 2,
-            Overwrite = 3
+            Overwrite = 3,
+            APPEND = Append,
+            EXTEND = Insert,
+            EDIT = Overwrite
         }
 
         /// <summary>
@@ -388,8 +390,8 @@ namespace ZaldeRix.Drivers
                 }
 
                 {
-                    // File names longer than 260 bytes in the default encoding create an error
-                    // value here; the open still proceeds with that name.
+                    // File names longer than 260 bytes in the default encoding are refused with
+                    // error -4515.
                     if (UTF8Encoding.Default.GetByteCount(fileName) > 260)
                     {
                         RetVal ftnResult = new RetVal(-4515);

@@ -5,7 +5,6 @@ using Microsoft.Win32.SafeHandles;
 using System.Windows;
 
 using PixTiffn;
-using PixScanner;
 using ZaldeRix.PixCore;
 
 using System.Runtime.InteropServices;
@@ -15,7 +14,7 @@ namespace ZaldeRix.Drivers
     /// <summary>
     /// Implementation PixIFEnvironment for C# with Instance();
     /// </summary>
-    public class PixIFEnvironment : IDisposable
+    public partial class PixIFEnvironment : IDisposable
     {
         // handle to the environment object
         internal static PixIFEnvHandle Handle;

@@ -11,6 +11,7 @@ namespace ZaldeRix.Drivers
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
 	internal unsafe struct RAT
 	{
-		private int data;
+		public int numerator;
+		public int denominator;
 	}
 }

@@ -4,12 +4,15 @@ namespace ZaldeRix.Drivers
 	using System.Runtime.CompilerServices;
 
 	/// <summary>
-	/// Size keeps the native 16 bytes while only a single int is declared.
+	/// Size keeps the native 16 bytes.
 	/// </summary>
 	[NativeCppClass]
 	[StructLayout(LayoutKind.Sequential, Size = 16)]
 	internal struct RECT
 	{
-		private int data;
+		public int left;
+		public int top;
+		public int right;
+		public int bottom;
 	}
 }

@@ -5,13 +5,15 @@ namespace ZaldeRix.Drivers
 {
 
 	/// <summary>
-	/// Size fixes the native 116-byte layout, far larger than the one declared int.
+	/// Size fixes the native 116-byte layout: a count and up to 14 tag ids with their values.
 	/// </summary>
 	[NativeCppClass]
 	[StructLayout(LayoutKind.Sequential, Size = 116)]
 	[UnsafeValueType]
 	unsafe internal struct TAGLIST
 	{
-		private int data;
+		public int count;
+		public fixed int ids[14];
+		public fixed int values[14];
 	}
 }

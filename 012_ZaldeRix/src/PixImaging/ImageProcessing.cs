@@ -63,7 +63,8 @@ namespace ZaldeRix.PixImaging
     /// <summary>
     /// Simple thresholding algorithm.
     /// </summary>
-    Simple = 4
+    Simple = 4,
+    SauvolaMethod = Advanced
   }
 
   /// <summary>
@@ -79,6 +80,7 @@ namespace ZaldeRix.PixImaging
     /// <summary>
     /// Slower, but with better quality results. 
     /// </summary>
-    Good = 1
+    Good = 1,
+    Quality = Good
   }
 }

@@ -42,7 +42,7 @@ namespace ZaldeRix.PixScan
 
         public IList<ITag> Tags
         {
-            get { return m_BaseDriver.SupportedTags; }
+            get { return (IList<ITag>)m_BaseDriver.SupportedTags; }
         }
 
         /// <summary>

@@ -7,7 +7,6 @@ using pixcore = ZaldeRix.PixCore;
 using ZaldeRix.PixScan;
 
 
-using ZaldeRix.Utilities;
 
 namespace ZaldeRix.PixScan {
     /// <summary>

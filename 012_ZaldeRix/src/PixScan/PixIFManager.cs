@@ -233,7 +233,7 @@ namespace ZaldeRix.PixScan
       // Only the first tag with id 0x90A counts, and bit 2 must be set. Documents without that tag
       // always grant rights.
       foreach (ITag tag in fileDriver.DocumentTags)
-        if (tag.TagId == 0x90A)
+        if (tag.TagId == (TagId)0x90A)
           return ((int)tag.Value & 2) == 2;
       return true;
     }

@@ -18,7 +18,12 @@ namespace ZaldeRix.PixScan
     /// <summary>
     /// Indicates version 3 of endorser specification. 
     /// </summary>
-		Version3 = 3
+		Version3 = 3,
+
+    /// <summary>
+    /// Version 3, which keeps the several endorsers of version 2. 
+    /// </summary>
+		Version2_3 = Version3
 	}
 
   /// <summary>

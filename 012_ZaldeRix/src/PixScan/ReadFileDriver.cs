@@ -214,7 +214,7 @@ namespace ZaldeRix.PixScan
 			get
 			{
 				CheckFileOpened(); 
-				return (PixCompression)base.Compression;
+				return base.Compression.Value;
 			}
 		}
 

@@ -5,7 +5,6 @@ using ZaldeRix.PixCore;
 using pixcore = ZaldeRix.PixCore;
 using ZaldeRix.PixScan;
 
-using ZaldeRix.Utilities;
 
 namespace ZaldeRix.PixScan {
     /// <summary>

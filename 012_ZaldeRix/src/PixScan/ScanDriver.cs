@@ -314,7 +314,7 @@ namespace ZaldeRix.PixScan
             get
             {
                 CheckAndInitDriver();
-                return new EnumerableDriverProperty<String>(this, TagId.DITHER1);
+                return new EnumerableDriverProperty<String>(this, (int)TagId.DITHER1);
             }
         }
         public EnumerableDriverProperty<Int32> Contrast
@@ -322,7 +322,7 @@ namespace ZaldeRix.PixScan
             get
             {
                 CheckAndInitDriver();
-                return new EnumerableDriverProperty<Int32>(this, TagId.CONTRAST1);
+                return new EnumerableDriverProperty<Int32>(this, (int)TagId.CONTRAST1);
             }
         }
         public EnumerableDriverProperty<Int32> Brightness
@@ -330,10 +330,10 @@ namespace ZaldeRix.PixScan
             get
             {
                 CheckAndInitDriver();
-                return new EnumerableDriverProperty<Int32>(this, TagId.BRIGHTNESS1);
+                return new EnumerableDriverProperty<Int32>(this, (int)TagId.BRIGHTNESS1);
             }
         }
-        public EnumerableDriverProperty<String> Paper { get { CheckAndInitDriver(); return new EnumerableDriverProperty<String>(this, TagId.PAPERSIZEDIR1); } }
+        public EnumerableDriverProperty<String> Paper { get { CheckAndInitDriver(); return new EnumerableDriverProperty<String>(this, (int)TagId.PAPERSIZEDIR1); } }
 
         //Endorser functionality.
         [Obsolete("ScanDriver.Endorsers should be used instead.", true)]
@@ -392,7 +392,7 @@ namespace ZaldeRix.PixScan
 
         public ScanAhead ScanAhead { get { CheckAndInitDriver(); return new ScanAhead(this); } }
 
-        public EnumerableDriverProperty<PixScanType> ScanSource { get { CheckAndInitDriver(); return new EnumerableDriverProperty<PixScanType>(this, TagId.SCANSOURCE1); } }
+        public EnumerableDriverProperty<PixScanType> ScanSource { get { CheckAndInitDriver(); return new EnumerableDriverProperty<PixScanType>(this, (int)TagId.SCANSOURCE1); } }
 
         //Multistream functionality
         internal SideStreams GetSideStreams(PixPageSide side)
@@ -530,7 +530,7 @@ namespace ZaldeRix.PixScan
                     // The property object switches windows around each access through these
                     // callbacks. The window captured on entry is reused for the restore.
                     Int32 window = 0;
-                    return new EnumerableDriverProperty<PixCompression>(m_Scanner, TagId.COMPRESSION,
+                    return new EnumerableDriverProperty<PixCompression>(m_Scanner, (int)TagId.COMPRESSION,
                         () => { window = StreamSwitcher.SwitchToStreamWindow(this); return null; },
                         state => StreamSwitcher.RestoreMainWindow(this, window));
                 }
@@ -554,7 +554,7 @@ namespace ZaldeRix.PixScan
                 {
                     m_Scanner.CheckAndInitDriver();
                     Int32 window = 0;
-                    return new EnumerableDriverProperty<String>(m_Scanner, TagId.DITHER1,
+                    return new EnumerableDriverProperty<String>(m_Scanner, (int)TagId.DITHER1,
                         () => { window = StreamSwitcher.SwitchToStreamWindow(this); return null; },
                         state => StreamSwitcher.RestoreMainWindow(this, window));
                 }
@@ -566,7 +566,7 @@ namespace ZaldeRix.PixScan
                 {
                     m_Scanner.CheckAndInitDriver();
                     Int32 window = 0;
-                    return new EnumerableDriverProperty<Int32>(m_Scanner, TagId.CONTRAST1,
+                    return new EnumerableDriverProperty<Int32>(m_Scanner, (int)TagId.CONTRAST1,
                         () => { window = StreamSwitcher.SwitchToStreamWindow(this); return null; },
                         state => StreamSwitcher.RestoreMainWindow(this, window));
                 }
@@ -578,7 +578,7 @@ namespace ZaldeRix.PixScan
                 {
                     m_Scanner.CheckAndInitDriver();
                     Int32 window = 0;
-                    return new EnumerableDriverProperty<Int32>(m_Scanner, TagId.BRIGHTNESS1,
+                    return new EnumerableDriverProperty<Int32>(m_Scanner, (int)TagId.BRIGHTNESS1,
                         () => { window = StreamSwitcher.SwitchToStreamWindow(this); return null; },
                         state => StreamSwitcher.RestoreMainWindow(this, window));
                 }

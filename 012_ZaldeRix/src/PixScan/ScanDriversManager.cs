@@ -4,7 +4,6 @@ using System.Collections;
 using System.ComponentModel;
 using ZaldeRix.PixCore;
 using ZaldeRix.Drivers;
-using ZaldeRix.PixSupport;
 using System.Collections.ObjectModel;
 
 namespace ZaldeRix.PixScan
