@@ -1,13 +1,16 @@
 /*
- * Stand-in for the Windows kernel32 calls that 001's worker loader makes (NativeOS, WorkerImports),
- * each mapped onto what Linux offers: LoadLibrary/GetProcAddress/FreeLibrary onto dlopen/dlsym/
- * dlclose, GetNativeSystemInfo onto uname/sysconf, GetSystemDirectory onto the system library folder.
+ * Stand-in for the Windows kernel32 calls that 001's worker loader makes (NativeOS, WorkerImports)
+ * and 009's driver proxy makes (GetModuleFileName), each mapped onto what Linux offers:
+ * LoadLibrary/GetProcAddress/FreeLibrary onto dlopen/dlsym/dlclose, GetNativeSystemInfo onto
+ * uname/sysconf, GetSystemDirectory onto the system library folder, GetModuleFileName onto dlinfo
+ * (a module is a dlopen handle, as LoadLibrary gives).
  * A library name "NAME.dll" is looked for as "libNAME.so" (Mono's own rule for DllImport names):
  * a bare name beside this stand-in, which is copied beside the assemblies, then in the system search;
  * a name with a folder in that folder. Strings are the UTF-8 Mono passes for ANSI/TStr parameters.
  */
 #define _GNU_SOURCE
 #include <dlfcn.h>
+#include <link.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <string.h>
@@ -93,4 +96,28 @@ uint32_t GetSystemDirectory(char *buffer, uint32_t size)
         return sizeof(dir);
     memcpy(buffer, dir, sizeof(dir));
     return sizeof(dir) - 1;
+}
+
+/* The file of a module (a dlopen handle), or of the program for NULL; returns the length copied. */
+uint32_t GetModuleFileName(void *module, char *buffer, uint32_t size)
+{
+    char exe[4096];
+    struct link_map *map;
+    const char *name = exe;
+    ssize_t n;
+
+    if (module)
+    {
+        if (dlinfo(module, RTLD_DI_LINKMAP, &map) != 0 || !map->l_name)
+            return 0;
+        name = map->l_name;
+    }
+    else if ((n = readlink("/proc/self/exe", exe, sizeof(exe) - 1)) < 0)
+        return 0;
+    else
+        exe[n] = 0;
+    if (size == 0)
+        return 0;
+    snprintf(buffer, size, "%s", name);
+    return (uint32_t)strlen(buffer);
 }

@@ -182,6 +182,7 @@ int PixmPageSetMany(int64_t page, int tag, int bufSize, int64_t buf)
 int PixmPageStoreHuge(int64_t page, unsigned char *buffer, int count)
 {
   Page *p = h_get(page, K_PAGE);
+  size_t stride;
   if (!p) return PIXERR_HANDLE;
   if (count < 0 || (count && !buffer)) return PIXERR_PARAM;
   if (p->size + count > p->cap) {
@@ -192,6 +193,8 @@ int PixmPageStoreHuge(int64_t page, unsigned char *buffer, int count)
   }
   memcpy(p->data + p->size, buffer, count);
   p->size += count;
+  stride = page_stride(p);            /* a page holds at least the rows stored */
+  if (stride && (size_t)tag_get(&p->t, 257, 0) < p->size / stride) return tag_set(&p->t, 257, (int)(p->size / stride));
   return 0;
 }
 
