@@ -4,7 +4,6 @@ using ZaldeRix.PixCore;
 using ZaldeRix.PixIp;
 using ZaldeRix.PixImaging;
 using ZaldeRix.PixIp.Statistics;
-using PixIpLib;
 
 /// <summary>
 /// This is the impl class that performs the BlackOverscanRemoval operations on binary

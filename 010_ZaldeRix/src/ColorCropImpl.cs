@@ -3,7 +3,6 @@ using ZaldeRix.PixIp;
 using ZaldeRix.PixImaging;
 using ZaldeRix.PixCore;
 using ZaldeRix.PixIp.Statistics;
-using PixIpLib;
 
 /// <summary>
 /// This is the impl class that performs the Crop operations on color images.
@@ -11,6 +10,26 @@ using PixIpLib;
 internal class ColorCropImpl : CropImpl
 {
 	public ColorCropImpl(Crop filter) : base(filter){}
+
+	protected override IPixIpImage DoAutoCrop(PixIpImage srcImage, PixIpResult filterResult)
+	{
+		PixmImage pixmImage = GetPixmImageForFilter(srcImage);
+		using (InliteImage binaryImage = ConvertImageToBinary(pixmImage))
+			return pixmImage.GetImageRegion(DetectMargins(binaryImage, filterResult), Color.White);
+	}
+
+	protected override IPixIpImage DoDetectOnly(PixIpImage srcImage, PixIpResult filterResult)
+	{
+		using (InliteImage binaryImage = ConvertImageToBinary(GetPixmImageForFilter(srcImage)))
+			DetectMargins(binaryImage, filterResult);
+		return null;
+	}
+
+	protected override IPixIpImage DoCropMargins(PixIpImage srcImage, PixIpResult filterResult)
+	{
+		PixmImage pixmImage = GetPixmImageForFilter(srcImage);
+		return pixmImage.GetImageRegion(GetRectForMargins(pixmImage), Color.White);
+	}
 
 	protected override IPixIpImage DoFixedCrop(PixIpImage srcImage,	PixIpResult filterResult)
 	{

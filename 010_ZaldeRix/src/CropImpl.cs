@@ -4,7 +4,6 @@ using ZaldeRix.PixImaging;
 using ZaldeRix.PixCore;
 using ZaldeRix.PixIp;
 using ZaldeRix.PixIp.Statistics;
-using PixIpLib;
 
 internal abstract class CropImpl
 {
@@ -134,6 +133,49 @@ internal abstract class CropImpl
 		}
 
 		return result;
+	}
+
+	/// <summary>
+	/// Finds the margins around the content of a bilevel image (made equal on opposite sides when
+	/// ForceSymmetry is set), stores them in the result, and returns the rectangle inside them.
+	/// </summary>
+	unsafe protected Rectangle DetectMargins(InliteImage binaryImage, PixIpResult filterResult)
+	{
+		ImageRECT content;
+		GetImageMargins(&content, binaryImage);
+		int left = content.left, top = content.top;
+		int right = binaryImage.Width - content.right, bottom = binaryImage.Height - content.bottom;
+		if (m_Filter.ForceSymmetry)
+		{
+			left = right = System.Math.Min(left, right);
+			top = bottom = System.Math.Min(top, bottom);
+		}
+
+		if (filterResult != null)
+		{
+			filterResult.Add(ResultTopMargin, top);
+			filterResult.Add(ResultLeftMargin, left);
+			filterResult.Add(ResultRightMargin, right);
+			filterResult.Add(ResultBottomMargin, bottom);
+		}
+		return Rectangle.FromLTRB(left, top, binaryImage.Width - right, binaryImage.Height - bottom);
+	}
+
+	/// <summary>
+	/// The rectangle inside the filter's Top, Left, Right and Bottom margins.
+	/// </summary>
+	protected Rectangle GetRectForMargins(IPixIpImage image)
+	{
+		int left = m_Filter.Left.ToPixels(image.XResolution);
+		int top = m_Filter.Top.ToPixels(image.YResolution);
+		return Rectangle.FromLTRB(left, top, image.Width - m_Filter.Right.ToPixels(image.XResolution),
+			image.Height - m_Filter.Bottom.ToPixels(image.YResolution));
+	}
+
+	unsafe protected static InliteImage CropImage(InliteImage binaryImage, Rectangle rect)
+	{
+		ImageRECT margins = InlitePageWrapper.InliteLib.ToImageRECT(rect);
+		return CropImage(binaryImage, &margins);
 	}
 
 	protected static InliteImage ConvertImageToBinary(PixmImage pixmImage)

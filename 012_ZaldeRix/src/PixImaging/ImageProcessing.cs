@@ -64,7 +64,11 @@ namespace ZaldeRix.PixImaging
     /// Simple thresholding algorithm.
     /// </summary>
     Simple = 4,
-    SauvolaMethod = Advanced
+    SauvolaMethod = Advanced,
+    Auto = Advanced,
+    Text = Advanced,
+    Color = Advanced,
+    GlobalResidual = Simple
   }
 
   /// <summary>
@@ -81,6 +85,8 @@ namespace ZaldeRix.PixImaging
     /// Slower, but with better quality results. 
     /// </summary>
     Good = 1,
-    Quality = Good
+    Quality = Good,
+    Accurate = Good,
+    WithinANumericalRange = Fast
   }
 }

@@ -271,7 +271,8 @@ namespace ZaldeRix.PixIp
             /// not a valid mode.
             /// </summary>
             Smooth = 1,
-            Dropout = 2
+            Dropout = 2,
+            Replace = Dropout
         }
         
         private static string XmlNameMode = "ConversionMode";

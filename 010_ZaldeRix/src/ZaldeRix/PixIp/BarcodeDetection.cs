@@ -351,7 +351,9 @@ namespace ZaldeRix.PixIp
             /// Barcodes oriented to the right, upward, or diagonal on the page. 
             /// Text running right to left (upside down) without preprocessing will not be detected.
             /// </summary>
-            HorizontalVerticalDiagonal = 3
+            HorizontalVerticalDiagonal = 3,
+            HorizontalAndVertical = HorizontalVertical,
+            HorizontalAndVerticalAndBarcode45 = HorizontalVerticalDiagonal
         }
 
         /// <summary>
@@ -363,7 +365,10 @@ namespace ZaldeRix.PixIp
         {
             Normal,
             Enhanced,
-            Improved
+            Improved,
+            Fast = Normal,
+            BestSuited = Improved,
+            Exhaustive = Enhanced
         }
 
         /// <summary>

@@ -241,7 +241,7 @@ namespace ZaldeRix.PixIp
             // format is rejected.
             if ((colorFormat.BitsPerSample == 1)
                 && (colorFormat.SamplesPerPixel == 1)
-                && (colorFormat.Photometric == ColorFormat.PixPhotometric_MINISBLACK))
+                && (colorFormat.Photometric == PixPhotometric.MINISBLACK))
             {
                 return true;
             }
@@ -254,7 +254,7 @@ namespace ZaldeRix.PixIp
         {
             // The incoming format is ignored. The preferred format is always one-bit,
             // single-sample, min-is-black.
-            ColorFormat convertColorFormat = new ColorFormat(1, 1, ColorFormat.PixPhotometric_MINISBLACK);
+            ColorFormat convertColorFormat = new ColorFormat(1, 1, PixPhotometric.MINISBLACK);
             return convertColorFormat;
         }
 

@@ -368,7 +368,7 @@ namespace ZaldeRix.PixIp
         {
             if ((colorFormat.BitsPerSample == 1)
                 && (colorFormat.SamplesPerPixel == 1)
-                && (colorFormat.Photometric == ColorFormat.PixPhotometric_MINISBLACK))
+                && (colorFormat.Photometric == PixPhotometric.MINISBLACK))
             {
                 return true;
             }
@@ -379,7 +379,7 @@ namespace ZaldeRix.PixIp
         internal sealed override ColorFormat
             GetPreferredColorFormat(ColorFormat colorFormat)
         {
-            ColorFormat convertColorFormat = new ColorFormat(1, 1, ColorFormat.PixPhotometric_MINISBLACK);
+            ColorFormat convertColorFormat = new ColorFormat(1, 1, PixPhotometric.MINISBLACK);
             return convertColorFormat;
         }
 

@@ -156,7 +156,7 @@ namespace ZaldeRix.PixIp
         {
             if ((colorFormat.BitsPerSample == 1)
                 && (colorFormat.SamplesPerPixel == 1)
-                && (colorFormat.Photometric == ColorFormat.PixPhotometric_MINISBLACK))
+                && (colorFormat.Photometric == PixPhotometric.MINISBLACK))
             {
                 return true;
             }
@@ -167,7 +167,7 @@ namespace ZaldeRix.PixIp
         internal sealed override ColorFormat
             GetPreferredColorFormat(ColorFormat colorFormat)
         {
-            ColorFormat convertColorFormat = new ColorFormat(1, 1, ColorFormat.PixPhotometric_MINISBLACK);
+            ColorFormat convertColorFormat = new ColorFormat(1, 1, PixPhotometric.MINISBLACK);
             return convertColorFormat;
         }
 
@@ -190,7 +190,7 @@ namespace ZaldeRix.PixIp
             // The literal 1 is passed unchanged as the native morphology argument, next to the
             // amount and the direction bits.
             int status =
-                NativeWrapperCalls.IRI_ImageMorphology(
+                PixIpLib.IRI_ImageMorphology(
                     pageHandle,
                     1,
                     Amount,

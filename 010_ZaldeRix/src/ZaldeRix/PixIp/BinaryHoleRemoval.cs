@@ -138,6 +138,23 @@ namespace ZaldeRix.PixIp
 		}
 
 		//
+		// Explicit [ctor] setting default values
+		//
+
+		public BinaryHoleRemoval()
+		{
+			// The defaults look for holes from 1/10" to 1" anywhere on the page.
+			m_Top = 0.0;
+			m_Bottom = 0.0;
+			m_Left = 0.0;
+			m_Right = 0.0;
+			m_MinHoleSize = new PixIpDistance("1/10\"");
+			m_MaxHoleSize = new PixIpDistance("1\"");
+
+			PixIpPermissions.Check(PixIpPermissions.Flags.Standard);
+		}
+
+		//
 		// Settings accessors and mutators
 		//
 

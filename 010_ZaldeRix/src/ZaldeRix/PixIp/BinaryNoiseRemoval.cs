@@ -283,5 +283,14 @@ namespace ZaldeRix.PixIp
 		private PixIpDistance m_MaxHeight;
 		private PixIpDistance m_MinDist;
 		private int m_MaxAreaPercent;
+
+		private void InliteFilterRun(InliteImage sourceImage, int pageHandle, PixIpResult filterResult)
+		{
+			// The sizes are turned into pixels of the source image.
+			if (PixIpLib.IRI_RemoveNoise(pageHandle, MaxWidth.ToPixels(sourceImage.XResolution),
+				MaxHeight.ToPixels(sourceImage.YResolution), MinDist.ToPixels(sourceImage.XResolution),
+				MaxAreaPercent) < 0)
+				throw new PixFilterException(Name);
+		}
 	}
 }

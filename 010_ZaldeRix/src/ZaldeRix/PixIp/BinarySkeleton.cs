@@ -92,7 +92,7 @@ namespace ZaldeRix.PixIp
 
 		private void InliteFilterRun(InliteImage sourceImage, int pageHandle, PixIpResult filterResult)
 		{
-			if (Module1.IRI_ImageMorphology(pageHandle, 4, 1, 3) < 0)
+			if (PixIpLib.IRI_ImageMorphology(pageHandle, 4, 1, 3) < 0)
 				throw new PixFilterException(Name);
 			GC.KeepAlive(this);
 		}

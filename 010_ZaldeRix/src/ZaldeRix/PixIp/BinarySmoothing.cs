@@ -151,7 +151,7 @@ namespace ZaldeRix.PixIp
 
 		private void InliteFilterRun(InliteImage sourceImage, int pageHandle, PixIpResult filterResult)
 		{
-			if (Module1.IRI_SmoothChar(pageHandle, (int)Mode) < 0)
+			if (PixIpLib.IRI_SmoothChar(pageHandle, (int)Mode) < 0)
 				throw new PixFilterException(Name);
 			GC.KeepAlive(this);
 		}

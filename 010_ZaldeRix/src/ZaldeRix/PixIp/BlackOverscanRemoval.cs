@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using ZaldeRix.PixCore;
 using ZaldeRix.PixIp.Statistics;
-using PixIpLib;
 
 namespace ZaldeRix.PixIp
 {
@@ -26,6 +25,8 @@ namespace ZaldeRix.PixIp
 			/// Fill in the black overscan with white. (equivalent to Clean Borders Filter).
 			/// </summary>
 			ClearBlackOverscan = 2,
+			Remove = RemoveBlackOverscan,
+			SetToWhite = ClearBlackOverscan,
 		}
 
 		#region Constructor and Factory Methods

@@ -77,6 +77,18 @@ namespace ZaldeRix.PixIp
 		{
 			return Dictionary.Contains(colorSphere);
 		}
+		/// <summary>
+		/// Returns a new map with the same entries.
+		/// </summary>
+		public ColorMap Clone()
+		{
+			ColorMap clone = new ColorMap();
+			foreach (System.Collections.DictionaryEntry entry in Dictionary)
+			{
+				clone.Add((ColorSphere)entry.Key, (System.Drawing.Color)entry.Value);
+			}
+			return clone;
+		}
 		
         public virtual void WriteXml(System.Xml.XmlWriter writer)
         {

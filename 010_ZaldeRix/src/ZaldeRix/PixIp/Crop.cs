@@ -215,6 +215,16 @@ namespace ZaldeRix.PixIp
       }
     }
 
+    /// <summary>
+    /// Binary images are cropped by the binary implementation, all others by the color one.
+    /// </summary>
+    internal sealed override IPixIpImage RunFilter(PixIpImage srcImage, PixIpResult filterResult)
+    {
+      return srcImage.IsImageBinary() ?
+        new BinaryCropImpl(this).RunFilter(srcImage, filterResult) :
+        new ColorCropImpl(this).RunFilter(srcImage, filterResult);
+    }
+
     /////////////////////////////////////////////////////////////////////////
     // Operations
 

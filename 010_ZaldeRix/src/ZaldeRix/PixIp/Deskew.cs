@@ -14,6 +14,19 @@ namespace ZaldeRix.PixIp
 	PixIpPermissions.Flags.Color)]
 	public sealed class Deskew : PixIpFilter, System.Xml.Serialization.IXmlSerializable
 	{
+		#region Fields
+		private DeskewMode m_Mode;
+		private DeskewDirection m_Direction;
+		private int m_AreaPercent;
+		private int m_MinAngle;
+		private int m_MaxAngle;
+		private DeskewFeatures m_Features;
+		private DeskewQuality m_Quality;
+		private double m_FixedAngle;
+		private System.Drawing.Color m_FillColor;
+		private bool m_RemoveShear;
+		#endregion
+
 		#region Construction
 
 		internal Deskew( Deskew other )
@@ -516,7 +529,8 @@ namespace ZaldeRix.PixIp
 		{
 			DetectAndDeskew = 1,
 			FixedAngle,
-			DetectOnly
+			DetectOnly,
+			DetectAngle = DetectOnly
 		};
 
 		public enum DeskewDirection
@@ -529,7 +543,8 @@ namespace ZaldeRix.PixIp
 		public enum DeskewFeatures
 		{
 			Text = 1,
-			Image = 4
+			Image = 4,
+			Graphic = Image
 		};
 
 		public enum DeskewQuality

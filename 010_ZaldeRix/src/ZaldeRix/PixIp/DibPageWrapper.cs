@@ -70,7 +70,7 @@ namespace ZaldeRix.PixIp
 			public static void FreeDibImage(long pageHandle)
 			{
 				// The page handle is a global memory block, so it is released with GlobalFree.
-				Module1.GlobalFree(pageHandle);
+				PixIpLib.GlobalFree((IntPtr)pageHandle);
 			}
 
 			#endregion

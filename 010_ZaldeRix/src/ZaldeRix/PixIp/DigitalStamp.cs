@@ -327,7 +327,11 @@ namespace ZaldeRix.PixIp
       Pixels,
       Percentage,
       Inches,
-      Millimeters
+      Millimeters,
+      inPixels = Pixels,
+      inPercents = Percentage,
+      inInches = Inches,
+      inMillimeters = Millimeters
     }
 
     /////////////////////////////////////////////////////////////////////////

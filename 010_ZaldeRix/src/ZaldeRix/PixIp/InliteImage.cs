@@ -238,7 +238,7 @@ namespace ZaldeRix.PixIp
 		{
 			// This driver reads this page as its source, so it is initialised with the page
 			// handle.
-			IntPtr* pXformDriver = (IntPtr*)Module1.RAS2INLITE_DRIVER;
+			IntPtr* pXformDriver = (IntPtr*)PixIpLib.RAS2INLITE_DRIVER;
 			BaseIsisDriver isis = new BaseIsisDriver(new Drivers.NativeDriver((IntPtr)pXformDriver), true) ;
 			isis.Initialize(InlitePageHandle);
 			return isis;
@@ -250,7 +250,7 @@ namespace ZaldeRix.PixIp
 		/// <returns>Target driver.</returns>
 		public virtual unsafe BaseIsisDriver LoadTargetDriver()
 		{
-			IntPtr* pXformDriver = (IntPtr*)Module1.INLITE2RAS_DRIVER;
+			IntPtr* pXformDriver = (IntPtr*)PixIpLib.INLITE2RAS_DRIVER;
 			BaseIsisDriver isis = new BaseIsisDriver(new Drivers.NativeDriver((IntPtr)pXformDriver), true) ;
 			// The target driver starts without a page and receives the transformation output
 			// through the callback registered below.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
@@ -57,6 +58,41 @@ namespace ZaldeRix.PixIp
 			{
 				Unlock();
 			}
+		}
+
+		/// <summary>
+		/// Runs the filters in list order. Each filter's result is stored under the filter; an
+		/// image a filter returns becomes the source of the next filter.
+		/// </summary>
+		/// <returns>The image of the last filter that returned one, or null if none did.</returns>
+		internal PixIpImage Run(PixIpImage srcImage, Dictionary<PixIpFilter, PixIpResult> results)
+		{
+			PixIpImage output = null;
+			PixIpImage current = srcImage;
+			try
+			{
+				foreach (PixIpFilter filter in m_filterList)
+				{
+					PixIpResult filterResult = new PixIpResult();
+					IPixIpImage processedImage = filter.RunFilter(current, filterResult);
+					results[filter] = filterResult;
+					if (processedImage != null)
+					{
+						current.DetachImage(processedImage);
+						if (output == null)
+							output = new PixIpImage();
+						output.SetSourceImage(processedImage);
+						current = output;
+					}
+				}
+			}
+			catch
+			{
+				if (output != null)
+					output.Dispose();
+				throw;
+			}
+			return output;
 		}
 		#endregion
 

@@ -3,7 +3,6 @@ using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using ZaldeRix.PixCore;
-using ZaldeRix.PixSupport;
 
 
 namespace ZaldeRix.PixIp

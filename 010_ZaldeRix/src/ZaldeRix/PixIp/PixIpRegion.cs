@@ -54,6 +54,15 @@ namespace ZaldeRix.PixIp
 		} // PixIpRegion
 
 		/// <summary>
+		///  Initializes a new instance of the PixIpRegion class from a rectangle in pixels.
+		/// </summary>
+		public PixIpRegion(Rectangle rect) :
+			this(new PixIpDistance(rect.X, PixIpDistanceUnit.Pixel), new PixIpDistance(rect.Y, PixIpDistanceUnit.Pixel),
+				new PixIpDistance(rect.Width, PixIpDistanceUnit.Pixel), new PixIpDistance(rect.Height, PixIpDistanceUnit.Pixel))
+		{
+		} // PixIpRegion
+
+		/// <summary>
 		/// Default PixIpRegion constructor
 		/// </summary>
 		public PixIpRegion()

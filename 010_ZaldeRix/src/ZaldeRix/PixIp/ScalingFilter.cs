@@ -29,7 +29,9 @@ namespace ZaldeRix.PixIp
 		/// <summary>
 		/// Change resolution without scaling.
 		/// </summary>
-		ChangeResolution = 4
+		ChangeResolution = 4,
+		ResAlign = ResolutionAlignment,
+		FitPage = ScaleToSize
 	}; // ScalingMode
 
 	/// <summary>

@@ -179,7 +179,7 @@ public sealed class BinaryPatchcodeDetection : PixIpFilter
     {
     set
       {
-      if ((value != null) && (value.RegionType == RegionType.ExcludeRegion))
+      if ((value != null) && (value.RegionType == PixIpRegionType.ExcludeRegion))
         {
         throw new NotSupportedException(PixIpStrings.String("FilterDoesnotSupportExcludeRegions"));
         }

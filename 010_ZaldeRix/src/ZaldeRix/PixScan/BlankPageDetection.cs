@@ -367,6 +367,26 @@ namespace ZaldeRix.PixIp
       }
 
     /// <summary>
+    /// Creates the filter: preset mode with DirtyWhite, no margins, no extended settings, and a
+    /// simple threshold for gray and color pages.
+    /// </summary>
+    public BlankPageDetection()
+      {
+      m_MarginTop = new PixIpDistance(0, PixIpDistanceUnit.Inch);
+      m_MarginBottom = new PixIpDistance(0, PixIpDistanceUnit.Inch);
+      m_MarginLeft = new PixIpDistance(0, PixIpDistanceUnit.Inch);
+      m_MarginRight = new PixIpDistance(0, PixIpDistanceUnit.Inch);
+      m_Mode = BlankPageDetectionMode.Preset;
+      m_Preset = BlankPageDetectionPreset.DirtyWhite;
+      m_BlackAreaRatio = 0.005f;
+      m_ExtendedSettings = null;
+      m_ThresholdSettings = new ThresholdSettings(new PixThreshold(ThresholdAlgorithm.Simple, ThresholdMode.Fast),
+                                                  ThresholdBrightness, ThresholdContrast, ThresholdDither);
+
+      PixIpPermissions.Check(PixIpPermissions.Flags.Standard);
+      }
+
+    /// <summary>
     /// The method to evaluate if the image is a blank page.
     /// </summary>
     public enum BlankPageDetectionMode
@@ -380,7 +400,9 @@ namespace ZaldeRix.PixIp
       /// The evaluation is made according to the black area ratio.
       /// Use the BlackAreaRatio property to adjust this ratio.
       /// </summary>
-      BlackAreaRatio
+      BlackAreaRatio,
+      UsePreset = Preset,
+      CheckBlackAreaRatio = BlackAreaRatio
       }
 
     /// <summary>

@@ -44,7 +44,10 @@ public sealed class Rotation : PixIpFilter
     /// <summary>
     /// Autodetect landscape (rotate by 180 deg.).
     /// </summary>
-    LandscapeOnly
+    LandscapeOnly,
+    Auto = None,
+    Portrait = PortraitOnly,
+    Landscape = LandscapeOnly
     }
 
   /// <summary>

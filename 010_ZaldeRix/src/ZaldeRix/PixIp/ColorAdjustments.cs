@@ -1,0 +1,269 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+namespace ZaldeRix.PixIp
+{
+	/// <summary>
+	/// The channel a tone curve of ColorAdjustments applies to.
+	/// </summary>
+	public enum ChannelType
+	{
+		Rgb,
+		R,
+		G,
+		B
+	}
+
+	/// <summary>
+	/// The algorithm of the automatic adjustment.
+	/// </summary>
+	public enum AdjustmentAlgorithm
+	{
+		Linear,
+		NonLinear
+	}
+
+	/// <summary>
+	/// Whether the automatic adjustment works on each channel or on the luminosity.
+	/// </summary>
+	public enum AlgorithmApplyMode
+	{
+		Channel,
+		Luminosity
+	}
+
+	/// <summary>
+	/// How the linear algorithm finds the ends of the range it stretches.
+	/// </summary>
+	public enum LinearAlgorithmMode
+	{
+		CutoffFraction,
+		Percentiles
+	}
+
+	/// <summary>
+	/// Preset tone curves.
+	/// </summary>
+	public enum PolynomialPreset
+	{
+		Same,
+		Invert,
+		Lighten,
+		Darken,
+		Contrast
+	}
+
+	/// <summary>
+	/// A tone curve y = c0 + c1*x + c2*x^2 + ..., for input and output intensities from 0 to 1.
+	/// </summary>
+	[Serializable]
+	public class Polynomial
+	{
+		private readonly double[] m_Coefficients;
+
+		/// <summary>
+		/// Creates the curve from its coefficients, the constant term first.
+		/// </summary>
+		public Polynomial(IEnumerable<double> coefficients)
+		{
+			m_Coefficients = new List<double>(coefficients).ToArray();
+		}
+
+		/// <summary>
+		/// The coefficients, the constant term first.
+		/// </summary>
+		public ReadOnlyCollection<double> Coefficients
+		{
+			get { return Array.AsReadOnly(m_Coefficients); }
+		}
+
+		/// <summary>
+		/// True when the curve is y = x, which leaves the intensities unchanged.
+		/// </summary>
+		public bool IsUnity()
+		{
+			for (int i = 0; i < m_Coefficients.Length; ++i)
+			{
+				if (m_Coefficients[i] != (i == 1 ? 1.0 : 0.0))
+					return false;
+			}
+			return m_Coefficients.Length > 1;
+		}
+	}
+
+	/// <summary>
+	/// Adjusts the colors of an image, either automatically or by a tone curve for all channels
+	/// and one for each of R, G and B. The filter holds these settings; it has no processing of
+	/// its own, so running it throws NotSupportedException.
+	/// </summary>
+	[Serializable]
+	[PixIpFilter("ColorAdjustments", PixIpPermissions.Flags.Color)]
+	public sealed class ColorAdjustments : PixIpFilter
+	{
+		private bool m_AutoMode;
+		private AdjustmentAlgorithm m_Algorithm;
+		private AlgorithmApplyMode m_ApplyMode;
+		private LinearAlgorithmMode m_LinearMode;
+		private Polynomial m_PolynomialRgb;
+		private Polynomial m_PolynomialR;
+		private Polynomial m_PolynomialG;
+		private Polynomial m_PolynomialB;
+
+		internal ColorAdjustments(ColorAdjustments other)
+			: base(other)
+		{
+			// Polynomials are not changed after creation, so the copy shares them.
+			m_AutoMode = other.m_AutoMode;
+			m_Algorithm = other.m_Algorithm;
+			m_ApplyMode = other.m_ApplyMode;
+			m_LinearMode = other.m_LinearMode;
+			m_PolynomialRgb = other.m_PolynomialRgb;
+			m_PolynomialR = other.m_PolynomialR;
+			m_PolynomialG = other.m_PolynomialG;
+			m_PolynomialB = other.m_PolynomialB;
+			PixIpPermissions.Check(PixIpPermissions.Flags.Color);
+		}
+
+		/// <summary>
+		/// Defaults: automatic, linear by percentiles on the luminosity, every curve y = x.
+		/// </summary>
+		public ColorAdjustments()
+		{
+			m_AutoMode = true;
+			m_Algorithm = AdjustmentAlgorithm.Linear;
+			m_ApplyMode = AlgorithmApplyMode.Luminosity;
+			m_LinearMode = LinearAlgorithmMode.Percentiles;
+			m_PolynomialRgb = m_PolynomialR = m_PolynomialG = m_PolynomialB = GetPreset(PolynomialPreset.Same);
+			PixIpPermissions.Check(PixIpPermissions.Flags.Color);
+		}
+
+		/// <summary>
+		/// True for the automatic adjustment, false for the tone curves.
+		/// </summary>
+		public bool AutoMode
+		{
+			get { Lock(); try { return m_AutoMode; } finally { Unlock(); } }
+			set { Lock(); try { m_AutoMode = value; } finally { Unlock(); } }
+		}
+
+		public AdjustmentAlgorithm Algorithm
+		{
+			get { Lock(); try { return m_Algorithm; } finally { Unlock(); } }
+			set { Lock(); try { m_Algorithm = value; } finally { Unlock(); } }
+		}
+
+		public AlgorithmApplyMode ApplyMode
+		{
+			get { Lock(); try { return m_ApplyMode; } finally { Unlock(); } }
+			set { Lock(); try { m_ApplyMode = value; } finally { Unlock(); } }
+		}
+
+		public LinearAlgorithmMode LinearMode
+		{
+			get { Lock(); try { return m_LinearMode; } finally { Unlock(); } }
+			set { Lock(); try { m_LinearMode = value; } finally { Unlock(); } }
+		}
+
+		/// <summary>
+		/// The tone curve of all three channels.
+		/// </summary>
+		public Polynomial PolynomialRgb
+		{
+			get { Lock(); try { return m_PolynomialRgb; } finally { Unlock(); } }
+			set { Lock(); try { m_PolynomialRgb = value; } finally { Unlock(); } }
+		}
+
+		public Polynomial PolynomialR
+		{
+			get { Lock(); try { return m_PolynomialR; } finally { Unlock(); } }
+			set { Lock(); try { m_PolynomialR = value; } finally { Unlock(); } }
+		}
+
+		public Polynomial PolynomialG
+		{
+			get { Lock(); try { return m_PolynomialG; } finally { Unlock(); } }
+			set { Lock(); try { m_PolynomialG = value; } finally { Unlock(); } }
+		}
+
+		public Polynomial PolynomialB
+		{
+			get { Lock(); try { return m_PolynomialB; } finally { Unlock(); } }
+			set { Lock(); try { m_PolynomialB = value; } finally { Unlock(); } }
+		}
+
+		/// <summary>
+		/// Sets the tone curve of one channel to a preset.
+		/// </summary>
+		public void SetPreset(PolynomialPreset preset, ChannelType channel)
+		{
+			Polynomial polynomial = GetPreset(preset);
+			switch (channel)
+			{
+				case ChannelType.Rgb:
+					PolynomialRgb = polynomial;
+					break;
+				case ChannelType.R:
+					PolynomialR = polynomial;
+					break;
+				case ChannelType.G:
+					PolynomialG = polynomial;
+					break;
+				case ChannelType.B:
+					PolynomialB = polynomial;
+					break;
+			}
+		}
+
+		/// <summary>
+		/// Same is y = x, Invert y = 1 - x, Lighten y = 2x - x^2, Darken y = x^2 and Contrast the
+		/// S-curve y = 3x^2 - 2x^3. Each keeps the ends of the range, except Invert, which swaps them.
+		/// </summary>
+		private static Polynomial GetPreset(PolynomialPreset preset)
+		{
+			switch (preset)
+			{
+				case PolynomialPreset.Same:
+					return new Polynomial(new double[] { 0, 1 });
+				case PolynomialPreset.Invert:
+					return new Polynomial(new double[] { 1, -1 });
+				case PolynomialPreset.Lighten:
+					return new Polynomial(new double[] { 0, 2, -1 });
+				case PolynomialPreset.Darken:
+					return new Polynomial(new double[] { 0, 0, 1 });
+				case PolynomialPreset.Contrast:
+					return new Polynomial(new double[] { 0, 0, 3, -2 });
+				default:
+					throw new ArgumentOutOfRangeException("preset");
+			}
+		}
+
+		public override PixIpFilter Clone()
+		{
+			Lock();
+			try
+			{
+				return new ColorAdjustments(this);
+			}
+			finally
+			{
+				Unlock();
+			}
+		}
+
+		internal override bool CanProcessColorFormat(ColorFormat colorFormat)
+		{
+			return true;
+		}
+
+		internal override ColorFormat GetPreferredColorFormat(ColorFormat colorFormat)
+		{
+			return ColorFormat.Rgb;
+		}
+
+		internal override Type UsedImageType
+		{
+			get { return typeof(PixmImage); }
+		}
+	}
+}

@@ -1,0 +1,190 @@
+using System;
+using System.Drawing;
+using ZaldeRix.PixCore;
+using ZaldeRix.PixImaging;
+
+namespace ZaldeRix.PixIp
+{
+	/// <summary>
+	/// Options for the color map of an image copied by PixmImage.Copy. The default keeps the
+	/// color map that the conversion produces.
+	/// </summary>
+	internal class ClrmapInfo
+	{
+	}
+
+	/// <summary>
+	/// Implements the PixM image data representation: a PixImage.
+	/// </summary>
+	internal class PixmImage : IPixIpImage
+	{
+		#region Public constructors
+
+		/// <summary>
+		/// Creates an image without pixels; Copy or a pipe fills it.
+		/// </summary>
+		public PixmImage()
+		{
+			m_OwnsImage = true;
+		}
+
+		/// <summary>
+		/// Wraps a PixImage; when ownsImage is set, disposing this object disposes the PixImage.
+		/// </summary>
+		public PixmImage(PixImage image, bool ownsImage)
+		{
+			m_Image = image;
+			m_OwnsImage = ownsImage;
+		}
+
+		#endregion
+
+		#region Properties
+
+		/// <summary>
+		/// Gets the PixImage this object wraps.
+		/// </summary>
+		public PixImage InternalImage
+		{
+			get
+			{
+				CheckDisposed();
+				return m_Image;
+			}
+		}
+
+		public virtual int Width { get { return InternalImage.Width; } }
+
+		public virtual int Height { get { return InternalImage.Height; } }
+
+		public virtual int SamplesPerPixel { get { return InternalImage.ColorFormat.SamplesPerPixel; } }
+
+		public virtual int BitsPerSample { get { return InternalImage.ColorFormat.BitsPerSample; } }
+
+		public virtual PixPhotometric Photometric { get { return InternalImage.ColorFormat.Photometric; } }
+
+		public virtual ColorFormat ColorFormat { get { return InternalImage.ColorFormat; } }
+
+		public virtual Rational XResolution { get { return InternalImage.XResolution; } }
+
+		public virtual Rational YResolution { get { return InternalImage.YResolution; } }
+
+		#endregion
+
+		#region Methods
+
+		/// <summary>
+		/// Returns a copy of this image.
+		/// </summary>
+		public PixmImage Clone()
+		{
+			return new PixmImage(InternalImage.Clone(), true);
+		}
+
+		/// <summary>
+		/// Returns a copy of this image made through the transformer.
+		/// </summary>
+		public PixmImage Clone(PixImageTransformer transformer)
+		{
+			return new PixmImage(InternalImage.Clone(transformer), true);
+		}
+
+		public Bitmap GetBitmap()
+		{
+			return InternalImage.GetBitmap();
+		}
+
+		public Bitmap GetBitmap(ColorFormat colorFormat)
+		{
+			return InternalImage.GetBitmap(colorFormat);
+		}
+
+		/// <summary>
+		/// Returns the rectangle of this image as a new image; the parts of the rectangle outside
+		/// this image are filled with the given color.
+		/// </summary>
+		public PixmImage GetImageRegion(Rectangle rect, Color fillColor)
+		{
+			PixImage region = new PixImage();
+			region.PixmPage = InternalImage.PixmPage.Crop(rect, fillColor);
+			return new PixmImage(region, true);
+		}
+
+		/// <summary>
+		/// Copies the source image into the target image, in the given color format.
+		/// </summary>
+		public static void Copy(PixmImage source, PixmImage target, ColorFormat colorFormat, ClrmapInfo clrmapInfo)
+		{
+			PixImage image = source.InternalImage;
+			target.SetImage(image.GetRegion(new Rectangle(0, 0, image.Width, image.Height), colorFormat));
+		}
+
+		/// <summary>
+		/// Loads a driver that reads this image into a pipe.
+		/// </summary>
+		public virtual BaseIsisDriver LoadSourceDriver()
+		{
+			BaseIsisDriver isis = new BaseIsisDriver(new Drivers.NativeDriver("FROMPIXM"), true);
+			isis.Initialize(InternalImage.PixmPage.PixmPageHandle);
+			return isis;
+		}
+
+		/// <summary>
+		/// Loads a driver that receives the output of a pipe into a new page of this image.
+		/// </summary>
+		public virtual BaseIsisDriver LoadTargetDriver()
+		{
+			PixImage image = new PixImage();
+			image.PixmPage = new PixmPageWrapper();
+			SetImage(image);
+			BaseIsisDriver isis = new BaseIsisDriver(new Drivers.NativeDriver("PIXMISIS"), true);
+			isis.Initialize(image.PixmPage.PixmPageHandle);
+			return isis;
+		}
+
+		/// <summary>
+		/// Copies the image to a new PixImage.
+		/// </summary>
+		public virtual PixImage ToPixImage()
+		{
+			return InternalImage.Clone();
+		}
+
+		private void SetImage(PixImage image)
+		{
+			CheckDisposed();
+			if (m_OwnsImage && m_Image != null && m_Image != image)
+				m_Image.Dispose();
+			m_Image = image;
+			m_OwnsImage = true;
+		}
+
+		private void CheckDisposed()
+		{
+			if (m_Disposed)
+				throw new PixException(PixIpStrings.String("ObjectWasDisposed"));
+		}
+
+		#endregion
+
+		#region Dispose
+
+		public void Dispose()
+		{
+			if (!m_Disposed && m_OwnsImage && m_Image != null)
+				m_Image.Dispose();
+			m_Image = null;
+			m_Disposed = true;
+		}
+
+		#endregion
+
+		#region Private data
+
+		private PixImage m_Image;
+		private bool m_OwnsImage;
+		private bool m_Disposed;
+
+		#endregion
+	}
+}
