@@ -6,6 +6,9 @@ using Xunit;
 using ZaldeRix;
 using ZaldeRix.PixCore;
 
+// The tests share process-wide state (the licence double, native handle tables, one display): one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 public class CoreTests
 {
     [Fact]

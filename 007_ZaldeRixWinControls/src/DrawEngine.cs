@@ -5,7 +5,7 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 using ZaldeRix;
-using ZaldeRix.WinControls.Properties;
+using Resources = ZaldeRix.WinControls.Properties.Resources;
 using ZaldeRix.PixCore;
 using ZaldeRix.PixDoc;
 
@@ -960,7 +960,7 @@ namespace ZaldeRix.WinControls
 						while(levelNode != null)
 						{
 							LevelInfo levelInfo = levelNode.Value;
-							TreeLevel treeLevel = m_TreeModel.GetTreeLevel(levelInfo.LevelFromRoot);
+							ThumbnailTreeLevel treeLevel = m_TreeModel.GetTreeLevel(levelInfo.LevelFromRoot);
 							if(treeLevel.Visible)
 							{
 								compositeHeight = AddDrawLevel(compositeHeight, levelInfo);
@@ -980,7 +980,7 @@ namespace ZaldeRix.WinControls
 						// Re-update all levels.
 						foreach(LevelInfo levelInfo in m_LevelsEngine)
 						{
-							TreeLevel treeLevel = m_TreeModel.GetTreeLevel(levelInfo.LevelFromRoot);
+							ThumbnailTreeLevel treeLevel = m_TreeModel.GetTreeLevel(levelInfo.LevelFromRoot);
 
 							if(treeLevel.Visible)
 							{
@@ -1321,7 +1321,7 @@ namespace ZaldeRix.WinControls
 		private void DrawInsetionMark(Graphics g)
 		{
 			//1. Главный случай: показываем вертикальный маркер перетаскивания
-			InsertionMark im = m_OwnerView.InsertionMark;
+			ThumbnailViewInsertionMark im = m_OwnerView.InsertionMark;
 			if(im.Node != null)
 			{
 				if (im.Node.IsRemoved) 
@@ -1540,7 +1540,7 @@ namespace ZaldeRix.WinControls
 			else 
 			{
 				// Reload the thumbnail if its state requires it, or if the thumbnail size was changed.
-				if((node.ThumbnailImage.State & ThumbnailImageState.DrawNonEntirely) == 0) 
+				if((node.ThumbnailImage.State & PixImageStates.Loaded) == 0) 
 				{
 					m_ThumbnailsGenerator.Add(node);
 				}
@@ -1713,7 +1713,7 @@ namespace ZaldeRix.WinControls
 
 		private static bool GetNodeLevelVisibility(ThumbnailView view, PixThumbnailNode node)
 		{
-			TreeLevel treeLevel = view.GetTreeLevel(node);
+			ThumbnailTreeLevel treeLevel = view.GetTreeLevel(node);
 			return treeLevel.Visible;
 		}
 

@@ -7,7 +7,7 @@ using ZaldeRix.PixCore;
 using ZaldeRix.PixDoc;
 using ZaldeRix.PixImaging;
 using SD=System.Drawing;
-using ZaldeRix.WinControls.Properties;
+using Resources = ZaldeRix.WinControls.Properties.Resources;
 
 
 namespace ZaldeRix.WinControls
@@ -610,8 +610,8 @@ namespace ZaldeRix.WinControls
         #region private methods
 
         /// <summary>
-        /// Client images are scaled into a new copy. Control images are used as-is; a non-virtual
-        /// one is force-loaded first. Any failure comes back wrapped in PixException.
+        /// Client images are scaled into a new copy. Control images are used as-is; one not in
+        /// memory is force-loaded first. Any failure comes back wrapped in PixException.
         /// </summary>
         private PixImage CreateThumbnail(PixImage image, ThumbnailOwner owner)
         {
@@ -626,8 +626,8 @@ namespace ZaldeRix.WinControls
                             tmpThumbnailImage = GenerateThumbnail(image);
                             break;
                         case ThumbnailOwner.Control:
-                            // A virtual image is passed through without ForceLoad.
-                            if ((image.State & ImageState.VirtualImage) == 0)
+                            // An image already in memory is passed through without ForceLoad.
+                            if ((image.State & PixImageStates.Loaded) == 0)
                             {
                                 image.ForceLoad();
                             }

@@ -1,11 +1,12 @@
 using System.Collections;
+using System.Collections.Generic;
 
 namespace ZaldeRix.WinControls
 {
     /// <summary>
     /// Collection of PixThumbnailNode objects.
     /// </summary>
-    public class PixThumbnailNodes : ReadOnlyCollectionBase
+    public class PixThumbnailNodes : ReadOnlyCollectionBase, IEnumerable<PixThumbnailNode>
     {
         public PixThumbnailNodes()
         {
@@ -61,6 +62,17 @@ namespace ZaldeRix.WinControls
             lock (InnerList.SyncRoot)
             {
                 return (InnerList.Contains(value));
+            }
+        }
+
+        /// <summary>
+        /// Returns an enumerator over the nodes, typed so that foreach yields PixThumbnailNode.
+        /// </summary>
+        public new IEnumerator<PixThumbnailNode> GetEnumerator()
+        {
+            foreach (PixThumbnailNode node in InnerList)
+            {
+                yield return node;
             }
         }
 

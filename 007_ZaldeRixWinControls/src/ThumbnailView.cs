@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
-using ZaldeRix.Utilities;
 using ZaldeRix.WinControls.Properties;
 
 namespace ZaldeRix.WinControls

@@ -96,7 +96,7 @@ namespace ZaldeRix.WinControls
                         RequestThumbnailImage(node, loadException);
                     }
                 }
-                else if ((node.ThumbnailImage.State & PixStatus.DONEIO) != PixStatus.DONEIO)
+                else if ((node.ThumbnailImage.State & PixImageStates.Loaded) != PixImageStates.Loaded)
                 {
                     UpdateThumbnailImage(node);
                 }
@@ -127,7 +127,7 @@ namespace ZaldeRix.WinControls
                 {
                     // Loads the image only when its data has not been read yet, so the thumbnail
                     // does not start out unloaded.
-                    if ((rawImage.State & PixStatus.DONEIO) == 0)
+                    if ((rawImage.State & PixImageStates.Loaded) == 0)
                     {
                         // Load image head
                         rawImage.ForceLoad();

@@ -112,7 +112,7 @@ namespace ZaldeRix.PixDoc
 				settings = new PixCompressionSettings(correctColorFormat, validCompression);
 			}
 
-			var tempInformation = new PixStorageInformation(tempStorageName, 0, fileType, settings);
+			var tempInformation = new PixStorageInformation(tempStorageName, 0, fileType, settings, null);
 
 			try
 			{

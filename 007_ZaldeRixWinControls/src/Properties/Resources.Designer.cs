@@ -66,11 +66,29 @@ namespace ZaldeRix.WinControls.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The drawing strategy belongs to another region..
+        /// </summary>
+        internal static string InvalidDrawingStrategy {
+            get {
+                return ResourceManager.GetString("InvalidDrawingStrategy", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Gradient colors can&apos;t be the same..
         /// </summary>
         internal static string InvalidGradientColors {
             get {
                 return ResourceManager.GetString("InvalidGradientColors", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Image width and height must be greater than zero..
+        /// </summary>
+        internal static string InvalidImageSize {
+            get {
+                return ResourceManager.GetString("InvalidImageSize", resourceCulture);
             }
         }
         
@@ -98,6 +116,15 @@ namespace ZaldeRix.WinControls.Properties {
         internal static string InvalidNodeForHiding {
             get {
                 return ResourceManager.GetString("InvalidNodeForHiding", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Scale must not be zero..
+        /// </summary>
+        internal static string InvalidScale {
+            get {
+                return ResourceManager.GetString("InvalidScale", resourceCulture);
             }
         }
         
