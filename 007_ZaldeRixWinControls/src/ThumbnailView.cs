@@ -816,7 +816,9 @@ namespace ZaldeRix.WinControls
       {
          try
          {
-            m_DrawEngine.UpdateAll();
+            // Under Mono, measuring captions while the view is built creates its handle and resizes it
+            // before the draw engine exists.
+            m_DrawEngine?.UpdateAll();
          }
          catch(InvalidOperationException)
          {

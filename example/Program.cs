@@ -1,0 +1,134 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using ZaldeRix;
+using ZaldeRix.PixDoc;
+using ZaldeRix.PixImaging;
+using ZaldeRix.WinControls;
+
+namespace Example
+{
+    /// <summary>
+    /// A host of the SDK: the files named on the command line go into a PixDocument, shown in a
+    /// ThumbnailView beside a PixView of the current page.
+    /// </summary>
+    public class MainForm : Form
+    {
+        private readonly PixDocument m_Document = new PixDocument();
+        private readonly ThumbnailView m_Thumbnails = new ThumbnailView();
+        private readonly PixView m_View = new PixView();
+
+        public MainForm(string[] files)
+        {
+            Text = "ZaldeRix example";
+            Width = 900;
+            Height = 650;
+
+            m_Thumbnails.Dock = DockStyle.Left;
+            m_Thumbnails.Width = 180;
+            m_Thumbnails.Document = m_Document;
+            m_Thumbnails.CursorPositionChanged += (sender, e) => ShowCurrentPage();
+            m_View.Dock = DockStyle.Fill;
+            m_View.ScaleMode = PixScaleMode.FitPage;
+
+            MenuStrip menu = new MenuStrip();
+            ToolStripMenuItem file = new ToolStripMenuItem("&File");
+            file.DropDownItems.Add("&Open...", null, (sender, e) => Open());
+            file.DropDownItems.Add("Save &as...", null, (sender, e) => SaveAs());
+            file.DropDownItems.Add("Print pre&view", null, (sender, e) => m_View.PrintPreview());
+            file.DropDownItems.Add("E&xit", null, (sender, e) => Close());
+            ToolStripMenuItem view = new ToolStripMenuItem("&View");
+            view.DropDownItems.Add("&Pan window", null, (sender, e) => new PixPanWindow(m_View).Show(this));
+            menu.Items.Add(file);
+            menu.Items.Add(view);
+
+            Controls.Add(m_View);
+            Controls.Add(m_Thumbnails);
+            Controls.Add(menu);
+            MainMenuStrip = menu;
+
+            foreach (string name in files)
+            {
+                Add(name);
+            }
+            ShowCurrentPage();
+        }
+
+        private void Add(string fileName)
+        {
+            int count = PixImageStorage.GetImagesCount(fileName);
+            for (int page = 0; page < count; page++)
+            {
+                m_Document.Add(new PixImage(fileName, page));
+            }
+        }
+
+        private PixImage CurrentImage
+        {
+            get
+            {
+                PixThumbnailNode node = m_Thumbnails.CurrentNode;
+                PixImageNode imageNode = (node == null ? null : node.DocNode) as PixImageNode;
+                if (imageNode != null)
+                {
+                    return imageNode.Image;
+                }
+                foreach (PixImageNode first in m_Document.Images)
+                {
+                    return first.Image;
+                }
+                return null;
+            }
+        }
+
+        private void ShowCurrentPage()
+        {
+            m_View.Image = CurrentImage;
+        }
+
+        private void Open()
+        {
+            using (OpenFileDialog dialog = new OpenFileDialog())
+            {
+                if (dialog.ShowDialog(this) == DialogResult.OK)
+                {
+                    Add(dialog.FileName);
+                    ShowCurrentPage();
+                }
+            }
+        }
+
+        private void SaveAs()
+        {
+            using (SaveFileDialog dialog = new SaveFileDialog())
+            {
+                if (dialog.ShowDialog(this) != DialogResult.OK)
+                {
+                    return;
+                }
+                File.Delete(dialog.FileName);
+                using (PixImageStorage storage = PixImageStorage.Create(dialog.FileName, PixFileType.Tiff))
+                {
+                    foreach (PixImageNode node in m_Document.Images)
+                    {
+                        storage.Append(node.Image, new PixCompressionSettings(node.Image.ColorFormat, PixCompression.None));
+                    }
+                }
+            }
+        }
+
+        private static void Report(Exception error)
+        {
+            Console.Error.WriteLine(error);
+            MessageBox.Show(error.Message, "ZaldeRix example", MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+
+        [STAThread]
+        public static void Main(string[] args)
+        {
+            Application.EnableVisualStyles();
+            Application.ThreadException += (sender, e) => Report(e.Exception);
+            Application.Run(new MainForm(args));
+        }
+    }
+}
