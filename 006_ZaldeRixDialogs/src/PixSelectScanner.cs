@@ -315,7 +315,7 @@ namespace ZaldeRix.Dialogs
                 m_UpdateIfNeeded = false; // Make sure we only update when user selects Only Connected/All
 
                 // Bring up the Progress Form to gather ScannerInfo
-                m_progressForm = new ProgressForm(ShowOnlyConnectedScanners ? ScannerType.OnlyConnectedScanners : ScannerType.AllScanners);
+                m_progressForm = new ProgressForm(ShowOnlyConnectedScanners ? ScannerType.ConnectedScanners : ScannerType.InstalledScanners);
                 // Before the dialog is shown it cannot act as owner, so the progress form then
                 // runs without one.
                 if (Visible)

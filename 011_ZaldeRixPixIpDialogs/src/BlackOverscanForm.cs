@@ -246,7 +246,7 @@ namespace ZaldeRix.PixIp.Dialogs
 
 		private void RefImageChanged( object sender, ImageChangedEventArgs e )
 		{
-			m_CustomCoordinate.XResolution = e.XResolution;
+			m_CustomCoordinate.XResolution = (double)e.XResolution;
 		}
 
 		private void FilterSettingsChanged()

@@ -266,7 +266,7 @@ namespace ZaldeRix.PixIp.Dialogs
 		{
 			// Margins depend on the preview image's horizontal resolution, and the designer sets
 			// it to 0 until the first image.
-			m_CustomCoordinate.XResolution = e.XResolution;
+			m_CustomCoordinate.XResolution = (double)e.XResolution;
 		}
 
 		/// <summary>

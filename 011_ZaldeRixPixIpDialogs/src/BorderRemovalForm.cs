@@ -245,7 +245,7 @@ namespace ZaldeRix.PixIp.Dialogs
         private void RefImageChanged(object sender, ImageChangedEventArgs e)
         {
             // Only the X resolution is passed on to the coordinate control.
-            m_CustomCoordinate.XResolution = e.XResolution;
+            m_CustomCoordinate.XResolution = (double)e.XResolution;
         }
 
         /// <summary>

@@ -285,7 +285,7 @@ namespace ZaldeRix.PixIp.Dialogs
         private void RefImageChanged( object sender, ImageChangedEventArgs e )
         {
             // Keeps both coordinate controls on the preview image's resolution.
-            m_CustomCoordinate.XResolution = m_FixedCoordinate.XResolution = e.XResolution;
+            m_CustomCoordinate.XResolution = m_FixedCoordinate.XResolution = (double)e.XResolution;
         }
 
         private void FilterStateChanged( object sender, FilterChangedEventArgs e )

@@ -1,5 +1,3 @@
-using ZaldeRix.View;
-
 namespace ZaldeRix.PixIp.Dialogs
 {
     partial class DeskewForm

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using ZaldeRix.View;
 using ZaldeRix.PixCore;
 using ZaldeRix.PixScan;
 using ZaldeRix.Annotation;

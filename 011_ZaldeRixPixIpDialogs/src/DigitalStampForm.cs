@@ -1537,7 +1537,7 @@ namespace ZaldeRix.PixIp.Dialogs
       {
         case DigitalStamp.CoordinatesUnits.inPixels:
           // Without an image, 300 dpi is assumed.
-          maxPos *= (image != null) ? image.XResolution : 300;
+          maxPos *= (image != null) ? (decimal)(double)image.XResolution : 300;
           // The goto shares the integer setup between pixels and percents. Only the maximum
           // differs between the two cases.
           goto case DigitalStamp.CoordinatesUnits.inPercents;

@@ -441,8 +441,8 @@ namespace ZaldeRix.PixIp.Dialogs
         private void RefImageChanged(object sender, ImageChangedEventArgs e)
         {
             // Both controls track the resolution of the image shown in the preview.
-            m_CustomCoordinateVert.XResolution = e.XResolution;
-            m_CustomCoordinateHorz.XResolution = e.XResolution;
+            m_CustomCoordinateVert.XResolution = (double)e.XResolution;
+            m_CustomCoordinateHorz.XResolution = (double)e.XResolution;
         }
 
         /// <summary>

@@ -239,7 +239,7 @@ namespace ZaldeRix.PixIp.Dialogs
 
         private void ImageChanged(object sender, ImageChangedEventArgs e)
         {
-            m_CustomCoordinate.XResolution = e.XResolution;
+            m_CustomCoordinate.XResolution = (double)e.XResolution;
         }
 
         private void SetPersenatgeFromUpDownControl()

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Windows.Forms;
-using ZaldeRix.PixIp.Filters;
 using ZaldeRix.PixCore;
 using ZaldeRix.WinControls;
 
@@ -109,7 +108,7 @@ namespace ZaldeRix.PixIp.Dialogs
             // that collapses the dialog.
             Expanded = m_PreviewState == PreviewState.ShowFiltersStackPreview ||
                        m_PreviewState == PreviewState.ShowFullFiltersStackPreview;
-            buttonPreview.Visible = (m_PreviewState != WinControls.PreviewState.DoNotShowPreview);
+            buttonPreview.Visible = (m_PreviewState != PreviewState.DoNotShowPreview);
             InitFilters();
             UpdateControls();
 

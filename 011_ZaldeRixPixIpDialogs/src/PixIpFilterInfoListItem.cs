@@ -1,6 +1,5 @@
 using ZaldeRix.PixCore;
 using ZaldeRix.PixIp.Dialogs.Properties;
-using ZaldeRix.View.Properties;
 
 namespace ZaldeRix.PixIp.Dialogs
 {

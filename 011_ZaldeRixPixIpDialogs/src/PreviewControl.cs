@@ -81,13 +81,23 @@ namespace ZaldeRix.PixIp.Dialogs
         }
 
         /// <summary>
-        /// Gets CurrentRegion.
+        /// Gets or sets CurrentRegion. Setting replaces the region shown in the view.
         /// </summary>
         private PixRegion CurrentRegion
         {
             get
             {
                 return GetCurrentRegion() as PixRegion;
+            }
+            set
+            {
+                // RegionsInputHandler.Create does not add the region it makes, so the new region
+                // is added here in place of the old one.
+                PixRegion currentRegion = GetCurrentRegion();
+                if (null != currentRegion)
+                    m_RegionHandler.Remove(currentRegion);
+                if (null != value)
+                    m_RegionHandler.Add(value);
             }
         }
 

@@ -85,7 +85,7 @@ namespace ZaldeRix.PixIp.Dialogs.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to All Files (*.*)|*.*.
+        ///   Looks up a localized string similar to All Files (*.*).
         /// </summary>
         internal static string AllFiles {
             get {
@@ -94,7 +94,7 @@ namespace ZaldeRix.PixIp.Dialogs.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to All image files|*.bmp;*.dcx;*.jpg;*.jp2;*.j2k;*.jpeg;*.gif;*.png;*.tiff;*.tif.
+        ///   Looks up a localized string similar to All image files.
         /// </summary>
         internal static string AllImageFiles {
             get {

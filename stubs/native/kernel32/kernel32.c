@@ -1,9 +1,10 @@
 /*
  * Stand-in for the Windows kernel32 calls that 001's worker loader makes (NativeOS, WorkerImports)
- * and 009's driver proxy makes (GetModuleFileName), each mapped onto what Linux offers:
- * LoadLibrary/GetProcAddress/FreeLibrary onto dlopen/dlsym/dlclose, GetNativeSystemInfo onto
- * uname/sysconf, GetSystemDirectory onto the system library folder, GetModuleFileName onto dlinfo
- * (a module is a dlopen handle, as LoadLibrary gives).
+ * and 009's drivers make (GetModuleFileName, WritePrivateProfileString), each mapped onto what
+ * Linux offers: LoadLibrary/GetProcAddress/FreeLibrary onto dlopen/dlsym/dlclose,
+ * GetNativeSystemInfo onto uname/sysconf, GetSystemDirectory onto the system library folder,
+ * GetModuleFileName onto dlinfo (a module is a dlopen handle, as LoadLibrary gives),
+ * WritePrivateProfileString onto a rewrite of the INI file.
  * A library name "NAME.dll" is looked for as "libNAME.so" (Mono's own rule for DllImport names):
  * a bare name beside this stand-in, which is copied beside the assemblies, then in the system search;
  * a name with a folder in that folder. Strings are the UTF-8 Mono passes for ANSI/TStr parameters.
@@ -11,8 +12,10 @@
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <link.h>
+#include <stddef.h>
 #include <stdint.h>
 #include <stdio.h>
+#include <stdlib.h>
 #include <string.h>
 #include <strings.h>
 #include <unistd.h>
@@ -120,4 +123,90 @@ uint32_t GetModuleFileName(void *module, char *buffer, uint32_t size)
         return 0;
     snprintf(buffer, size, "%s", name);
     return (uint32_t)strlen(buffer);
+}
+
+/* Sets key=value in [section] of an INI file, as Windows does: the file is made when it is missing
+ * (its folder must exist), a missing section goes at the end, a missing key at the end of its
+ * section; a NULL key removes the section, a NULL value the key. Names match without case. */
+int WritePrivateProfileString(const char *section, const char *key, const char *value, const char *file)
+{
+    FILE *f;
+    char *text = NULL, *out, *line, *next;
+    size_t n = 0, k = 0, slen, klen = key ? strlen(key) : 0;
+    int in = 0, done = !key || !value, ok;
+
+    if (!section || !file)
+        return 0;
+    slen = strlen(section);
+    if ((f = fopen(file, "rb")))
+    {
+        char chunk[4096];
+        size_t r;
+        while ((r = fread(chunk, 1, sizeof(chunk), f)) > 0)
+        {
+            char *t = realloc(text, n + r);
+            if (!t)
+            {
+                free(text);
+                fclose(f);
+                return 0;
+            }
+            memcpy((text = t) + n, chunk, r);
+            n += r;
+        }
+        fclose(f);
+    }
+    if (!(out = malloc(n + slen + klen + (value ? strlen(value) : 0) + 8)))
+    {
+        free(text);
+        return 0;
+    }
+    for (line = text; line && line < text + n; line = next)
+    {
+        const char *p = line;
+        next = memchr(line, '\n', text + n - line);
+        next = next ? next + 1 : text + n;
+        while (p < next && (*p == ' ' || *p == '\t'))
+            p++;
+        if (p < next && *p == '[')
+        {
+            if (in && !done)
+            {
+                k += sprintf(out + k, "%s=%s\n", key, value);
+                done = 1;
+            }
+            in = next - p > (ptrdiff_t)slen + 1 && strncasecmp(p + 1, section, slen) == 0 && p[slen + 1] == ']';
+            if (in && !key)
+                continue;
+        }
+        else if (in)
+        {
+            const char *q = p + klen;
+            while (key && q < next && (*q == ' ' || *q == '\t'))
+                q++;
+            if (!key || (next - p > (ptrdiff_t)klen && strncasecmp(p, key, klen) == 0 && q < next && *q == '='))
+            {
+                if (!done)
+                    k += sprintf(out + k, "%s=%s\n", key, value);
+                done = 1;
+                continue;
+            }
+        }
+        memcpy(out + k, line, next - line);
+        k += next - line;
+    }
+    if (!done)
+    {
+        if (k && out[k - 1] != '\n')
+            out[k++] = '\n';
+        if (!in)
+            k += sprintf(out + k, "[%s]\n", section);
+        k += sprintf(out + k, "%s=%s\n", key, value);
+    }
+    ok = (f = fopen(file, "wb")) && fwrite(out, 1, k, f) == k;
+    if (f && fclose(f) != 0)
+        ok = 0;
+    free(text);
+    free(out);
+    return ok;
 }

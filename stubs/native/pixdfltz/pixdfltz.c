@@ -11,7 +11,9 @@
  *   PIXMISIS  stores the raster data it gets in the pixmdlz page given to PixDrvInitialize;
  *   FROMPIXM  sends the pixmdlz page given to PixDrvInitialize on as raster data, in the format
  *             its tags 258, 277 and 262 name (the page's own, or what the auto-pipe asked for);
- *   stubdrv   passes all it gets to the PixMain callback in its tag 1898 (the managed drivers).
+ *   stubdrv   passes all it gets to the PixMain callback in its tag 1898 (the managed drivers);
+ *   FOLDSCAN  the stand-in scanner, with the scanner selections, the connected-scanner monitor
+ *             and driver installation (scanner.c).
  *
  * A driver handle starts with the PixDrvHandle fields the managed side reads (hModule is this
  * library's dlopen handle). PixDrvStart opens a stack, page or zone level below a level;
@@ -20,13 +22,15 @@
  * drivers, data travels as in the managed protocol: start commands, the image tags (as tag
  * messages, before ForwardTags), StartData, PutData (0 = go on, 1 = no more), end commands.
  * Raster data is packed rows, colour as R,G,B; resolutions travel as whole dots per inch.
+ * A driver given by its entry function (PixDrvOpenEntry) gets Initialize as message 1312 with its
+ * parameter in p1, and each message sent to it with the level it was sent to.
  *
- * Not supported: other drivers (opening one fails with -4514), models, dialogs (they answer
+ * Not supported: other drivers (opening one fails with -4514), dialogs (they answer
  * Cancel), converters (the auto-pipe is always empty: only FROMPIXM changes its output format for
  * it, and gives a palette format only for a palette page, others as greys); PIXFREAD and PIXMISIS
  * deliver and store the format of the page as it is; PIXFPACK writes the format the data arrives
- * in. Scanners: the selection lists are empty, the connected-scanner
- * monitor never calls back, and a driver installation finishes at its first step.
+ * in. A driver that checks its values (the scanner) refuses a value set from outside that the
+ * choice of the tag does not hold (-4503).
  */
 #define _GNU_SOURCE
 #include <dlfcn.h>
@@ -35,28 +39,7 @@
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
-#include "../pixtiffz/pixtiffz.h"
-
-#define PIXERR_NOMEM    (-4502)
-#define PIXERR_PARAM    (-4503)
-#define PIXERR_HANDLE   (-4504)
-#define PIXERR_TAG      (-4513)
-#define PIXERR_DRIVER   (-4514)
-
-enum { T_LONG = 4, T_ASCII = 2, T_RATIONAL = 5, T_POINTER = 6 };
-
-/* commands (CommandId) and tag messages (PixDflt.TagId) */
-enum {
-  CMD_START_DATA = 1536, CMD_PUT_DATA = 1538, CMD_FORWARD_TAGS = 1539,
-  CMD_START_STACK = 1297, CMD_START_PAGE = 1298, CMD_START_ZONE = 1299,
-  CMD_END_STACK = 1329, CMD_END_PAGE = 1330, CMD_END_ZONE = 1331,
-  MSG_SET_LENGTH = 800, MSG_SET_LONG = 801, MSG_SET_ASCII = 802, MSG_SET_LONG_PTR = 804,
-  MSG_GET_LONG = 816, MSG_GET_ASCII = 817, MSG_GET_RATIONAL = 818, MSG_GET_LONG_PTR = 820,
-  MSG_SET_SHORT_MANY = 824, MSG_SET_BYTE_MANY = 825, MSG_SET_LONG_MANY = 826, MSG_SET_LONG_PTR_MANY = 827,
-  MSG_TAG_RESET = 832
-};
-
-enum { TAG_PAGENO = 1401, TAG_INSERTMODE = 1402, TAG_DRIVERPTR = 1403, TAG_PIXMPAGE = 1406, TAG_PIXMAIN = 1898 };
+#include "pixdfltz.h"
 
 /* ---- pixmdlz and pixtiffz, linked ---- */
 int PixmPageGet(int64_t page, int tag, int *val);
@@ -71,62 +54,6 @@ int PixmPaletteGet(int palette, int tag, int *val);
 int PixmPaletteGetColors(int palette, int start, int count, short *colors);
 int PixmPaletteRelease(int palette);
 
-/* ---- structures the managed side shares ---- */
-typedef struct { int numerator, denominator; } RAT;
-typedef struct { int count; int ids[14]; int values[14]; } TAGLIST;
-typedef struct PixChoiceNode {
-  int flags, tag, type, count;
-  void *values;
-  struct PixChoiceNode *children;
-} PixChoiceNode;
-#define CHOICE_BRANCH 0x10000
-#define CHOICE_RANGE  0x20000
-#define CHOICE_LIST   0x40000
-
-typedef int (*PixMainFn)(int64_t drv, int msg, int64_t p1, int64_t p2);
-
-/* ---- drivers ---- */
-typedef struct {
-  int id, type, n;                 /* type 0: length set, no value yet */
-  int64_t *v;                      /* long and pointer values; rationals as numerator << 32 | denominator */
-  char *s;                         /* ascii */
-  int saved, sn;
-  int64_t *sv;
-  char *ss;
-} Tag;
-
-typedef struct { int id, type; int64_t value; const char *s; } TagDef;
-
-typedef struct Drv Drv;
-
-typedef struct {
-  const char *name;
-  int level;
-  const TagDef *tags;
-  int (*init)(Drv *root, int64_t param);
-  int (*start)(Drv *root, Drv *level, int cmd);
-  int (*send)(Drv *root, Drv *level, int msg, int64_t p1, int64_t p2);
-  void (*changed)(Drv *root, int tag);
-  void (*autopipe)(Drv *root, const TAGLIST *wanted);
-  PixChoiceNode *choices;
-  short nchoices;
-} DrvClass;
-
-typedef struct {
-  PixTiffRaster r;                 /* the page being passed on or received */
-  size_t pos, size, cap;
-  int64_t pixm;
-} State;
-
-struct Drv {
-  void *lpCode, *hModule, *hData, *hHelp;  /* PixDrvHandle */
-  const DrvClass *cls;
-  Drv *root, *parent, *next;
-  int level, ntags, captags;
-  Tag *tags;
-  PixMainFn entry;                 /* a driver given by its entry function */
-  State st;
-};
 
 /* the module handle of the drivers: this library's dlopen handle, as the kernel32 stand-in's are */
 static void *module_handle(void)
@@ -138,7 +65,7 @@ static void *module_handle(void)
   return handle;
 }
 
-static Tag *tag_own(Drv *d, int id)
+Tag *tag_own(Drv *d, int id)
 {
   int i;
   for (i = 0; i < d->ntags; i++) if (d->tags[i].id == id) return &d->tags[i];
@@ -181,7 +108,7 @@ static int tag_len(Tag *t, int n)
   return 0;
 }
 
-static int64_t rat_pack(int n, int d) { return ((int64_t)n << 32) | (uint32_t)d; }
+int64_t rat_pack(int n, int d) { return ((int64_t)n << 32) | (uint32_t)d; }
 
 static int64_t rat_round(int64_t v)
 {
@@ -196,7 +123,7 @@ static int64_t tag_long(Tag *t, int i)
   return (t && t->type == T_RATIONAL) ? rat_round(v) : v;
 }
 
-static int64_t get_long(Drv *d, int id, int64_t def)
+int64_t get_long(Drv *d, int id, int64_t def)
 {
   Tag *t = tag_find(d, id);
   return (t && t->n > 0) ? tag_long(t, 0) : def;
@@ -213,7 +140,7 @@ static void drv_free_tags(Drv *d)
 /* ---- passing on to the linked driver ---- */
 static int drv_send(Drv *h, int msg, int64_t p1, int64_t p2);
 
-static int send_next(Drv *root, int msg, int64_t p1, int64_t p2)
+int send_next(Drv *root, int msg, int64_t p1, int64_t p2)
 {
   Drv *n = root->next;
   if (!n) return 0;
@@ -228,7 +155,7 @@ static int send_long(Drv *root, int id, int n, const int64_t *v)
   return rc;
 }
 
-static int send_one(Drv *root, int id, int64_t v) { return send_long(root, id, 1, &v); }
+int send_one(Drv *root, int id, int64_t v) { return send_long(root, id, 1, &v); }
 
 /* ---- tag setting: on a level, or on the driver (or passed on when it does not have the tag) ---- */
 static Tag *set_target(Drv *h, int id, int type, int *forward)
@@ -241,12 +168,14 @@ static Tag *set_target(Drv *h, int id, int type, int *forward)
   return t;
 }
 
+static int choice_allows(Drv *root, int id, int64_t v, const char *s);
+
 static void changed(Drv *h, int id)
 {
   if (h == h->root && h->cls->changed) h->cls->changed(h, id);
 }
 
-static int set_value(Drv *h, int id, int index, int type, int64_t v)
+int set_value(Drv *h, int id, int index, int type, int64_t v)
 {
   int fw, rc;
   Tag *t = set_target(h, id, type, &fw);
@@ -259,6 +188,7 @@ static int set_value(Drv *h, int id, int index, int type, int64_t v)
   if (t->type == 0 || t->type == T_ASCII) t->type = type;
   if (t->type == T_RATIONAL && type != T_RATIONAL) v = rat_pack((int)v, 1);
   else if (t->type != T_RATIONAL && type == T_RATIONAL) v = rat_round(v);
+  if (h == h->root && h->cls->checked && !choice_allows(h, id, v, NULL)) return PIXERR_PARAM;
   if (index >= t->n && (rc = tag_len(t, index + 1))) return rc;
   t->v[index] = v;
   changed(h, id);
@@ -290,6 +220,7 @@ int PixTagSetAscii(Drv *h, int id, const char *value)
     fw = send_next(h->root, MSG_SET_LENGTH, id, (int64_t)strlen(value));
     return fw < 0 ? fw : send_next(h->root, MSG_SET_ASCII, id, (int64_t)(intptr_t)value);
   }
+  if (h == h->root && h->cls->checked && !choice_allows(h, id, 0, value)) return PIXERR_PARAM;
   if (!(s = strdup(value))) return PIXERR_NOMEM;
   free(t->s); t->s = s;
   t->type = T_ASCII;
@@ -541,6 +472,22 @@ static PixChoiceNode *choice(Drv *h, int id, int index)
   return (c && index >= 0 && index < c->count) ? c : NULL;
 }
 
+/* whether the choice of the tag that applies now holds the value (a tag with no choice takes any) */
+static int choice_allows(Drv *root, int id, int64_t v, const char *s)
+{
+  PixChoiceNode *c = choice_find(root, root->cls->choices, root->cls->nchoices, id);
+  int i, *l;
+  if (!c) return 1;
+  l = (int *)c->values;
+  if (c->flags & CHOICE_RANGE) return v >= l[0] && v <= l[1] && (l[2] <= 0 || (v - l[0]) % l[2] == 0);
+  for (i = 0; i < c->count; i++) {
+    if (c->type == T_ASCII ? !strcmp(((char **)c->values)[i], s ? s : "")
+        : c->type == T_RATIONAL ? (v >> 32) * ((RAT *)c->values)[i].denominator == (int64_t)((RAT *)c->values)[i].numerator * (uint32_t)v
+        : l[i] == v) return 1;
+  }
+  return 0;
+}
+
 int PixChoiceGetFlags(Drv *h, int id, int *flags)
 {
   PixChoiceNode *c = choice(h, id, 0);
@@ -582,7 +529,7 @@ int PixChoiceGetRational(Drv *h, int id, int index, RAT *value)
 }
 
 /* ---- raster data passed on by a source driver ---- */
-static void state_free(State *s)
+void state_free(State *s)
 {
   free(s->r.data); free(s->r.colormap);
   memset(&s->r, 0, sizeof(s->r));
@@ -615,7 +562,7 @@ static int send_image_tags(Drv *root)
 }
 
 /* the messages of a driver that sends root->st.r on */
-static int source_send(Drv *root, Drv *lvl, int msg, int64_t p1, int64_t p2)
+int source_send(Drv *root, Drv *lvl, int msg, int64_t p1, int64_t p2)
 {
   State *s = &root->st;
   int rc;
@@ -944,6 +891,8 @@ int PixDrvOpen(const char *name, Drv **drv)
   for (i = 0; i < sizeof(s_classes) / sizeof(s_classes[0]); i++)
     if (strlen(s_classes[i].name) == n && !strncasecmp(s_classes[i].name, name, n))
       return (*drv = drv_new(&s_classes[i])) ? 0 : PIXERR_NOMEM;
+  if (strlen(g_scanClass.name) == n && !strncasecmp(g_scanClass.name, name, n))
+    return (*drv = drv_new(&g_scanClass)) ? 0 : PIXERR_NOMEM;
   return PIXERR_DRIVER;
 }
 
@@ -958,7 +907,10 @@ int PixDrvOpenEntry(PixMainFn entry, Drv **drv)
 int PixDrvClose(Drv *h)
 {
   if (!h) return PIXERR_HANDLE;
-  if (h == h->root) state_free(&h->st);
+  if (h == h->root) {
+    state_free(&h->st);
+    if (h->cls->close) h->cls->close(h);
+  }
   drv_free_tags(h);
   free(h);
   return 0;
@@ -968,6 +920,7 @@ int PixDrvInitialize(Drv *h, const char *name, int64_t param)
 {
   (void)name;
   if (!h) return PIXERR_HANDLE;
+  if (h->root->entry) return h->root->entry((int64_t)(intptr_t)h->root, 1312, param, 0);   /* Initialize */
   return h->root->cls->init ? h->root->cls->init(h->root, param) : 0;
 }
 
@@ -1020,7 +973,7 @@ static int drv_send(Drv *h, int msg, int64_t p1, int64_t p2)
     case MSG_TAG_RESET: return tag_reset(h, (int)p1);
     case 294: return 0;                           /* area preview callback: no dialogs */
   }
-  if (root->entry) return root->entry((int64_t)(intptr_t)root, msg, p1, p2);
+  if (root->entry) return root->entry((int64_t)(intptr_t)h, msg, p1, p2);
   return root->cls->send ? root->cls->send(root, h, msg, p1, p2) : send_next(root, msg, p1, p2);
 }
 
@@ -1031,9 +984,8 @@ int PixDrvSend(Drv *h, int msg, int64_t p1, int64_t p2)
 
 int PixDrvGetString(Drv *h, int id, char *buffer)
 {
-  (void)id;
   if (!h || !buffer) return PIXERR_HANDLE;
-  snprintf(buffer, 261, "%s", h->root->cls->name);
+  snprintf(buffer, 261, "%s", id == -8388608 ? "" : h->root->cls->name);   /* the version: none */
   return 0;
 }
 
@@ -1041,8 +993,10 @@ int PixDrvGetLevel(Drv *h) { return h ? h->root->cls->level : PIXERR_HANDLE; }
 
 int PixDrvGetModelName(Drv *h, int index, char *model, int size)
 {
-  (void)index; (void)model; (void)size;
-  return h ? PIXERR_TAG : PIXERR_HANDLE;             /* the file drivers run no scanner models */
+  if (!h) return PIXERR_HANDLE;
+  if (!h->root->cls->model || index != 0) return PIXERR_TAG;   /* one model a scanner, none a file driver */
+  snprintf(model, size, "%s", h->root->cls->model);
+  return 0;
 }
 
 int PixDrvDialog(Drv *h, void *parent, int type, int settings)
@@ -1066,67 +1020,5 @@ int PixAutoPipeIsis(Drv *h, const TAGLIST *wanted, char *pipe)
   if (!h || !wanted || !pipe) return PIXERR_PARAM;
   pipe[0] = 0;
   if (h->root->cls->autopipe) h->root->cls->autopipe(h->root, wanted);
-  return 0;
-}
-
-/* ---- scanners: selections (empty), the connected-scanner monitor, driver installation ---- */
-typedef struct { int at; } Selection;
-
-int PixSelectionInit(void **sel, int type, const char *dir)
-{
-  (void)type; (void)dir;
-  if (!sel || !(*sel = calloc(1, sizeof(Selection)))) return PIXERR_NOMEM;
-  return 0;                                          /* the number of drivers found */
-}
-
-int PixSelectionConnectedInit(void **sel, unsigned type) { return PixSelectionInit(sel, (int)type, NULL); }
-int PixSelectionBuild(void **sel, char *name, int size) { (void)sel; (void)name; (void)size; return 1; }
-int PixSelectionConnectedBuild(void **sel, char *name, int size) { return PixSelectionBuild(sel, name, size); }
-void PixSelectionDone(void **sel) { if (sel) { free(*sel); *sel = NULL; } }
-void PixSelectionConnectedDone(void **sel) { PixSelectionDone(sel); }
-
-int PixSelectionIterateInit(void **sel, void **it, void *info) { (void)sel; (void)info; if (it) *it = NULL; return 1; }
-int PixSelectionIterateNext(void **it, void *info) { (void)it; (void)info; return 1; }
-void PixSelectionIterateDone(void **it) { if (it) *it = NULL; }
-int PixSelectionIterateConnectedInit(void **sel, void **it, void *info) { return PixSelectionIterateInit(sel, it, info); }
-int PixSelectionIterateConnectedNext(void **it, void *info) { return PixSelectionIterateNext(it, info); }
-void PixSelectionIterateConnectedDone(void **it) { PixSelectionIterateDone(it); }
-
-int PixConnectedScannerMonitorStart(void **monitor, void *callback, unsigned type, void *param)
-{
-  (void)callback; (void)type; (void)param;
-  if (!monitor || !(*monitor = calloc(1, 1))) return 0;
-  return 1;
-}
-
-void PixConnectedScannerMonitorStop(void **monitor) { if (monitor) { free(*monitor); *monitor = NULL; } }
-
-int PixInstallDriverInit(int64_t *install, const char *inf)
-{
-  FILE *f = inf ? fopen(inf, "r") : NULL;
-  if (!f) return PIXERR_PARAM;
-  fclose(f);
-  *install = 1;
-  return 0;
-}
-
-int PixInstallDriverStep(int64_t install) { return install ? 0 : PIXERR_HANDLE; }   /* complete */
-int PixInstallDriverDone(int64_t install) { return install ? 0 : PIXERR_HANDLE; }
-int PixInstallDriverSetLong(int64_t install, int tag, int value) { (void)tag; (void)value; return install ? 0 : PIXERR_HANDLE; }
-int PixInstallDriverSetAscii(int64_t install, int tag, const char *value) { (void)tag; (void)value; return install ? 0 : PIXERR_HANDLE; }
-
-int PixInstallDriverGetLong(int64_t install, int tag, int *value)
-{
-  (void)tag;
-  if (!install) return PIXERR_HANDLE;
-  *value = 0;
-  return 0;
-}
-
-int PixInstallDriverGetAscii(int64_t install, int tag, char *buffer, int size)
-{
-  (void)tag;
-  if (!install) return PIXERR_HANDLE;
-  if (buffer && size > 0) buffer[0] = 0;
   return 0;
 }

@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+using ZaldeRix.PixCore;
+using ZaldeRix.PixIp;
+using ZaldeRix.PixIp.Dialogs;
+
+public class DialogTests
+{
+    // The test double of the licence stand-in (tests/native/pixpermz.c) refuses until a test
+    // grants a section.
+    [DllImport("pixpermz")]
+    static extern void PixPermTestGrant(string section, uint permissions);
+
+    // Each filter form (J27), the filter chain editor (J26), the region form and the scanner
+    // selection (J25) opens laid out from its resources and fills in its settings without an error.
+    [Fact]
+    public void EveryDialogFormOpens()
+    {
+        List<Exception> errors = new List<Exception>();
+        ThreadExceptionEventHandler collect = (sender, e) => errors.Add(e.Exception);
+        Application.ThreadException += collect;
+        PixPermTestGrant("PIXIP", uint.MaxValue);
+        PixPermTestGrant("PIXANNOT", uint.MaxValue);
+        try
+        {
+            List<Type> forms = typeof(PixIpFilterManager).Assembly.GetTypes()
+                .Where(t => t.Namespace == "ZaldeRix.PixIp.Dialogs" && t.IsSubclassOf(typeof(Form))).ToList();
+            Assert.Equal(21, forms.Count);
+            foreach (Type type in forms)
+            {
+                Form form;
+                if (type == typeof(PixIpConfigForm))
+                    form = new PixIpConfigForm((string)null, PreviewState.ShowFiltersStackPreview, 0);
+                else if (type.Name == "RegionSettingForm")
+                    form = (Form)Activator.CreateInstance(type, new Rectangle(10, 10, 100, 50), 300.0, 1000, 800, null);
+                else
+                    form = (Form)Activator.CreateInstance(type);
+                using (form)
+                {
+                    form.Show();
+                    Application.DoEvents();
+                    Assert.True(form.ClientSize.Width > 300, type.Name);
+                    form.Close();
+                }
+            }
+
+            Type scanner = typeof(ZaldeRix.Dialogs.PixSelectScannerDialog).Assembly.GetType("ZaldeRix.Dialogs.PixSelectScanner");
+            using (Form form = (Form)Activator.CreateInstance(scanner))
+            {
+                form.Show();
+                Application.DoEvents();
+                Assert.True(form.Controls.OfType<TreeView>().Single().GetNodeCount(true) > 1);
+                form.Close();
+            }
+        }
+        finally
+        {
+            PixPermTestGrant("", 0);
+            Application.ThreadException -= collect;
+        }
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void DistanceConverterRoundTripsAndNeedsDpiForPixels()
+    {
+        double points = PixIpDistanceConverter.ConvertUnits(10, PixIpDistanceUnit.mm, PixIpDistanceUnit.pt);
+        Assert.Equal(28.35, points, 2);
+        Assert.Equal(10, PixIpDistanceConverter.ConvertUnits(points, PixIpDistanceUnit.pt, PixIpDistanceUnit.mm), 9);
+        Assert.Equal(300, PixIpDistanceConverter.ToPixels(2.54, PixIpDistanceUnit.cm, 300));
+        Assert.Equal(36, PixIpDistanceConverter.FromPixels(150, PixIpDistanceUnit.pt, 300), 9);
+        PixException error = Assert.Throws<PixException>(() => PixIpDistanceConverter.ConvertUnits(1, PixIpDistanceUnit.px, PixIpDistanceUnit.mm));
+        Assert.Equal("Display the measurement in pixels instead.", error.Message);
+    }
+
+    [Fact]
+    public void OnlyFiltersWithAFormAreConfigurable()
+    {
+        Assert.True(PixIpFilterManager.IsConfigurable("deskew"));
+        Assert.True(PixIpFilterManager.IsConfigurable("ColorAdjustments"));
+        Assert.False(PixIpFilterManager.IsConfigurable("BinaryInvert"));
+        Assert.Null(new PixIpFilterInfo("BinaryInvert", "Invert", "").ShowConfigurationDialog(new PixIpFilterConfigDialogParams(), null));
+    }
+}
