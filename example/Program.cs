@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using ZaldeRix;
 using ZaldeRix.PixDoc;
 using ZaldeRix.PixImaging;
+using ZaldeRix.PixIp.Dialogs;
 using ZaldeRix.WinControls;
 
 namespace Example
@@ -39,6 +40,7 @@ namespace Example
             file.DropDownItems.Add("E&xit", null, (sender, e) => Close());
             ToolStripMenuItem view = new ToolStripMenuItem("&View");
             view.DropDownItems.Add("&Pan window", null, (sender, e) => new PixPanWindow(m_View).Show(this));
+            view.DropDownItems.Add("Edit &filters...", null, (sender, e) => EditFilters());
             menu.Items.Add(file);
             menu.Items.Add(view);
 
@@ -84,6 +86,22 @@ namespace Example
         private void ShowCurrentPage()
         {
             m_View.Image = CurrentImage;
+        }
+
+        private void EditFilters()
+        {
+            PixImage image = CurrentImage;
+            if (image == null)
+            {
+                return;
+            }
+            using (PixIpConfigForm form = new PixIpConfigForm(image, PreviewState.ShowFiltersStackPreview, 0))
+            {
+                if (form.ShowDialog(this) == DialogResult.OK)
+                {
+                    m_View.Image = form.FilterProcessor.Run(image).Image ?? image;
+                }
+            }
         }
 
         private void Open()

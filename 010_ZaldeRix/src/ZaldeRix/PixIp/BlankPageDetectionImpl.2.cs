@@ -31,7 +31,7 @@ namespace ZaldeRix.PixIp
             TraceFilterSettings();
 
             PixImage image = binaryImage.InternalImage;
-            ColorFormat colorFormat = new ColorFormat(1, 1, PixPhotometric.Black0);
+            ColorFormat colorFormat = new ColorFormat(1, 1, PixPhotometric.White0);
             PixPalette palette;
             byte[] bits = image.GetRegionData(new Rectangle(0, 0, image.Width, image.Height), ref colorFormat, out palette);
 

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
+using System.Xml;
+using System.Xml.Schema;
+using System.Xml.Serialization;
 
 namespace ZaldeRix.PixIp
 {
@@ -58,9 +62,17 @@ namespace ZaldeRix.PixIp
 	/// A tone curve y = c0 + c1*x + c2*x^2 + ..., for input and output intensities from 0 to 1.
 	/// </summary>
 	[Serializable]
-	public class Polynomial
+	public class Polynomial : IXmlSerializable
 	{
-		private readonly double[] m_Coefficients;
+		private double[] m_Coefficients;
+
+		/// <summary>
+		/// Creates the curve y = x; reading XML replaces it with the saved one.
+		/// </summary>
+		public Polynomial()
+			: this(new double[] { 0, 1 })
+		{
+		}
 
 		/// <summary>
 		/// Creates the curve from its coefficients, the constant term first.
@@ -89,6 +101,25 @@ namespace ZaldeRix.PixIp
 					return false;
 			}
 			return m_Coefficients.Length > 1;
+		}
+
+		public XmlSchema GetSchema()
+		{
+			return null;
+		}
+
+		/// <summary>
+		/// Reads the coefficients, written as invariant numbers separated by spaces.
+		/// </summary>
+		public void ReadXml(XmlReader reader)
+		{
+			m_Coefficients = Array.ConvertAll(reader.ReadElementContentAsString().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries),
+				value => double.Parse(value, CultureInfo.InvariantCulture));
+		}
+
+		public void WriteXml(XmlWriter writer)
+		{
+			writer.WriteString(string.Join(" ", Array.ConvertAll(m_Coefficients, value => value.ToString("R", CultureInfo.InvariantCulture))));
 		}
 	}
 

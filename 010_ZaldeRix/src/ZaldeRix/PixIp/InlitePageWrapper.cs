@@ -132,7 +132,7 @@ namespace ZaldeRix.PixIp
 		}
 
 		/// <summary>
-		/// Engine pages are bilevel: one sample of one bit, 1 meaning black.
+		/// Engine pages are bilevel: one sample of one bit, 0 meaning black (MinIsBlack).
 		/// </summary>
 		public int SamplesPerPixel
 		{

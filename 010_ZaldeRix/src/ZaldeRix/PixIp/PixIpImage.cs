@@ -205,8 +205,8 @@ namespace ZaldeRix.PixIp
 			using (BaseIsisDriver source = sourceImage.LoadSourceDriver())
 			using (BaseIsisDriver target = targetImage.LoadTargetDriver())
 			{
-				target.Link(source.Driver);
-				target.Run();
+				source.Link(target.Driver);
+				source.Run();
 			}
 		}
 
