@@ -2,9 +2,12 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using ZaldeRix;
+using ZaldeRix.Dialogs;
+using ZaldeRix.PixCore;
 using ZaldeRix.PixDoc;
 using ZaldeRix.PixImaging;
 using ZaldeRix.PixIp.Dialogs;
+using ZaldeRix.PixScan;
 using ZaldeRix.WinControls;
 
 namespace Example
@@ -18,6 +21,7 @@ namespace Example
         private readonly PixDocument m_Document = new PixDocument();
         private readonly ThumbnailView m_Thumbnails = new ThumbnailView();
         private readonly PixView m_View = new PixView();
+        private ScanDriver m_Scanner;
 
         public MainForm(string[] files)
         {
@@ -41,8 +45,14 @@ namespace Example
             ToolStripMenuItem view = new ToolStripMenuItem("&View");
             view.DropDownItems.Add("&Pan window", null, (sender, e) => new PixPanWindow(m_View).Show(this));
             view.DropDownItems.Add("Edit &filters...", null, (sender, e) => EditFilters());
+            view.DropDownItems.Add("&Annotation mode", null, (sender, e) =>
+                m_View.AnnotationMode = m_View.AnnotationMode == AnnotationMode.Edit ? AnnotationMode.None : AnnotationMode.Edit);
+            ToolStripMenuItem scan = new ToolStripMenuItem("&Scan");
+            scan.DropDownItems.Add("Select &scanner...", null, (sender, e) => SelectScanner());
+            scan.DropDownItems.Add("Scan into the &document", null, (sender, e) => Scan());
             menu.Items.Add(file);
             menu.Items.Add(view);
+            menu.Items.Add(scan);
 
             Controls.Add(m_View);
             Controls.Add(m_Thumbnails);
@@ -104,6 +114,42 @@ namespace Example
             }
         }
 
+        private void SelectScanner()
+        {
+            PixSelectScannerDialog dialog = new PixSelectScannerDialog();
+            if (dialog.ShowDialog(this) == DialogResult.OK)
+            {
+                m_Scanner = dialog.ScanDriver;
+            }
+        }
+
+        private void Scan()
+        {
+            if (m_Scanner == null)
+            {
+                SelectScanner();
+            }
+            if (m_Scanner == null)
+            {
+                return;
+            }
+            using (ToPixImageDriver target = new ToPixImageDriver())
+            using (PipeProcess process = new PipeProcess(m_Scanner, target))
+            {
+                try
+                {
+                    for (;;)
+                    {
+                        m_Document.Add(process.Run());
+                    }
+                }
+                catch (PixFeederEmptyException)
+                {
+                }
+            }
+            ShowCurrentPage();
+        }
+
         private void Open()
         {
             using (OpenFileDialog dialog = new OpenFileDialog())
@@ -145,6 +191,8 @@ namespace Example
         public static void Main(string[] args)
         {
             Application.EnableVisualStyles();
+            // The scanner drivers keep their settings in this folder.
+            DriversManager.BelsaniaDir = Path.GetTempPath();
             Application.ThreadException += (sender, e) => Report(e.Exception);
             Application.Run(new MainForm(args));
         }
