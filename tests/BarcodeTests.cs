@@ -1,10 +1,17 @@
+using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 using Drarivan.BarcodeXpressSdk;
 using Xunit;
+using ZaldeRix;
+using ZaldeRix.PixDoc;
+using ZaldeRix.PixIp;
+using ZaldeRix.PixScan;
 
 public class BarcodeTests
 {
@@ -94,5 +101,88 @@ public class BarcodeTests
     {
         InternalErrorException e = Assert.Throws<InternalErrorException>(() => new BarcodeXpress(Path.GetTempPath(), NativeLoader.LoadLibrary));
         Assert.Equal("Could not locate native BarcodeXpress dll at the provided location.", e.Message);
+    }
+
+    [DllImport("pixpermz")]
+    static extern void PixPermTestGrant(string section, uint permissions);
+
+    // A bilevel 200 dpi page with an EAN-13 at (40, 30), drawn as in the J28 test (none for null).
+    static PixImage EanPage(string digits)
+    {
+        using (Bitmap bitmap = new Bitmap(360, 180, PixelFormat.Format24bppRgb))
+        {
+            bitmap.SetResolution(200, 200);
+            using (Graphics g = Graphics.FromImage(bitmap))
+            {
+                g.Clear(Color.White);
+                g.TranslateTransform(40, 30);
+                if (digits != null)
+                    DrawBars(g, Ean13(digits), 3, 120);
+            }
+            PixImage image = new PixImage();
+            image.Import(bitmap);
+            return image.GetRegion(new Rectangle(0, 0, bitmap.Width, bitmap.Height), ColorFormat.BlackWhite0);
+        }
+    }
+
+    // The filter behind the PixIp licence (the tests' double, tests/native/pixpermz.c); Enhanced
+    // mode also reads a smooth-zoomed copy of a bilevel page, which needs the ScanFix licence: the
+    // stand-in refuses it until the test itself sets its unlocked flag.
+    [Fact]
+    public void BarcodeDetectionListsTheBarcodesOfAPage()
+    {
+        FieldInfo scanFixUnlocked = typeof(Drarivan.ScanFixXpressSdk.License).GetField("ms_Unlocked", BindingFlags.NonPublic | BindingFlags.Static);
+        PixPermTestGrant("PIXIP", uint.MaxValue);
+        try
+        {
+            BarcodeDetection filter = new BarcodeDetection { Mode = BarcodeDetection.BarcodeDetectionMode.Enhanced };
+            PixIpFilterProcessor processor = new PixIpFilterProcessor();
+            processor.FilterList.Add(filter);
+            Assert.IsType<Drarivan.ScanFixXpressSdk.ScanFixException>(Assert.Throws<PixFilterException>(() => processor.Run(EanPage("5901234123457"))).InnerException);
+
+            scanFixUnlocked.SetValue(null, true);
+            Barcode barcode = ((BarcodeList)processor.Run(EanPage("5901234123457")).Results[filter]["BarcodeList"]).Single();
+            Assert.Equal(PixBarcodeType.EAN13, barcode.Type);
+            Assert.Equal("5901234123457", barcode.Text);
+            // The zoomed copy's read is the stronger one and replaces the first; its position is
+            // halved back, the smoothed edges reaching one pixel further.
+            Assert.Equal(new Rectangle(40, 29, 285, 121), new Rectangle(barcode.PosX, barcode.PosY, barcode.Width, barcode.Height));
+            Assert.Equal(PixOrientation.Portrait, barcode.Orientation);
+        }
+        finally
+        {
+            scanFixUnlocked.SetValue(null, false);
+            PixPermTestGrant("", 0);
+        }
+    }
+
+    // J13: a barcode sheet starts a new document and keeps its barcodes in the image's features.
+    [Fact]
+    public void J13_BarcodeSheetsSplitTheDocument()
+    {
+        PixPermTestGrant("PIXIP", uint.MaxValue);
+        try
+        {
+            JobSeparatorCollection separators = new JobSeparatorCollection();
+            separators.Add(new BarcodeJobSeparator(JobSeparatorAction.AddInNewDocument));
+            PixDocument root = new PixDocument();
+            Type processingType = typeof(JobSeparator).Assembly.GetType("ZaldeRix.PixDoc.DuplexPageProcessing");
+            object processing = Activator.CreateInstance(processingType, root, new BatchCounters());
+            MethodInfo add = processingType.GetMethod("Add", new[] { typeof(PageSide), typeof(JobSeparatorAction) });
+            PixImage sheet = EanPage("5901234123457");
+            foreach (PixImage page in new[] { EanPage(null), sheet, EanPage(null), EanPage(null) })
+            {
+                PageSide side = new PageSide { SideID = PixPageSide.Side1 };
+                side.Streams.Add(page);
+                JobSeparator separator = JobSeparatorManager.Detect(separators, side);
+                add.Invoke(processing, new object[] { side, separator == null ? JobSeparatorAction.None : separator.Action });
+            }
+            Assert.Equal(new[] { 1, 3 }, root.Children.Cast<PixDocument>().Select(d => d.Children.Count));
+            Assert.Equal("5901234123457", sheet.Features.BarcodeList.Single().Text);
+        }
+        finally
+        {
+            PixPermTestGrant("", 0);
+        }
     }
 }

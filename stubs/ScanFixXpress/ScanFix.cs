@@ -33,10 +33,11 @@ namespace Drarivan.ScanFixXpressSdk
     public class License
     {
         /// <summary>
-        /// True once a runtime key has been accepted. UnlockRuntime accepts no key, so nothing in
-        /// this stand-in sets it; a test gets behind the licence by setting it with its own call.
+        /// True once a runtime key has been accepted, for every ScanFix object. UnlockRuntime
+        /// accepts no key, so nothing in this stand-in sets it; a test gets behind the licence by
+        /// setting it with its own call.
         /// </summary>
-        private bool m_Unlocked = false;
+        private static bool ms_Unlocked = false;
 
         public LicenseChoice LicenseEdition { get; set; }
 
@@ -49,7 +50,7 @@ namespace Drarivan.ScanFixXpressSdk
 
         internal bool Unlocked
         {
-            get { return m_Unlocked; }
+            get { return ms_Unlocked; }
         }
     }
 
