@@ -628,7 +628,7 @@ static int sink_put(State *s, const unsigned char *p, size_t n)
 static const TagDef s_readTags[] = {
   { TAG_DRIVERPTR, T_POINTER, 0 }, { TAG_PAGENO, T_LONG, 1 },
   { 256, T_LONG, 0 }, { 257, T_LONG, 0 }, { 258, T_LONG, 1 }, { 259, T_LONG, 1 }, { 262, T_LONG, 1 },
-  { 277, T_LONG, 1 }, { 279, T_LONG, 0 }, { 282, T_RATIONAL, 0 }, { 283, T_RATIONAL, 0 }, { 0, 0, 0 }
+  { 277, T_LONG, 1 }, { 279, T_LONG, 0 }, { 282, T_RATIONAL, 0 }, { 283, T_RATIONAL, 0 }, { 0x901, T_LONG, 196608 }, { 0, 0, 0 }
 };
 
 static void read_changed(Drv *root, int id)
