@@ -123,6 +123,13 @@ public class ViewerTests
             using (Bitmap bitmap = new PixImage(stored.FileName, stored.PageNumber).GetBitmap())
             using (Bitmap page = ((PixImageNode)cached.DocNode).Image.GetBitmap())
                 Assert.Equal(page.GetPixel(5, 5).ToArgb(), bitmap.GetPixel(5, 5).ToArgb());
+
+            // Shown again (its container expanded), the thumbnail is read back from the cache file.
+            thumbnails.Height = 400;
+            thumbnails.ExpandAll();
+            thumbnails.Invalidate();
+            Assert.True(WaitFor(() => Loaded(cached)));
+            Assert.Equal(stored.FileName, cached.ThumbnailImage.StorageInformation.FileName);
         }
     }
 }
