@@ -185,4 +185,64 @@ public class BarcodeTests
             PixPermTestGrant("", 0);
         }
     }
+
+    // A bilevel 200 dpi page with a patch code drawn to the patch-code standard: four bars, W wide
+    // (0.20 in, 40 px) or N narrow (0.08 in, 16 px), 0.20 in apart and 1 in long, side by side
+    // across the page or, turned, stacked down it (none for null).
+    static PixImage PatchPage(string bars, bool turned)
+    {
+        using (Bitmap bitmap = new Bitmap(360, 360, PixelFormat.Format24bppRgb))
+        {
+            bitmap.SetResolution(200, 200);
+            using (Graphics g = Graphics.FromImage(bitmap))
+            {
+                g.Clear(Color.White);
+                int at = 40;
+                foreach (char bar in bars ?? "")
+                {
+                    int width = bar == 'W' ? 40 : 16;
+                    g.FillRectangle(Brushes.Black, turned ? 80 : at, turned ? at : 80, turned ? 200 : width, turned ? width : 200);
+                    at += width + 40;
+                }
+            }
+            PixImage image = new PixImage();
+            image.Import(bitmap);
+            return image.GetRegion(new Rectangle(0, 0, bitmap.Width, bitmap.Height), ColorFormat.BlackWhite0);
+        }
+    }
+
+    // J13: a patch sheet of a type in Types starts a new document, read in either direction, and
+    // keeps its code in the image's features; a patch T sheet, not in Types, does not.
+    [Fact]
+    public void J13_PatchSheetsOfTheListedTypesSplitTheDocument()
+    {
+        PixPermTestGrant("PIXIP", uint.MaxValue);
+        try
+        {
+            PatchcodeJobSeparator patch = new PatchcodeJobSeparator(JobSeparatorAction.AddInNewDocument);
+            patch.Types.Add(PixBarcodeType.PatchCode3);
+            JobSeparatorCollection separators = new JobSeparatorCollection();
+            separators.Add(patch);
+            PixDocument root = new PixDocument();
+            Type processingType = typeof(JobSeparator).Assembly.GetType("ZaldeRix.PixDoc.DuplexPageProcessing");
+            object processing = Activator.CreateInstance(processingType, root, new BatchCounters());
+            MethodInfo add = processingType.GetMethod("Add", new[] { typeof(PageSide), typeof(JobSeparatorAction) });
+            PixImage sheet = PatchPage("WWNN", false), turned = PatchPage("WWNN", true), sheetT = PatchPage("WNNN", false);
+            foreach (PixImage page in new[] { PatchPage(null, false), sheet, PatchPage(null, false), sheetT, turned, PatchPage(null, false) })
+            {
+                PageSide side = new PageSide { SideID = PixPageSide.Side1 };
+                side.Streams.Add(page);
+                JobSeparator separator = JobSeparatorManager.Detect(separators, side);
+                add.Invoke(processing, new object[] { side, separator == null ? JobSeparatorAction.None : separator.Action });
+            }
+            Assert.Equal(new[] { 1, 3, 2 }, root.Children.Cast<PixDocument>().Select(d => d.Children.Count));
+            Assert.Equal("3", sheet.Features.Patchcode);
+            Assert.Equal("3", turned.Features.Patchcode);
+            Assert.Null(sheetT.Features.Patchcode);
+        }
+        finally
+        {
+            PixPermTestGrant("", 0);
+        }
+    }
 }

@@ -151,8 +151,7 @@ public class FilterTests : IDisposable
         Assert.Equal(0.3f, (float)result.Results[blank]["Black area ratio"]);
         Assert.True((bool)Run(Page("....", "...."), blank.Clone()).Results.Values.Single()["Blank"]);
 
-        foreach (PixIpFilter settingsOnly in new PixIpFilter[] { new Rotation(), new ColorAutoDetection(), new ColorDropout(), new BackgroundDropout(),
-            new BinaryPatchcodeDetection() })
+        foreach (PixIpFilter settingsOnly in new PixIpFilter[] { new Rotation(), new ColorAutoDetection(), new ColorDropout(), new BackgroundDropout() })
             Assert.Throws<NotSupportedException>(() => Run(Page(Block), settingsOnly));
     }
 

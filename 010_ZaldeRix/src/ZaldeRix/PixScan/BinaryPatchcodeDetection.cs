@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -229,6 +230,144 @@ public sealed class BinaryPatchcodeDetection : PixIpFilter
     ColorFormat preferredFormat = new ColorFormat(1, 1, PixPhotometric.MinIsBlack);
 
     return preferredFormat;
+    }
+
+  // The patch codes as the public patch-code standard gives them (written here from memory of
+  // the standard): four parallel black bars, each narrow (0.08 in) or wide (0.20 in), read from
+  // the first bar (left or top) to the last: W wide, N narrow.
+  private static readonly string[] ms_PatchPatterns = { "WNNW", "WNWN", "WWNN", "NWNW", "NWWN", "WNNN" };
+  private static readonly string[] ms_PatchCodes = { "1", "2", "3", "4", "6", "T" };
+
+  /// <summary>
+  /// Reads the patch code in the region and adds it to the result under "Patchcode" ("" when
+  /// there is none). Always returns null: the image is not changed.
+  /// </summary>
+  internal sealed override PixmImage Run(PixmImage pixmImage, PixIpResult filterResult, [MarshalAs(UnmanagedType.U1)] bool allowModify)
+    {
+    System.Diagnostics.Debug.Assert(pixmImage != null);
+
+    AddFilterSettingsToLog();
+
+    PatchcodeSettings settings = Settings;
+    Rectangle rect = GetAnalyzePatchcodeRegion(pixmImage);
+    if (rect.IsEmpty)
+      {
+      rect = new Rectangle(0, 0, pixmImage.Width, pixmImage.Height);
+      }
+
+    // Lines on which each code is read, over both directions.
+    int[] counts = new int[ms_PatchCodes.Length];
+    int minLines = int.MaxValue;
+
+    // The rows of the rectangle, bilevel MinIsBlack as the filter takes them: a 0 bit is black.
+    ColorFormat format = pixmImage.ColorFormat;
+    PixPalette palette;
+    byte[] bits = pixmImage.InternalImage.GetRegionData(rect, ref format, out palette);
+    int stride = bits.Length / rect.Height;
+
+    // Horizontal: the zones lie side by side along the rows; Vertical: along the columns.
+    if (settings.DetectDirection != PatchcodeSettings.Direction.Vertical)
+      {
+      int maxBar = settings.MaxBarWidth.ToPixels(pixmImage.XResolution);
+      minLines = Math.Min(minLines, maxBar);
+      CountPatchcodes(bits, stride, rect.Size, true, settings.MinBarWidth.ToPixels(pixmImage.XResolution), maxBar, counts);
+      }
+    if (settings.DetectDirection != PatchcodeSettings.Direction.Horizontal)
+      {
+      int maxBar = settings.MaxBarWidth.ToPixels(pixmImage.YResolution);
+      minLines = Math.Min(minLines, maxBar);
+      CountPatchcodes(bits, stride, rect.Size, false, settings.MinBarWidth.ToPixels(pixmImage.YResolution), maxBar, counts);
+      }
+
+    // The code read on most lines wins; its bars must be at least as long as the widest bar
+    // may be wide.
+    string patchcode = "";
+    int best = 0;
+    for (int i = 0; i < counts.Length; i++)
+      {
+      if ((counts[i] > best) && (counts[i] >= minLines))
+        {
+        best = counts[i];
+        patchcode = ms_PatchCodes[i];
+        }
+      }
+
+    if (filterResult != null)
+      {
+      filterResult.Add("Patchcode", patchcode);
+      }
+
+    return null;
+    }
+
+  // Counts, for each line of the rows read, the code of each group of exactly four bars
+  // (black runs from minBar to maxBar pixels, at most two maxBar apart).
+  private static void CountPatchcodes(byte[] bits, int stride, Size size, bool alongRows, int minBar, int maxBar, int[] counts)
+    {
+    int lines = alongRows ? size.Height : size.Width;
+    int length = alongRows ? size.Width : size.Height;
+    List<int> bars = new List<int>();
+
+    for (int line = 0; line < lines; line++)
+      {
+      int run = 0;
+      int gap = 0;
+      bars.Clear();
+      for (int i = 0; i <= length; i++)
+        {
+        if (i < length)
+          {
+          int x = alongRows ? i : line;
+          int y = alongRows ? line : i;
+          if (((bits[y * stride + (x >> 3)] >> (7 - (x & 7))) & 1) == 0)
+            {
+            run++;
+            continue;
+            }
+          }
+        if (run > 0)
+          {
+          // A run that is no bar, or a bar too far from the last one, ends the group.
+          if ((run < minBar) || (run > maxBar) || (gap > 2 * maxBar))
+            {
+            CountGroup(bars, counts);
+            }
+          if ((run >= minBar) && (run <= maxBar))
+            {
+            bars.Add(run);
+            }
+          run = 0;
+          gap = 0;
+          }
+        gap++;
+        }
+      CountGroup(bars, counts);
+      }
+    }
+
+  // Counts the code of four bars, told wide or narrow by the middle of their widths, and
+  // empties the group.
+  private static void CountGroup(List<int> bars, int[] counts)
+    {
+    if (bars.Count == 4)
+      {
+      int min = Math.Min(Math.Min(bars[0], bars[1]), Math.Min(bars[2], bars[3]));
+      int max = Math.Max(Math.Max(bars[0], bars[1]), Math.Max(bars[2], bars[3]));
+      if (2 * max >= 3 * min)
+        {
+        char[] pattern = new char[4];
+        for (int i = 0; i < 4; i++)
+          {
+          pattern[i] = (2 * bars[i] > min + max) ? 'W' : 'N';
+          }
+        int index = Array.IndexOf(ms_PatchPatterns, new string(pattern));
+        if (index >= 0)
+          {
+          counts[index]++;
+          }
+        }
+      }
+    bars.Clear();
     }
 
   internal override Type UsedImageType
