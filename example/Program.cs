@@ -164,19 +164,17 @@ namespace Example
 
         private void SaveAs()
         {
-            using (SaveFileDialog dialog = new SaveFileDialog())
+            PixSaveDialog dialog = new PixSaveDialog(this);
+            if (dialog.Show() != DialogResult.OK)
             {
-                if (dialog.ShowDialog(this) != DialogResult.OK)
+                return;
+            }
+            File.Delete(dialog.FileName);
+            using (PixImageStorage storage = PixImageStorage.Create(dialog.FileName, dialog.FileType))
+            {
+                foreach (PixImageNode node in m_Document.Images)
                 {
-                    return;
-                }
-                File.Delete(dialog.FileName);
-                using (PixImageStorage storage = PixImageStorage.Create(dialog.FileName, PixFileType.Tiff))
-                {
-                    foreach (PixImageNode node in m_Document.Images)
-                    {
-                        storage.Append(node.Image, new PixCompressionSettings(node.Image.ColorFormat, PixCompression.None));
-                    }
+                    storage.Append(node.Image, new PixCompressionSettings(dialog.ColorFormat, dialog.Compression));
                 }
             }
         }

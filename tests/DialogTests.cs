@@ -1,12 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
+using ZaldeRix;
+using ZaldeRix.Dialogs;
 using ZaldeRix.PixCore;
+using ZaldeRix.PixImaging;
 using ZaldeRix.PixIp;
 using ZaldeRix.PixIp.Dialogs;
 
@@ -86,5 +90,34 @@ public class DialogTests
         Assert.True(PixIpFilterManager.IsConfigurable("ColorAdjustments"));
         Assert.False(PixIpFilterManager.IsConfigurable("BinaryInvert"));
         Assert.Null(new PixIpFilterInfo("BinaryInvert", "Invert", "").ShowConfigurationDialog(new PixIpFilterConfigDialogParams(), null));
+    }
+
+    // The save dialog (J24) runs its hook in the common dialog stand-in, which takes the name
+    // typed from ZALDERIX_SAVE_FILE: the hosted control's choices come back (the type of the
+    // name's filter, its first colour format and that one's first compression) with the type's
+    // extension added; with no name the dialog answers Cancel and keeps no choice.
+    [Fact]
+    public void SaveDialogReturnsTheControlsChoices()
+    {
+        PixSaveDialog dialog = new PixSaveDialog();
+        string name = Path.Combine(Path.GetTempPath(), "scan");
+        try
+        {
+            Environment.SetEnvironmentVariable("ZALDERIX_SAVE_FILE", name);
+            Assert.Equal(DialogResult.OK, dialog.Show());
+            ColorFormat format = PixImageStorage.SupportedWriteFormats.GetColorFormats(PixFileType.Tiff).Keys.First();
+            Assert.Equal(name + ".tif", dialog.FileName);
+            Assert.Equal(PixFileType.Tiff, dialog.FileType);
+            Assert.Equal(format, dialog.ColorFormat);
+            Assert.Equal(PixImageStorage.SupportedWriteFormats.GetCompressions(PixFileType.Tiff, format).Keys.First(), dialog.Compression);
+
+            Environment.SetEnvironmentVariable("ZALDERIX_SAVE_FILE", null);
+            Assert.Equal(DialogResult.Cancel, dialog.Show());
+            Assert.Equal("", dialog.FileName);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("ZALDERIX_SAVE_FILE", null);
+        }
     }
 }

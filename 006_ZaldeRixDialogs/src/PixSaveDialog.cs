@@ -246,9 +246,8 @@ namespace ZaldeRix.Dialogs
 					if ( FileType != PixFileType.Unknown )
 					{
 						string fileExtension = ( "." + PixImageStorage.SupportedWriteFormats.FileTypes[FileType].FileExtension );
-						// Auto reads the buffer as Unicode on Windows NT-family systems, which
-						// matches the wide characters written by the dialog.
-						string file = Marshal.PtrToStringAuto( m_Ofn.lpstrFile );
+						// The buffer holds the wide characters written by the dialog.
+						string file = Marshal.PtrToStringUni( m_Ofn.lpstrFile );
 				        
 						// The extension is added only if it is missing, and the check ignores
 						// case. "scan" becomes "scan.tif", while "scan.TIF" is returned unchanged.
