@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using ZaldeRix;
@@ -130,6 +132,99 @@ public class ViewerTests
             thumbnails.Invalidate();
             Assert.True(WaitFor(() => Loaded(cached)));
             Assert.Equal(stored.FileName, cached.ThumbnailImage.StorageInformation.FileName);
+        }
+    }
+
+    // Raises the control's own mouse handlers for a left-button drag, painting after each step.
+    static void Drag(Control control, Point from, Point to)
+    {
+        foreach (string step in new[] { "OnMouseDown", "OnMouseMove", "OnMouseUp" })
+        {
+            Point at = step == "OnMouseDown" ? from : to;
+            typeof(Control).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0) });
+            Application.DoEvents();
+        }
+    }
+
+    [Fact]
+    public void MouseHandlersMakeRegionsZoomAndPanAndTheViewCopiesAndPrints()
+    {
+        Bitmap source = new Bitmap(400, 300);
+        for (int y = 0; y < 300; y++)
+            for (int x = 0; x < 400; x++)
+                source.SetPixel(x, y, Color.FromArgb(x % 256, y % 256, 100));
+        PixImage page = new PixImage();
+        page.Import(source);
+
+        using (Form form = new Form { ClientSize = new Size(300, 200) })
+        {
+            PixView view = new PixView { Dock = DockStyle.Fill };
+            form.Controls.Add(view);
+            form.Show();
+            view.Image = page;
+            view.Scale = new Scaling(2, 2);
+            view.AutoScrollPosition = new Point(100, 60);
+            PixViewInputHandlersManager handlers = new PixViewInputHandlersManager(view);
+            RegionsInputHandler regions = handlers.Add<RegionsInputHandler>();
+            regions.RequiredModifiers = Keys.LButton;
+            Rectangle creating = Rectangle.Empty, created = Rectangle.Empty;
+            bool cancel = false;
+            regions.RegionCreating += (sender, e) => creating = e.PageRect;
+            regions.RegionCreated += (sender, e) => created = e.Region.PageRectangle;
+            regions.RegionChanging += (sender, e) => e.Cancel = cancel;
+
+            // At scale 2 scrolled by (100, 60), the view's point (20, 40) is the page's (60, 50).
+            Drag(view, new Point(20, 40), new Point(120, 100));
+            PixRegion region = regions.Single();
+            Assert.Equal(new Rectangle(60, 50, 50, 30), created);
+            Assert.Equal(created, creating);
+            Drag(view, new Point(60, 60), new Point(80, 70));   // its body: moved by (10, 5)
+            Drag(view, new Point(140, 80), new Point(160, 80)); // its right handle: 10 wider
+            Assert.Equal(new Rectangle(70, 55, 60, 30), region.PageRectangle);
+            cancel = true;
+            Drag(view, new Point(60, 60), new Point(80, 70));
+            Assert.Equal(new Rectangle(70, 55, 60, 30), region.PageRectangle);
+
+            // Mono's X11 clipboard gives no image back in-process (Clipboard.GetImage is null), so
+            // the copy is read from the store Mono keeps as the clipboard's owner.
+            view.CopyToClipboard(region);
+            object store = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUIX11")
+                .GetField("Clipboard", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            Bitmap copied = (Bitmap)store.GetType().GetMethod("GetImage").Invoke(store, null);
+            Assert.Equal(new Size(120, 60), copied.Size);
+            Assert.Equal(source.GetPixel(70, 55), copied.GetPixel(0, 0));
+            Assert.Equal(source.GetPixel(129, 84), copied.GetPixel(119, 59));
+
+            // The zoom handler fits the dragged page rectangle (50, 30)-(125, 80) to the view.
+            handlers.RemoveAll();
+            handlers.Add<ZoomingInputHandler>().RequiredModifiers = Keys.LButton;
+            Drag(view, new Point(0, 0), new Point(150, 100));
+            Assert.Equal(4.0, (double)view.Scale.XScale);
+            Assert.Equal(new Point(200, 120), new Point(view.HorizontalScroll.Value, view.VerticalScroll.Value));
+
+            // Dragging the pan window's rectangle scrolls the view to the rectangle's place.
+            PixPanWindow pan = new PixPanWindow(view);
+            pan.Show();
+            Application.DoEvents();
+            Point corner = pan.PanRect.Location;
+            Drag(pan, corner + new Size(2, 2), corner + new Size(12, 7));
+            Assert.Equal(corner + new Size(10, 5), pan.PanRect.Location);
+            double ratio = (double)view.Scale.XScale / (double)pan.ImageTransformer.Scale.XScale;
+            Assert.Equal((int)((corner.X + 10) * ratio), view.HorizontalScroll.Value);
+            Assert.Equal((int)((corner.Y + 5) * ratio), view.VerticalScroll.Value);
+
+            // Without a printer Mono's preview controller refuses, so the print document's page is
+            // raised on a sheet: at 96 dpi the margins start at (96, 96) and the page fits 624x468.
+            PrintDocument document = (PrintDocument)typeof(PixView)
+                .GetField("m_PrintDocument", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
+            Bitmap sheet = new Bitmap(850, 1100);
+            using (Graphics graphics = Graphics.FromImage(sheet))
+                typeof(PrintDocument).GetMethod("OnPrintPage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(document,
+                    new object[] { new PrintPageEventArgs(graphics, new Rectangle(100, 100, 650, 900), new Rectangle(0, 0, 850, 1100), null) });
+            Assert.Equal(0, sheet.GetPixel(95, 95).A);
+            Assert.Equal(source.GetPixel(200, 150), sheet.GetPixel(96 + 312, 96 + 234));
+            Assert.Equal(0, sheet.GetPixel(96 + 626, 96 + 234).A);
         }
     }
 }

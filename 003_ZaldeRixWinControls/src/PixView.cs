@@ -1207,9 +1207,10 @@ namespace ZaldeRix.WinControls
         internal MousePosition GetMousePosition()
         {
 			MousePosition mp = new MousePosition();
-            // Control.MousePosition is in screen coordinates, and it is passed on as client
-            // coordinates without conversion.
-            mp.ClientCoordinates = Control.MousePosition;
+            // Control.MousePosition is in screen coordinates; it is brought into the same
+            // scrolled client coordinates as GetMousePosition(e) gives.
+            Point pt = PointToClient(Control.MousePosition);
+            mp.ClientCoordinates = new Point(pt.X + HorizontalScroll.Value, pt.Y + VerticalScroll.Value);
             mp.PageCoordinates = ClientToPage(mp.ClientCoordinates);
             return mp;
         }

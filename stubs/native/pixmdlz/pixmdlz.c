@@ -131,7 +131,8 @@ int PixmPageGet(int64_t page, int tag, int *val)
   if (tag == 320) return PixmPaletteNew(page, val);
   if ((v = tag_find(&p->t, tag))) { *val = *v; return 0; }
   switch (tag) {                      /* TIFF defaults of the core attributes */
-    case 256: case 257: case 262: case 282: case 283: *val = 0; return 0;
+    case 256: case 257: case 262: *val = 0; return 0;
+    case 282: case 283: *val = 0x10000; return 0;  /* no resolution: 0/1 packed, as an import gives */
     case 258: case 277: *val = 1; return 0;
   }
   return PIXERR_TAG;
