@@ -610,10 +610,12 @@ namespace ZaldeRix.Annotation.Controls
         protected override void SetBoundsCore(int x, int y, int width, int height,
             BoundsSpecified specified)
         {
+            Rectangle oldBounds = Bounds;
             base.SetBoundsCore(x, y, width, height, specified);
             // Any change of bounds closes an open editor, which would otherwise be left at the old
-            // position.
-            m_Visualizer.HideEditor();
+            // position. Mono's layout also passes unchanged bounds here; those keep it open.
+            if (Bounds != oldBounds)
+                m_Visualizer.HideEditor();
         }
 
         protected virtual void UpdateFromItem()

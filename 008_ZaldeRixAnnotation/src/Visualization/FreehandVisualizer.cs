@@ -287,9 +287,8 @@ namespace ZaldeRix.Annotation.Visualization
             using ( Pen pen = new Pen(
                 Color.Black, 2 * AnnotationEnvironment.FocusDistance + Transformer.Round( tip.FrameWidth ) ) )
             {
-                path.Widen( pen );
+                return path.IsOutlineVisible( checkpoint, pen );
             }
-            return path.IsVisible( checkpoint );
         }
 
         /// <summary>
@@ -334,13 +333,12 @@ namespace ZaldeRix.Annotation.Visualization
                 // search within line next
                 if ( PolylineAnnotation.Line.Visible && !included )
                 {
-                    // Widening turns the path into the stroke outline grown by the focus distance
-                    // on each side; after this the path no longer holds the plain line.
+                    // The point is tested against the stroke outline grown by the focus distance
+                    // on each side (IsOutlineVisible; libgdiplus has no Widen).
                     using ( Pen pen = new Pen( PolylineAnnotation.Line.Color,
                         iPenWidth + 2 * AnnotationEnvironment.FocusDistance ) )
                     {
-                        gp.Widen( pen );
-                        included = gp.IsVisible( point );
+                        included = gp.IsOutlineVisible( point, pen );
                     }
                 }
 
