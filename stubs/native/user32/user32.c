@@ -40,6 +40,8 @@ static window *find(void *hWnd)
     return w >= s_windows && w < s_windows + MAXWIN && w->used ? w : NULL;
 }
 
+int32_t SetWindowTextW(void *hWnd, const uint16_t *text);
+
 /* x and y are in the parent's client area; hMenu is the control ID of a child window. */
 void *CreateWindowExW(uint32_t exStyle, const uint16_t *className, const uint16_t *windowName, uint32_t style,
     int32_t x, int32_t y, int32_t width, int32_t height, void *hWndParent, void *hMenu, void *hInstance, void *param)
@@ -57,8 +59,7 @@ void *CreateWindowExW(uint32_t exStyle, const uint16_t *className, const uint16_
     s_windows[i].parent = parent;
     s_windows[i].id = (intptr_t)hMenu;
     s_windows[i].rect = (RECT){ x, y, x + width, y + height };
-    for (int n = 0; windowName && windowName[n] && n < TEXTLEN - 1; n++)
-        s_windows[i].text[n] = windowName[n];
+    SetWindowTextW(&s_windows[i], windowName);
     return &s_windows[i];
 }
 
