@@ -35,7 +35,7 @@ public class DialogTests
         {
             List<Type> forms = typeof(PixIpFilterManager).Assembly.GetTypes()
                 .Where(t => t.Namespace == "ZaldeRix.PixIp.Dialogs" && t.IsSubclassOf(typeof(Form))).ToList();
-            Assert.Equal(21, forms.Count);
+            Assert.Equal(22, forms.Count);
             foreach (Type type in forms)
             {
                 Form form;

@@ -1,16 +1,16 @@
 using System;
 using System.Windows.Forms;
 
-using ZaldeRix.EvvivioCore;
-using ZaldeRix.EvvivioImaging;
+using ZaldeRix.PixCore;
+using ZaldeRix.PixImaging;
 
-namespace ZaldeRix.EvvivioIp.Dialogs {
+namespace ZaldeRix.PixIp.Dialogs {
 
     /// <summary>
     /// Summary description for SmoothingForm.
     /// </summary>
-    [EvvivioIpPropertyFrame("BinarySmoothing")]
-    public class SmoothingForm : Form, IEvvivioIpFilterForm {
+    [PixIpPropertyFrame("BinarySmoothing")]
+    public class SmoothingForm : Form, IPixIpFilterForm {
 
         #region Construction and Destruction
 
@@ -33,15 +33,15 @@ namespace ZaldeRix.EvvivioIp.Dialogs {
         /// <summary>
         /// Gets or sets <see cref="Filter"/>'s object.
         /// </summary>
-        /// <exception cref="EvvivioException">Thrown when IFilter.Clone doesn't return required Filter's object.</exception>
-        public EvvivioIpFilter FilterObject {
+        /// <exception cref="PixException">Thrown when IFilter.Clone doesn't return required Filter's object.</exception>
+        public PixIpFilter FilterObject {
             set {
                 // The dialog edits a clone, so the caller's filter stays untouched until it reads
                 // FilterObject back. A null value throws on Clone, and a filter of another type
-                // throws EvvivioException.
+                // throws PixException.
                 m_Filter = value.Clone() as BinarySmoothing;
                 if (m_Filter==null)
-                    throw new EvvivioException(Properties.Resources.IncorrectFilterTypeException);
+                    throw new PixException(Properties.Resources.IncorrectFilterTypeException);
             }
             // This stays null until a filter is assigned or a user edit creates one through
             // Filter. Cancel resets it to null.
@@ -89,7 +89,7 @@ namespace ZaldeRix.EvvivioIp.Dialogs {
         /// <summary>
         /// Image being previewed.
         /// </summary>
-        public EvvivioImage Image {
+        public PixImage Image {
             set {
                 if (value!=null) {
                     // The preview gets its own copy. A null value is ignored and keeps the image
@@ -138,11 +138,11 @@ namespace ZaldeRix.EvvivioIp.Dialogs {
             m_RestoreState = true;
 
             // Each Checked change raises FilterSettingsChanged. Without the guard, the
-            // half-restored checkboxes would be written back: WideBlackBorder would be cleared
+            // half-restored checkboxes would be written back: CornerBlack would be cleared
             // before checkCornerBlack is even set.
             checkTrimFirst.Checked  = (Filter.Mode & BinarySmoothing.BinarySmoothingMode.TrimFirst) == BinarySmoothing.BinarySmoothingMode.TrimFirst;
-            checkCornerBlack.Checked= (Filter.Mode & BinarySmoothing.BinarySmoothingMode.WideBlackBorder) == BinarySmoothing.BinarySmoothingMode.WideBlackBorder;
-            checkCornerWhite.Checked= (Filter.Mode & BinarySmoothing.BinarySmoothingMode.WideWhiteBorder) == BinarySmoothing.BinarySmoothingMode.WideWhiteBorder;
+            checkCornerBlack.Checked= (Filter.Mode & BinarySmoothing.BinarySmoothingMode.CornerBlack) == BinarySmoothing.BinarySmoothingMode.CornerBlack;
+            checkCornerWhite.Checked= (Filter.Mode & BinarySmoothing.BinarySmoothingMode.CornerWhite) == BinarySmoothing.BinarySmoothingMode.CornerWhite;
 
             // From here on, user clicks are written into the filter.
             m_RestoreState = false;
@@ -159,10 +159,10 @@ namespace ZaldeRix.EvvivioIp.Dialogs {
                 Filter.Mode |= BinarySmoothing.BinarySmoothingMode.TrimFirst;
 
             if (checkCornerBlack.Checked)
-                Filter.Mode |= BinarySmoothing.BinarySmoothingMode.WideBlackBorder;
+                Filter.Mode |= BinarySmoothing.BinarySmoothingMode.CornerBlack;
 
             if (checkCornerWhite.Checked)
-                Filter.Mode |= BinarySmoothing.BinarySmoothingMode.WideWhiteBorder;
+                Filter.Mode |= BinarySmoothing.BinarySmoothingMode.CornerWhite;
 
             // This always succeeds, though the OK handler still tests the result.
             return true;
@@ -257,7 +257,7 @@ namespace ZaldeRix.EvvivioIp.Dialogs {
             m_PreviewSmoothing.FilterChanged -= new EventHandler<FilterChangedEventArgs>(FilterStateChanged);
             // Undo is requested only when the preview reported a change.
             if (m_PreviewSmoothing.FilterStateChanged)
-                EvvivioIpFilterManager.FilterChanged(null, FilterState.UndoChanges);
+                PixIpFilterManager.FilterChanged(null, FilterState.UndoChanges);
             DialogResult = DialogResult.Cancel;
         }
         #endregion
