@@ -207,27 +207,47 @@ public class FilterTests : IDisposable
         }
     }
 
+    // Sides scanned by the stand-in scanner FOLDSCAN from the folder ZALDERIX_SCAN_DIR names: with
+    // its job separator setting on, the page of the file named "separator..." is a separator sheet.
     [Fact]
-    public void JobSeparatorsSplitTheDocumentAtBlankAndFlaggedSides()
+    public void JobSeparatorsSplitTheDocumentAtBlankAndSeparatorSheets()
     {
         JobSeparatorCollection separators = new JobSeparatorCollection();
         separators.Add(new BlankPageJobSeparator(JobSeparatorAction.AddInOldDocument));
         separators.Add(new HardwareJobSeparator(JobSeparatorAction.AddInNewDocument));
-        PixDocument root = new PixDocument();
-        Type processingType = typeof(JobSeparator).Assembly.GetType("ZaldeRix.PixDoc.DuplexPageProcessing");
-        object processing = Activator.CreateInstance(processingType, root, new BatchCounters());
-        MethodInfo add = processingType.GetMethod("Add", new[] { typeof(PageSide), typeof(JobSeparatorAction) });
+        DriversManager.BelsaniaDir = Path.GetTempPath();
+        ScanDriver scanner = ScanDriversManager.GetDriver("FOLDSCAN", "Folder Scanner", false);
+        scanner.Configuration.StateString = scanner.Configuration.DefaultStateString;
         string[] content = { "....", ".##.", "...." }, white = { "....", "....", "...." };
-        foreach (string[] rows in new[] { content, white, content, content, content })
+        foreach (PixHWJobSepMode mode in new[] { PixHWJobSepMode.Off, PixHWJobSepMode.NoStopEject })
         {
-            PageSide side = new PageSide { SideID = PixPageSide.Side1 };
-            side.Streams.Add(Page(rows));
-            // The scanner flags the fourth side as a separator sheet.
-            typeof(PageSide).GetProperty("HWSeparator").SetValue(side, root.Children.Cast<PixDocument>().Sum(d => d.Children.Count) == 3);
-            JobSeparator separator = JobSeparatorManager.Detect(separators, side);
-            add.Invoke(processing, new object[] { side, separator == null ? JobSeparatorAction.None : separator.Action });
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            string[] names = { "page0", "page1", "page2", "separator", "tail" };
+            string[][] pages = { content, white, content, content, content };
+            for (int i = 0; i < names.Length; i++)
+                using (ZaldeRix.PixImaging.PixImageStorage storage = ZaldeRix.PixImaging.PixImageStorage.Create(Path.Combine(folder, names[i] + ".tif"), PixFileType.Tiff))
+                    storage.Append(Page(pages[i]), new ZaldeRix.PixImaging.PixCompressionSettings(ColorFormat.BlackWhite0, PixCompression.None));
+            Environment.SetEnvironmentVariable("ZALDERIX_SCAN_DIR", folder);
+            scanner.HWJobSeparator.Value = mode;
+            PixDocument root = new PixDocument();
+            Type processingType = typeof(JobSeparator).Assembly.GetType("ZaldeRix.PixDoc.DuplexPageProcessing");
+            object processing = Activator.CreateInstance(processingType, root, new BatchCounters());
+            MethodInfo add = processingType.GetMethod("Add", new[] { typeof(PageSide), typeof(JobSeparatorAction) });
+            List<bool> flagged = new List<bool>();
+            using (ToPixImageDriver target = new ToPixImageDriver())
+            using (PipeProcess process = new PipeProcess(scanner, target))
+                foreach (string name in names)
+                {
+                    PageSide side = process.Run();
+                    Assert.Equal(side.HWSeparator, side.Streams.Single().Features.HardwareJobSeparator);
+                    flagged.Add(side.HWSeparator);
+                    JobSeparator separator = JobSeparatorManager.Detect(separators, side);
+                    add.Invoke(processing, new object[] { side, separator == null ? JobSeparatorAction.None : separator.Action });
+                }
+            Assert.Equal(names.Select(name => name == "separator" && mode != PixHWJobSepMode.Off), flagged);
+            Assert.Equal(mode == PixHWJobSepMode.Off ? new[] { 2, 3 } : new[] { 2, 1, 2 }, root.Children.Cast<PixDocument>().Select(d => d.Children.Count));
         }
-        Assert.Equal(new[] { 2, 1, 2 }, root.Children.Cast<PixDocument>().Select(d => d.Children.Count));
     }
 
     static T Find<T>(Control parent, string name) where T : Control

@@ -23,8 +23,11 @@
  * (0x1714) with its tokens filled in (tag 0x720) and the counter printed (0x722), which starts at
  * 0x723 and steps by 0x724, with 0x725 digits. With blank page deletion on (0x1706), a blank side is taken out of
  * the feeder when the feeder is checked or a page started, and reported with the tag 0x1725; it
- * is counted by the endorser unless 0x1707 is 1 (skip). The stand-in finds no barcodes, patch
- * codes or job separator sheets, and scans no pages ahead.
+ * is counted by the endorser unless 0x1707 is 1 (skip). With the job separator setting (0x1701)
+ * at any value but 0 (off), each page of a file whose name begins with "separator" is a job
+ * separator sheet: after it the tag 1295 reads 1 (after any other side 0). No mode stops the
+ * feeder at one: the framework has no error for a separator sheet. The stand-in finds no
+ * barcodes or patch codes, and scans no pages ahead.
  *
  * Selections list the scanner for the default driver directory, or for a custom one that is this
  * library's folder. The connected-scanner monitor starts and never calls back. An installation
@@ -363,7 +366,9 @@ static int scan_start(Drv *root, Drv *lvl, int cmd)
     if ((rc = feed_next(root, 1, &side))) return rc < 0 ? rc : PIXERR_EMPTY;
     if (!r->xres_n) { r->xres_n = (int)get_long(root, TAG_XRES, 200); r->xres_d = 1; }
     if (!r->yres_n) { r->yres_n = (int)get_long(root, TAG_YRES, 200); r->yres_d = 1; }
-    if ((rc = set_value(root, TAG_SIDE, 0, T_LONG, side))) return rc;
+    if ((rc = set_value(root, TAG_SIDE, 0, T_LONG, side))
+        || (rc = set_value(root, TAG_JOBSEP_FOUND, 0, T_LONG, get_long(root, TAG_JOBSEP, 0) != 0
+                           && !strncmp(((Feed *)root->data)->name, "separator", 9)))) return rc;
   }
   return send_next(root, cmd, 0, 0);
 }
