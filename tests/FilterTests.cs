@@ -34,19 +34,38 @@ public class FilterTests : IDisposable
         PixPermTestGrant("", 0);
     }
 
-    // A bilevel page at 200 dpi from rows of '#' (black) and '.' (white).
-    static PixImage Page(params string[] rows)
+    static readonly Dictionary<char, Color> Colors = new Dictionary<char, Color> { { '.', Color.White }, { '#', Color.Black },
+        { 'r', Color.Red }, { 'b', Color.Blue }, { 'c', Color.Cyan }, { 'y', Color.FromArgb(250, 240, 190) },
+        { '1', Color.FromArgb(100, 100, 100) }, { '2', Color.FromArgb(150, 150, 150) } };
+
+    // An RGB page at 200 dpi from rows of letters, one a pixel, each the color it stands for above.
+    static PixImage ColorPage(params string[] rows)
     {
         using (Bitmap bitmap = new Bitmap(rows[0].Length, rows.Length, PixelFormat.Format24bppRgb))
         {
             bitmap.SetResolution(200, 200);
             for (int y = 0; y < rows.Length; y++)
                 for (int x = 0; x < rows[0].Length; x++)
-                    bitmap.SetPixel(x, y, rows[y][x] == '#' ? Color.Black : Color.White);
+                    bitmap.SetPixel(x, y, Colors[rows[y][x]]);
             PixImage image = new PixImage();
             image.Import(bitmap);
-            return image.GetRegion(new Rectangle(0, 0, bitmap.Width, bitmap.Height), ColorFormat.BlackWhite0);
+            return image;
         }
+    }
+
+    // A bilevel page at 200 dpi from rows of '#' (black) and '.' (white).
+    static PixImage Page(params string[] rows)
+    {
+        PixImage image = ColorPage(rows);
+        return image.GetRegion(new Rectangle(0, 0, image.Width, image.Height), ColorFormat.BlackWhite0);
+    }
+
+    // The rows of a page in the letters of its colors ('?' for a color without one).
+    static string[] Letters(PixImage image)
+    {
+        using (Bitmap bitmap = image.GetBitmap())
+            return Enumerable.Range(0, image.Height).Select(y => new string(Enumerable.Range(0, image.Width).Select(x =>
+                Colors.Where(c => c.Value.ToArgb() == bitmap.GetPixel(x, y).ToArgb()).Select(c => c.Key).DefaultIfEmpty('?').First()).ToArray())).ToArray();
     }
 
     static string[] Rows(PixImage image)
@@ -65,6 +84,11 @@ public class FilterTests : IDisposable
         foreach (PixIpFilter filter in filters)
             processor.FilterList.Add(filter);
         return processor.Run(image);
+    }
+
+    static PixIpResult Result(PixImage image, PixIpFilter filter)
+    {
+        return Run(image, filter).Results[filter];
     }
 
     static readonly string[] Block = { "........", ".####...", ".####...", ".####...", "........" };
@@ -150,9 +174,110 @@ public class FilterTests : IDisposable
         Assert.False((bool)result.Results[blank]["Blank"]);
         Assert.Equal(0.3f, (float)result.Results[blank]["Black area ratio"]);
         Assert.True((bool)Run(Page("....", "...."), blank.Clone()).Results.Values.Single()["Blank"]);
+    }
 
-        foreach (PixIpFilter settingsOnly in new PixIpFilter[] { new Rotation(), new ColorAutoDetection(), new ColorDropout(), new BackgroundDropout() })
-            Assert.Throws<NotSupportedException>(() => Run(Page(Block), settingsOnly));
+    // A page of English text at 300 dpi, upright.
+    static PixImage TextPage()
+    {
+        using (Bitmap bitmap = new Bitmap(1200, 700, PixelFormat.Format24bppRgb))
+        {
+            bitmap.SetResolution(300, 300);
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+            using (Font font = new Font(FontFamily.GenericSerif, 36, GraphicsUnit.Pixel))
+            {
+                graphics.Clear(Color.White);
+                graphics.DrawString("It is a truth held by all who have looked at the old books of the bank that the title to the land was " +
+                    "settled in the hall before the bill was filed, and the deeds that the clerk had kept behind the door of the vault told " +
+                    "the whole tale to those who would take the time to read them with care, while the children played in the field beside " +
+                    "the little mill by the brook.", font, Brushes.Black, new RectangleF(20, 20, 1160, 660));
+            }
+            PixImage image = new PixImage();
+            image.Import(bitmap);
+            return image.GetRegion(new Rectangle(0, 0, 1200, 700), ColorFormat.BlackWhite0);
+        }
+    }
+
+    // Rotation turns and mirrors by its settings; AutoDetect turns a page upright by the way its
+    // text lies (the engine stand-in asks leptonica), within the turns AutoDetect allows.
+    [Fact]
+    public void RotationTurnsThePageByItsModeOrByItsText()
+    {
+        PixImage page = ColorPage("r..", "..b");
+        Assert.Equal(new[] { ".r", "..", "b." }, Letters(Run(page, new Rotation { Mode = Rotation.RotationMode.Clockwise }).Image));
+        Assert.Equal(new[] { "b.", "..", ".r" }, Letters(Run(page, new Rotation { Mode = Rotation.RotationMode.CounterClockwise, Mirror = true }).Image));
+
+        PixImage text = TextPage();
+        string[] upright = Rows(text);
+        Assert.Equal(upright, Rows(Run(Run(text, new Rotation { Mode = Rotation.RotationMode.Clockwise }).Image, new Rotation()).Image));
+        PixImage upsideDown = Run(text, new Rotation { Mode = Rotation.RotationMode.Rotate180 }).Image;
+        Assert.Null(Run(upsideDown, new Rotation { AutoDetect = Rotation.RotationAutoDetect.PortraitOnly }).Image);
+        Assert.Equal(upright, Rows(Run(upsideDown, new Rotation { AutoDetect = Rotation.RotationAutoDetect.LandscapeOnly }).Image));
+    }
+
+    [Fact]
+    public void ColorAdjustmentsMapTheChannelsByCurvesOrByTheHistogram()
+    {
+        ColorAdjustments curves = new ColorAdjustments { AutoMode = false };
+        curves.SetPreset(PolynomialPreset.Invert, ChannelType.R);
+        curves.Region = new PixIpRegion(new Rectangle(0, 0, 2, 1));
+        Assert.Equal(new[] { "#cb", "r.b" }, Letters(Run(ColorPage("r.b", "r.b"), curves).Image));
+        // Automatic: the page's range of levels, 100 to 150, is stretched to the whole range.
+        Assert.Equal(new[] { "#.", "#." }, Letters(Run(ColorPage("12", "12"), new ColorAdjustments()).Image));
+    }
+
+    [Fact]
+    public void ColorDropoutWhitensTheColorsOfItsMapOnly()
+    {
+        ColorDropout dropout = new ColorDropout();
+        dropout.ColorMap.Add(new ColorSphere(Color.FromArgb(240, 20, 20), 40), Color.White);
+        Assert.Equal(new[] { "..b#" }, Letters(Run(ColorPage("r.b#"), dropout).Image));
+    }
+
+    [Fact]
+    public void BackgroundDropoutRecolorsThePaperAndKeepsTheContent()
+    {
+        PixImage paper = ColorPage("yyyy", "y#ry", "yyyy");
+        Assert.Equal(new[] { "....", ".#r.", "...." }, Letters(Run(paper, new BackgroundDropout()).Image));
+        BackgroundDropout replace = new BackgroundDropout { ConversionMode = BackgroundDropout.BackgroundDropoutConversionMode.Dropout, NewBackgroundColor = Color.Blue };
+        Assert.Equal(new[] { "bbbb", "b#rb", "bbbb" }, Letters(Run(paper, replace).Image));
+    }
+
+    // A color page stays as it is; any other is thresholded to black and white.
+    [Fact]
+    public void ColorAutoDetectionKeepsColorPagesAndThresholdsTheOthers()
+    {
+        PixIpImageResult result = Run(ColorPage("....", ".r#.", "...."), new ColorAutoDetection());
+        Assert.Null(result.Image);
+        Assert.True((bool)result.Results.Values.Single()["Color"]);
+        result = Run(ColorPage("....", ".##.", "...."), new ColorAutoDetection());
+        Assert.False((bool)result.Results.Values.Single()["Color"]);
+        Assert.Equal(new[] { "....", ".##.", "...." }, Rows(result.Image));
+        // Colored paper makes a color page unless its color is ignored.
+        Assert.True((bool)Result(ColorPage("yy", "y#"), new ColorAutoDetection())["Color"]);
+        Assert.False((bool)Result(ColorPage("yy", "y#"), new ColorAutoDetection { IgnorePaperColor = true })["Color"]);
+    }
+
+    // One red pixel in eight: alone it is color; averaged in a block of 2 by 2 its spread is 64.
+    [Fact]
+    public void ColorContentDetectionCountsTheColoredSamples()
+    {
+        PixImage dot = ColorPage("r...", "....");
+        Assert.Equal(12.5, Result(dot, new ColorContentDetection())["ColorPercent"]);
+        Assert.True((bool)Result(dot, new ColorContentDetection { SampleSize = 2, Threshold = 60 })["Color"]);
+        Assert.False((bool)Result(dot, new ColorContentDetection { SampleSize = 2, Threshold = 64 })["Color"]);
+    }
+
+    [Fact]
+    public void ColorCodeDetectionReportsMergedMarksOfTheirSizeAndColor()
+    {
+        PixImage page = ColorPage("rr.rr.....", "rr.rr.....", ".........b");
+        PixIpDistance twoPixels = new PixIpDistance(2, PixIpDistanceUnit.px);
+        ColorMark mark = ((List<ColorMark>)Result(page, new ColorCodeDetection { MarkSize = twoPixels, MergingDistance = twoPixels })["ColorMarks"]).Single();
+        Assert.Equal(new[] { 0, 5, 0, 2, Color.Red.ToArgb() }, new[] { mark.Left, mark.Right, mark.Top, mark.Bottom, mark.Color.ToArgb() });
+        ColorCodeDetection byColor = new ColorCodeDetection { ColorDefined = true, MarkColor = Color.Blue, ColorSensitivity = 10,
+            MarkSize = new PixIpDistance(1, PixIpDistanceUnit.px) };
+        mark = ((List<ColorMark>)Result(page, byColor)["ColorMarks"]).Single();
+        Assert.Equal(new[] { 9, 10, 2, 3 }, new[] { mark.Left, mark.Right, mark.Top, mark.Bottom });
     }
 
     [Fact]
@@ -186,6 +311,7 @@ public class FilterTests : IDisposable
         PixIpFilterProcessor inner = new PixIpFilterProcessor();
         inner.FilterList.Add(new BinaryInvert { Region = new PixIpRegion(new Rectangle(1, 2, 3, 4)) });
         processor.FilterList.Add(inner);
+        processor.FilterList.Add(new ColorCodeDetection { MarkColor = Color.FromArgb(0x40, 0x12, 0x34, 0x56) });
 
         XmlSerializer serializer = new XmlSerializer(typeof(PixIpFilterProcessor));
         StringWriter text = new StringWriter();
@@ -202,6 +328,7 @@ public class FilterTests : IDisposable
             Assert.Equal(new[] { 0.1, 0.5, 0.25 }, ((ColorAdjustments)loaded.FilterList[3]).PolynomialR.Coefficients);
             PixIpFilter invert = ((PixIpFilterProcessor)loaded.FilterList[4]).FilterList.Single();
             Assert.Equal(new Rectangle(1, 2, 3, 4), invert.Region.GetRectangle(200, 200));
+            Assert.Equal(0x40123456, ((ColorCodeDetection)loaded.FilterList[5]).MarkColor.ToArgb());
             // The loaded filters belong to their processors again.
             Assert.Throws<ArgumentException>(() => new PixIpFilterProcessor().FilterList.Add(invert));
         }
@@ -248,6 +375,68 @@ public class FilterTests : IDisposable
             Assert.Equal(names.Select(name => name == "separator" && mode != PixHWJobSepMode.Off), flagged);
             Assert.Equal(mode == PixHWJobSepMode.Off ? new[] { 2, 3 } : new[] { 2, 1, 2 }, root.Children.Cast<PixDocument>().Select(d => d.Children.Count));
         }
+    }
+
+    // The forms of Rotation and the color filters (J27) open through ConfigureFilter on a color
+    // page, run the filter in their preview, and hand back on OK the setting a user changed.
+    [Fact]
+    public void RotationAndColorFilterFormsPreviewTheFilterAndHandItBack()
+    {
+        var cases = new (PixIpFilter Filter, string Control, Func<PixIpFilter, bool> Changed)[]
+        {
+            (new Rotation { Mode = Rotation.RotationMode.None }, "radioClockwise", f => ((Rotation)f).Mode == Rotation.RotationMode.Clockwise),
+            (new ColorAdjustments(), "m_ManualRadioButton", f => !((ColorAdjustments)f).AutoMode),
+            (new ColorAutoDetection(), "radioRatio", f => ((ColorAutoDetection)f).DetectType == ColorAutoDetection.DetectTypes.Ratio),
+            (new ColorCodeDetection(), "radioColor", f => ((ColorCodeDetection)f).ColorDefined),
+            (new ColorContentDetection(), "numericUpDownSampleSize", f => ((ColorContentDetection)f).SampleSize == 3),
+            (new BackgroundDropout(), "radioReplace", f => ((BackgroundDropout)f).ConversionMode == BackgroundDropout.BackgroundDropoutConversionMode.Dropout),
+        };
+        List<Exception> errors = new List<Exception>();
+        System.Threading.ThreadExceptionEventHandler collect = (sender, e) => errors.Add(e.Exception);
+        Application.ThreadException += collect;
+        try
+        {
+            foreach (var item in cases)
+            {
+                PixImage preview = null;
+                int ticks = 0;
+                using (Timer timer = new Timer { Interval = 100 })
+                {
+                    timer.Tick += (sender, e) =>
+                    {
+                        Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
+                        if (top == null || ++ticks < 3)
+                            return; // the form runs its filter in the preview when it has been shown
+                        timer.Stop();
+                        Control control = top.Controls.Find(item.Control, true).Single();
+                        if (control is RadioButton)
+                            ((RadioButton)control).Checked = true;
+                        else
+                        {
+                            ((NumericUpDown)control).Value = 3;
+                            typeof(Control).GetMethod("OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new KeyEventArgs(Keys.Up) });
+                        }
+                        preview = Controls(top).OfType<PreviewControl>().Single().GetResultImage();
+                        top.BeginInvoke((Action)top.AcceptButton.PerformClick);
+                    };
+                    timer.Start();
+                    PixIpFilter edited = PixIpFilterManager.ConfigureFilter(new PixIpFilterInfo(item.Filter.Name, item.Filter.Name, ""),
+                        new PixIpFilterConfigDialogParams(ColorPage("r..", "..b"), null), item.Filter);
+                    Assert.True(item.Changed(edited), item.Filter.Name);
+                }
+                Assert.Equal(item.Filter is Rotation ? 2 : 3, preview.Width);
+            }
+        }
+        finally
+        {
+            Application.ThreadException -= collect;
+        }
+        Assert.Empty(errors);
+    }
+
+    static IEnumerable<Control> Controls(Control parent)
+    {
+        return parent.Controls.Cast<Control>().SelectMany(control => new[] { control }.Concat(Controls(control)));
     }
 
     static T Find<T>(Control parent, string name) where T : Control

@@ -12,6 +12,7 @@
  * invert, morphology (dilate and erode by 1-pixel passes along the direction bits 1 horizontal,
  * 2 vertical, 4 diagonal, pixels outside the page left out; thinning to a skeleton by
  * Zhang-Suen passes until nothing changes, whatever the amount).
+ * Text orientation comes from leptonica's orientation detection.
  * Plain (the page unchanged, success): skew detection (angle 0), character smoothing, halftone,
  * punch hole, line and noise removal; border cleaning's invert check.
  *
@@ -27,6 +28,8 @@
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
+#include <math.h>
+#include <leptonica/allheaders.h>
 #include "../pixdfltz/pixdfltz.h"
 
 #define MSG_INITIALIZE 1312
@@ -208,6 +211,31 @@ short IRI_DetectSkew(int hPage, int direction, int features, int quality, int ar
   (void)direction; (void)features; (void)quality; (void)areaPercent;
   if (!get(hPage) || !angle) return -1;
   *angle = 0.0;
+  return 0;
+}
+
+/* how the text lies (1 upright, 2 turned a quarter clockwise, 3 upside down, 4 turned a quarter
+ * counter-clockwise), read by leptonica from the ascenders and descenders; mode 1 looks only for
+ * quarter turns, 2 only for upside down, 0 for both; 1 when leptonica is not sure */
+short IRI_DetectOrientation(int hPage, int mode, int *orientation)
+{
+  Page *p = get(hPage);
+  PIX *pix;
+  l_float32 up = 0, left = 0;
+  l_int32 found = L_TEXT_ORIENT_UNKNOWN, x, y;
+  static const int codes[] = { 1, 1, 4, 3, 2 };   /* by leptonica's L_TEXT_ORIENT_* */
+  if (!p || !orientation || !(pix = pixCreate(p->w, p->h, 1))) return -1;
+  for (y = 0; y < p->h; y++)
+    for (x = 0; x < p->w; x++)
+      if (PX(p, x, y)) pixSetPixel(pix, x, y, 1);
+  if (pixOrientDetect(pix, &up, &left, 0, 0) == 0) {
+    if (mode == 0) makeOrientDecision(up, left, 0, 0, &found, 0);
+    /* one question only: leptonica's own least confidence (8) is enough */
+    else if (mode == 1 && fabsf(left) >= 8) found = left > 0 ? L_TEXT_ORIENT_LEFT : L_TEXT_ORIENT_RIGHT;
+    else if (mode == 2 && up <= -8) found = L_TEXT_ORIENT_DOWN;
+  }
+  pixDestroy(&pix);
+  *orientation = codes[found];
   return 0;
 }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Drawing;
 using System.Globalization;
 using System.Xml;
 using System.Xml.Schema;
@@ -125,8 +126,7 @@ namespace ZaldeRix.PixIp
 
 	/// <summary>
 	/// Adjusts the colors of an image, either automatically or by a tone curve for all channels
-	/// and one for each of R, G and B. The filter holds these settings; it has no processing of
-	/// its own, so running it throws NotSupportedException.
+	/// and one for each of R, G and B.
 	/// </summary>
 	[Serializable]
 	[PixIpFilter("ColorAdjustments", PixIpPermissions.Flags.Color)]
@@ -295,6 +295,142 @@ namespace ZaldeRix.PixIp
 		internal override Type UsedImageType
 		{
 			get { return typeof(PixmImage); }
+		}
+
+		/// <summary>
+		/// Returns the image with its B, G and R intensities mapped through a table each, in the
+		/// part the region gives.
+		/// </summary>
+		internal override PixmImage Run(PixmImage pixmImage, PixIpResult filterResult, bool allowModify)
+		{
+			byte[] pixels = pixmImage.GetBgrPixels();
+			bool exclude;
+			Rectangle area = GetRegionRectangle(pixmImage, out exclude);
+			byte[][] tables;
+			Lock();
+			try
+			{
+				tables = m_AutoMode ? GetAutoTables(pixels, pixmImage.Width, area, exclude) : GetCurveTables();
+			}
+			finally
+			{
+				Unlock();
+			}
+
+			for (int y = 0, i = 0; y < pixmImage.Height; y++)
+			{
+				for (int x = 0; x < pixmImage.Width; x++, i += 3)
+				{
+					if (area.Contains(x, y) != exclude)
+					{
+						for (int channel = 0; channel < 3; channel++)
+							pixels[i + channel] = tables[channel][pixels[i + channel]];
+					}
+				}
+			}
+			return pixmImage.CreateBgrImage(pixels);
+		}
+
+		/// <summary>
+		/// The tables of the tone curves: the curve of the channel, then the curve of all three.
+		/// </summary>
+		private byte[][] GetCurveTables()
+		{
+			Polynomial[] channels = { m_PolynomialB, m_PolynomialG, m_PolynomialR };
+			byte[][] tables = new byte[3][];
+			for (int channel = 0; channel < 3; channel++)
+			{
+				tables[channel] = new byte[256];
+				for (int level = 0; level < 256; level++)
+					tables[channel][level] = ToLevel(Evaluate(m_PolynomialRgb, Evaluate(channels[channel], level / 255.0)));
+			}
+			return tables;
+		}
+
+		/// <summary>
+		/// The tables of the automatic adjustment, made from the histogram of each channel, or from
+		/// the histogram of the luminosity for all three.
+		/// </summary>
+		private byte[][] GetAutoTables(byte[] pixels, int width, Rectangle area, bool exclude)
+		{
+			int[][] histograms = { new int[256], new int[256], new int[256], new int[256] };
+			for (int i = 0; i < pixels.Length; i += 3)
+			{
+				if (area.Contains(i / 3 % width, i / 3 / width) == exclude)
+					continue;
+				for (int channel = 0; channel < 3; channel++)
+					histograms[channel][pixels[i + channel]]++;
+				histograms[3][(114 * pixels[i] + 587 * pixels[i + 1] + 299 * pixels[i + 2]) / 1000]++;
+			}
+
+			byte[][] tables = new byte[3][];
+			for (int channel = 0; channel < 3; channel++)
+				tables[channel] = m_ApplyMode == AlgorithmApplyMode.Channel || channel == 0 ?
+					GetAutoTable(histograms[m_ApplyMode == AlgorithmApplyMode.Channel ? channel : 3]) : tables[0];
+			return tables;
+		}
+
+		/// <summary>
+		/// Linear stretches the range between two ends to the whole range: by CutoffFraction the
+		/// ends are the lowest and highest levels that hold more than 1/1000 of the pixels, by
+		/// Percentiles the 1st and the 99th percentile. NonLinear equalizes the histogram.
+		/// </summary>
+		private byte[] GetAutoTable(int[] histogram)
+		{
+			int count = 0;
+			foreach (int levelCount in histogram)
+				count += levelCount;
+
+			byte[] table = new byte[256];
+			int low = 0, high = 255, sum = 0;
+			if (m_Algorithm == AdjustmentAlgorithm.NonLinear)
+			{
+				for (int level = 0, first = 0; level < 256; level++)
+				{
+					sum += histogram[level];
+					if (first == 0)
+						first = sum;
+					table[level] = count == first ? (byte)level : ToLevel((sum - first) / (double)(count - first));
+				}
+				return table;
+			}
+
+			if (m_LinearMode == LinearAlgorithmMode.CutoffFraction)
+			{
+				while (low < 255 && histogram[low] * 1000L <= count)
+					low++;
+				while (high > 0 && histogram[high] * 1000L <= count)
+					high--;
+			}
+			else
+			{
+				sum = histogram[low];
+				while (low < 255 && sum * 100L < count)
+					sum += histogram[++low];
+				sum = histogram[high];
+				while (high > 0 && sum * 100L < count)
+					sum += histogram[--high];
+			}
+
+			for (int level = 0; level < 256; level++)
+				table[level] = high <= low ? (byte)level : ToLevel((level - low) / (double)(high - low));
+			return table;
+		}
+
+		private static double Evaluate(Polynomial polynomial, double x)
+		{
+			double y = 0;
+			for (int i = polynomial.Coefficients.Count - 1; i >= 0; i--)
+				y = y * x + polynomial.Coefficients[i];
+			return y;
+		}
+
+		/// <summary>
+		/// An intensity from 0 to 1 (clamped) as a level from 0 to 255.
+		/// </summary>
+		private static byte ToLevel(double intensity)
+		{
+			return (byte)Math.Round(255 * Math.Max(0.0, Math.Min(1.0, intensity)));
 		}
 	}
 }

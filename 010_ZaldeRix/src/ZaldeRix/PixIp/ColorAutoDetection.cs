@@ -523,6 +523,38 @@ namespace ZaldeRix.PixIp
             }
         }
         
+        /// <summary>
+        /// Measures the color of the image in percent: by Amount, the share of all pixels that are
+        /// colored; by Ratio, the share of the content (the colored pixels and those away from the
+        /// paper color, the most frequent color) that is colored. A pixel is colored when its R, G
+        /// and B spread more than 50 steps and, with IgnorePaperColor, it is away from the paper
+        /// color. Above Threshold the image is a color image and stays as it is; otherwise it is
+        /// returned thresholded to black and white. "Color" and "ColorPercent" report the finding.
+        /// </summary>
+        internal override PixmImage Run(PixmImage pixmImage, PixIpResult filterResult, bool allowModify)
+        {
+            byte[] pixels = pixmImage.GetBgrPixels();
+            System.Drawing.Color paper = PixmImage.GetMainColor(pixels);
+            int colored = 0, content = 0;
+            for (int i = 0; i < pixels.Length; i += 3)
+            {
+                bool onPaper = PixmImage.GetSquaredDistance(pixels, i, paper) <= PaperDistance * PaperDistance;
+                int spread = Math.Max(pixels[i], Math.Max(pixels[i + 1], pixels[i + 2])) - Math.Min(pixels[i], Math.Min(pixels[i + 1], pixels[i + 2]));
+                bool isColored = spread > ColorSpread && !(IgnorePaperColor && onPaper);
+                if (isColored)
+                    colored++;
+                if (isColored || !onPaper)
+                    content++;
+            }
+
+            int total = DetectType == DetectTypes.Amount ? pixels.Length / 3 : content;
+            double percent = total == 0 ? 0 : colored * 100.0 / total;
+            bool color = percent > Threshold;
+            filterResult.Add(ResultColor, color);
+            filterResult.Add(ResultColorPercent, percent);
+            return color ? null : ConvertToBinary(pixmImage);
+        }
+
         private PixmImage ConvertToBinary(PixmImage image)
         {
             PixImaging.PixImageTransformer imageTransformer = new PixImaging.PixImageTransformer();
@@ -537,6 +569,11 @@ namespace ZaldeRix.PixIp
             return image.Clone(imageTransformer);
         }        
         
+        private const int ColorSpread = 50;
+        private const int PaperDistance = 40;
+        private static string ResultColor = "Color";
+        private static string ResultColorPercent = "ColorPercent";
+
         /// <summary>
         /// The obsolete fields are kept beside the newer mode and algorithm fields; every setter
         /// updates both so they never drift apart.

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 
@@ -281,6 +283,46 @@ namespace ZaldeRix.PixIp
 			{
 				return typeof(PixmImage);
 			}
+		}
+
+		/// <summary>
+		/// Returns the image with each pixel that lies in a sphere of the color map (no farther
+		/// from the sphere's color than its magnitude) in that sphere's new color.
+		/// </summary>
+		internal override PixmImage Run(PixmImage pixmImage, PixIpResult filterResult, bool allowModify)
+		{
+			List<Color> centers = new List<Color>(), colors = new List<Color>();
+			List<int> magnitudes = new List<int>();
+			Lock();
+			try
+			{
+				foreach (System.Collections.DictionaryEntry entry in m_ColorMap)
+				{
+					centers.Add(((ColorSphere)entry.Key).Color);
+					magnitudes.Add(((ColorSphere)entry.Key).Magnitude);
+					colors.Add((Color)entry.Value);
+				}
+			}
+			finally
+			{
+				Unlock();
+			}
+
+			byte[] pixels = pixmImage.GetBgrPixels();
+			for (int i = 0; i < pixels.Length; i += 3)
+			{
+				for (int k = 0; k < centers.Count; k++)
+				{
+					if (PixmImage.GetSquaredDistance(pixels, i, centers[k]) <= magnitudes[k] * magnitudes[k])
+					{
+						pixels[i] = colors[k].B;
+						pixels[i + 1] = colors[k].G;
+						pixels[i + 2] = colors[k].R;
+						break;
+					}
+				}
+			}
+			return pixmImage.CreateBgrImage(pixels);
 		}
 
 		#endregion

@@ -358,6 +358,20 @@ namespace ZaldeRix.PixIp
 			return processedImage;
 		}
 
+		/// <summary>
+		/// The part of the image that a filter taking a region works on: the region's rectangle
+		/// within the image, or the whole image without a region; exclude tells that the filter
+		/// works outside the rectangle instead.
+		/// </summary>
+		internal Rectangle GetRegionRectangle(IPixIpImage image, out bool exclude)
+		{
+			Rectangle imageRectangle = new Rectangle(0, 0, image.Width, image.Height);
+			PixIpRegion region = Region;
+			exclude = region != null && region.RegionType == PixIpRegionType.ExcludeRegion;
+			return region == null ? imageRectangle :
+				PixIpRegion.Intersect(imageRectangle, region.GetRectangle(image.XResolution, image.YResolution));
+		}
+
 		#endregion Run methods
 
 		#region Procedures

@@ -78,6 +78,14 @@ namespace ZaldeRix.PixIp
 		[DllImport(EngineLibrary)]
 		internal static extern short IRI_DetectSkew(int hPage, int direction, int features, int quality, int areaPercent, double* angle);
 
+		/// <summary>
+		/// Reads how the text of the page lies: 1 upright, 2 turned a quarter clockwise, 3 upside
+		/// down, 4 turned a quarter counter-clockwise; mode 1 looks for quarter turns only, 2 for
+		/// upside down only, 0 for both.
+		/// </summary>
+		[DllImport(EngineLibrary)]
+		internal static extern short IRI_DetectOrientation(int hPage, int mode, int* orientation);
+
 		#endregion
 
 		#region Filters

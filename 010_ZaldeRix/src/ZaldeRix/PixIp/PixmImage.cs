@@ -1,5 +1,7 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
+using System.Runtime.InteropServices;
 using ZaldeRix.PixCore;
 using ZaldeRix.PixImaging;
 
@@ -108,6 +110,78 @@ namespace ZaldeRix.PixIp
 			PixImage region = new PixImage();
 			region.PixmPage = InternalImage.PixmPage.Crop(rect, fillColor);
 			return new PixmImage(region, true);
+		}
+
+		/// <summary>
+		/// Returns the pixels of this image as B,G,R bytes, three a pixel, the rows one after
+		/// another from the top.
+		/// </summary>
+		public byte[] GetBgrPixels()
+		{
+			ColorFormat colorFormat = ColorFormat.Bgr;
+			PixPalette palette;
+			return InternalImage.GetRegionData(new Rectangle(0, 0, Width, Height), ref colorFormat, out palette);
+		}
+
+		/// <summary>
+		/// Returns a new image of this image's size and resolution made of the given pixels, laid
+		/// out as GetBgrPixels returns them.
+		/// </summary>
+		public PixmImage CreateBgrImage(byte[] pixels)
+		{
+			using (Bitmap bitmap = new Bitmap(Width, Height, PixelFormat.Format24bppRgb))
+			{
+				bitmap.SetResolution((float)XResolution, (float)YResolution);
+				BitmapData data = bitmap.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+				for (int y = 0; y < Height; y++)
+					Marshal.Copy(pixels, y * Width * 3, data.Scan0 + y * data.Stride, Width * 3);
+				bitmap.UnlockBits(data);
+				PixImage image = new PixImage();
+				image.Import(bitmap);
+				return new PixmImage(image, true);
+			}
+		}
+
+		/// <summary>
+		/// The most frequent color of B,G,R pixels, such as the paper of a page: the pixels are
+		/// counted in steps of 8 a channel, and those of the most frequent step are averaged.
+		/// </summary>
+		public static Color GetMainColor(byte[] pixels)
+		{
+			int[] counts = new int[32768];
+			int main = 0;
+			for (int i = 0; i < pixels.Length; i += 3)
+			{
+				int step = GetColorStep(pixels, i);
+				if (++counts[step] > counts[main])
+					main = step;
+			}
+
+			long b = 0, g = 0, r = 0;
+			for (int i = 0; i < pixels.Length; i += 3)
+			{
+				if (GetColorStep(pixels, i) == main)
+				{
+					b += pixels[i];
+					g += pixels[i + 1];
+					r += pixels[i + 2];
+				}
+			}
+			return Color.FromArgb((int)(r / counts[main]), (int)(g / counts[main]), (int)(b / counts[main]));
+		}
+
+		/// <summary>
+		/// The square of the distance between the B,G,R pixel at index i and the color.
+		/// </summary>
+		public static int GetSquaredDistance(byte[] pixels, int i, Color color)
+		{
+			int b = pixels[i] - color.B, g = pixels[i + 1] - color.G, r = pixels[i + 2] - color.R;
+			return b * b + g * g + r * r;
+		}
+
+		private static int GetColorStep(byte[] pixels, int i)
+		{
+			return pixels[i] >> 3 << 10 | pixels[i + 1] >> 3 << 5 | pixels[i + 2] >> 3;
 		}
 
 		/// <summary>

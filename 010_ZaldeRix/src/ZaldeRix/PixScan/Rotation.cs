@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using ZaldeRix.PixImaging;
 
 #if PixScan
 namespace ZaldeRix.PixScan {
@@ -302,6 +303,50 @@ public sealed class Rotation : PixIpFilter
       {
       return typeof(PixmImage);
       }
+    }
+
+  /// <summary>
+  /// Turns the image as Mode says, AutoDetect by the way the bilevel image engine reads the text
+  /// to lie, then mirrors it left to right when Mirror is set.
+  /// </summary>
+  internal sealed override IPixIpImage RunFilter(PixIpImage srcImage, PixIpResult filterResult)
+    {
+    RotationMode mode = Mode;
+    if (mode == RotationMode.AutoDetect)
+      {
+      mode = ConvertRotation(DetectOrientation(srcImage));
+      }
+
+    // PixOrientation 1..4 turns 0..3 quarters clockwise, 5..8 the same and mirrored.
+    int quarters = mode == RotationMode.Clockwise ? 1 : mode == RotationMode.Rotate180 ? 2 : mode == RotationMode.CounterClockwise ? 3 : 0;
+    if (quarters == 0 && !Mirror)
+      {
+      return null;
+      }
+
+    PixImageTransformer transformer = new PixImageTransformer();
+    transformer.Orientation = (PixOrientation)(1 + quarters + (Mirror ? 4 : 0));
+    return ((PixmImage)srcImage.GetImageForFilter(this)).Clone(transformer);
+    }
+
+  private unsafe int DetectOrientation(PixIpImage srcImage)
+    {
+    InliteImage inliteImage = (InliteImage)srcImage.GetImageForFilter(typeof(InliteImage), new ColorFormat(1, 1, PixPhotometric.Black0));
+    int orientation;
+    InlitePageWrapper.InliteLib.Lock();
+    try
+      {
+      if (PixIpLib.IRI_DetectOrientation(inliteImage.InlitePageHandle, (int)AutoDetect, &orientation) < 0)
+        {
+        throw new PixFilterException(Name);
+        }
+      }
+    finally
+      {
+      InlitePageWrapper.InliteLib.Unlock();
+      }
+
+    return orientation;
     }
 
   internal RotationMode ConvertRotation(int rotationMode)
