@@ -75,6 +75,17 @@ public class ImageTests
         empty.Store(new byte[] { 0, 50, 100, 150, 200, 250 });
         Assert.Equal(new Size(3, 2), empty.Size);
         Assert.Equal(Color.FromArgb(200, 200, 200).ToArgb(), empty.GetBitmap().GetPixel(1, 1).ToArgb());
+        // An RGB page takes and gives R,G,B; asked for BGR it gives B,G,R.
+        PixImage red = PixImage.CreatePixImage(ColorFormat.Rgb, 2);
+        red.Store(new byte[] { 255, 0, 0, 10, 20, 30 });
+        Assert.Equal(Color.Red.ToArgb(), red.GetBitmap().GetPixel(0, 0).ToArgb());
+        PixPalette palette;
+        foreach (ColorFormat format in new[] { ColorFormat.Rgb, ColorFormat.Bgr })
+        {
+            ColorFormat asked = format;
+            Assert.Equal(format == ColorFormat.Rgb ? new byte[] { 255, 0, 0, 10, 20, 30 } : new byte[] { 0, 0, 255, 30, 20, 10 },
+                red.GetRegionData(new Rectangle(0, 0, 2, 1), ref asked, out palette));
+        }
         Assert.Throws<ArgumentException>(() => PixImage.CreatePixImage(ColorFormat.Gray8White1, 0));
     }
 

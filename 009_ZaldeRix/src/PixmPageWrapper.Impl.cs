@@ -157,7 +157,7 @@ namespace ZaldeRix
         throw new ArgumentNullException("bitmap");
       }
 
-      // The page keeps 24-bit colour in blue, green, red order.
+      // ImportColorFormat makes a 24-bit page Bgr: blue, green, red order.
       if (bitmap.Format == PixelFormats.Rgb24)
       {
         bitmap = new FormatConvertedBitmap(bitmap, PixelFormats.Bgr24, null, 0);

@@ -338,8 +338,8 @@ namespace ZaldeRix
     }
 
     /// <summary>
-    /// Same mapping for WPF; 24bpp is reported as Rgb while the WPF format is Bgr24, unlike the
-    /// GDI+ overload, which keeps the input format.
+    /// Same mapping for WPF; 24bpp is reported as Bgr and 32bpp as ABgr, the sample order of the
+    /// WPF formats Bgr24 and Bgra32, unlike the GDI+ overload, which keeps the input format.
     /// </summary>
     static public ColorFormat ConvertToPixelFormat(ColorFormat colorFormat, ref System.Windows.Media.PixelFormat resultPixelFormat)
     {
@@ -366,10 +366,11 @@ namespace ZaldeRix
           break;
         case 24:
           resultPixelFormat = System.Windows.Media.PixelFormats.Bgr24;
-          resultColorFormat = ColorFormat.Rgb;
+          resultColorFormat = ColorFormat.Bgr;
           break;
         case 32:
           resultPixelFormat = System.Windows.Media.PixelFormats.Bgra32;
+          resultColorFormat = ColorFormat.ABgr;
           break;
         default:
           throw new PixException(strings.GetString("ConvertColorFormat2PixelFormat"));
@@ -520,7 +521,7 @@ namespace ZaldeRix
     /// Returns the native format code for a ColorFormat and sets *Invert when the native data must
     /// be inverted to match the photometric. For example 8 bits MinIsWhite gives the 8-bit gray
     /// code with Invert true. Unlisted depths throw, and photometrics not handled within 4 or 8
-    /// bits leave the code at 0.
+    /// bits leave the code at 0. Rgb and ARgb add the flag 256: samples in R,G,B order, not B,G,R.
     /// </summary>
     public static unsafe int ColorFormatOfPage(ColorFormat colorFormat, bool* Invert)
     {
@@ -570,10 +571,10 @@ namespace ZaldeRix
           result = ((photometric != PixPhotometric.Lab) ? 53477376 : 57671680);
           break;
         case 24:
-          result = ((photometric != PixPhotometric.Lab) ? 120586240 : 124780544);
+          result = ((photometric != PixPhotometric.Lab) ? 120586240 : 124780544) | (photometric == PixPhotometric.Rgb ? 256 : 0);
           break;
         case 32:
-          result = ((photometric != PixPhotometric.LogLuv) ? 123731968 : 132120576);
+          result = ((photometric != PixPhotometric.LogLuv) ? 123731968 : 132120576) | (photometric == PixPhotometric.ARgb ? 256 : 0);
           break;
         default:
           throw new PixException(strings.GetString("UnknownColorFormat"));

@@ -736,21 +736,8 @@ static int misis_send(Drv *root, Drv *lvl, int msg, int64_t p1, int64_t p2)
       if (!rc && r->ncolors) rc = PixmPageSetMany(s->pixm, 320, r->ncolors * 6, (int64_t)(intptr_t)r->colormap);
       if (rc) return rc;
       break;
-    case CMD_PUT_DATA: {
-      unsigned char *p = (unsigned char *)(intptr_t)p1;
-      int px = r->spp >= 3 && r->bps == 8 ? r->spp : 0;
-      if (p2 <= 0) return 0;
-      if (px) {                                   /* pixmdlz keeps colour as B,G,R */
-        unsigned char *q = malloc((size_t)p2);
-        int64_t i;
-        if (!q) return PIXERR_NOMEM;
-        memcpy(q, p, (size_t)p2);
-        for (i = 0; i + 2 < p2; i += px) { unsigned char c = q[i]; q[i] = q[i + 2]; q[i + 2] = c; }
-        rc = PixmPageStoreHuge(s->pixm, q, (int)p2);
-        free(q);
-      } else rc = PixmPageStoreHuge(s->pixm, p, (int)p2);
-      return rc;
-    }
+    case CMD_PUT_DATA:
+      return p2 > 0 ? PixmPageStoreHuge(s->pixm, (unsigned char *)(intptr_t)p1, (int)p2) : 0;
     case CMD_END_PAGE:
       state_free(s);
       if ((rc = PixmPageEnd(s->pixm))) return rc;
@@ -805,7 +792,6 @@ static int from_render(Drv *root)
   PixTiffRaster *r = &s->r;
   int64_t page = s->pixm, settings;
   int pbps = pixm_get(page, 258, 1), ppho = pixm_get(page, 262, 1), fmt, invert = 0, rc;
-  size_t i;
   state_free(s);
   r->width = pixm_get(page, 256, 0); r->height = pixm_get(page, 257, 0);
   r->bps = (int)get_long(root, 258, 1); r->spp = (int)get_long(root, 277, 1); r->photometric = (int)get_long(root, 262, 1);
@@ -813,7 +799,7 @@ static int from_render(Drv *root)
   if (r->spp == 1 && !(r->bps == 1 || r->bps == 4 || r->bps == 8)) r->bps = 8;
   if (r->spp == 1 && r->bps == 1 && r->photometric == 3) r->photometric = 1;
   if (r->spp != 1) { r->spp = 3; r->bps = 8; r->photometric = 2; }
-  if (r->spp == 3) fmt = 0x7300000;
+  if (r->spp == 3) fmt = 0x7300100;
   else if (r->bps == 1) { fmt = 0; invert = r->photometric == 1; }
   else { fmt = ((r->bps - 1) << 24) | (r->photometric == 3 ? 2 << 20 : 0); invert = r->photometric == 0; }
   r->xres_n = (int)get_long(root, 282, 0); r->xres_d = 1;
@@ -824,8 +810,6 @@ static int from_render(Drv *root)
   rc = r->height > 0 ? PixmRectGetEx(page, settings, 0, 0, r->data, (int)r->stride, invert, fmt) : 0;
   PixmSettingsFree(settings);
   if (rc) return rc;
-  if (r->spp == 3)
-    for (i = 0; i + 2 < r->stride * (size_t)r->height; i += 3) { unsigned char c = r->data[i]; r->data[i] = r->data[i + 2]; r->data[i + 2] = c; }
   if (r->photometric == 3) {
     int pal, n;
     if ((rc = PixmPageGet(page, 320, &pal))) return rc;

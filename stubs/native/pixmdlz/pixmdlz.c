@@ -15,7 +15,8 @@
  * client space of PixmRectPaint and PixmTrans*: rectDest origin + output point - (XOffset 286,
  * YOffset 287). Orientation 1..4 turns 0..3 quarters clockwise, 5..8 the same then mirrored
  * left-right. Rows are stored packed, (width * bits * samples + 7) / 8 bytes each, appended in
- * order; colour pixels are kept in B,G,R(,A) order whatever the photometric, as the output is.
+ * order; colour pixels are kept in the order of the photometric: R,G,B(,A) for RGB (2) and ARGB
+ * (64), B,G,R(,A) for the others (BGR 120, ABGR 65).
  *
  * Ignored: the index, count, hWnd, options, rop, buffer and callback arguments; the
  * fill-palette flag (0x80) of format codes; 12-bit, Lab and LogLuv formats (refused);
@@ -385,9 +386,10 @@ static int fetch(Page *p, int bps, int spp, int pho, size_t stride, int x, int y
   const unsigned char *row = p->data + stride * y;
   int v, g, max = bps >= 8 ? 255 : (1 << bps) - 1;
   if (spp >= 3) {
-    c[0] = sample(row, bps, (long)x * spp + 2);
+    int rgb = pho == 2 || pho == 64;
+    c[0] = sample(row, bps, (long)x * spp + (rgb ? 0 : 2));
     c[1] = sample(row, bps, (long)x * spp + 1);
-    c[2] = sample(row, bps, (long)x * spp);
+    c[2] = sample(row, bps, (long)x * spp + (rgb ? 2 : 0));
     if (max != 255) { c[0] = c[0] * 255 / max; c[1] = c[1] * 255 / max; c[2] = c[2] * 255 / max; }
     return -1;
   }
@@ -467,7 +469,10 @@ static int render(Page *p, Tags *s, const RECT *r, unsigned char *buf, int bpl, 
         else out[X >> 1] |= (unsigned char)(X & 1 ? v & 15 : (v & 15) << 4);
       } else {
         unsigned char *o = out + X * (kind == 3 ? 3 : 4);
-        for (k = 0; k < 3; k++) o[k] = (unsigned char)(invert ? 255 - c[2 - k] : c[2 - k]);
+        for (k = 0; k < 3; k++) {
+          v = c[fmt & 0x100 ? k : 2 - k];
+          o[k] = (unsigned char)(invert ? 255 - v : v);
+        }
         if (kind != 3) o[3] = 255;
       }
     }
@@ -477,7 +482,8 @@ static int render(Page *p, Tags *s, const RECT *r, unsigned char *buf, int bpl, 
 }
 
 /* rect (a RECT pointer, or 0 for the whole page) is in output space; output in the format code: bits per sample - 1 in bits 24..31, kind in bits
-   20..23 (0 grey, 2 palette index, 3 RGB, 6 RGBA), stored B,G,R(,A=255) in memory. */
+   20..23 (0 grey, 2 palette index, 3 RGB, 6 RGBA), stored B,G,R(,A=255) in memory, or R,G,B(,A=255)
+   with the flag 0x100. */
 int PixmRectGetEx(int64_t page, int64_t settings, int index, int64_t rect, unsigned char *buffer,
                   int iBpl, int invertion, int format)
 {
