@@ -92,6 +92,21 @@ public class DocumentTests
         string file = images[1].Features.TempStorageInformation.FileName;
         images[1].ForceLoad();
         Assert.Equal(41, images[1].Width);
+
+        // A colour and a grey page without a file come back from the cache as they went.
+        foreach (ColorFormat format in new[] { ColorFormat.Rgb, ColorFormat.Gray8White1 })
+        {
+            PixImage page = PixImage.CreatePixImage(format, 41);
+            byte[] pixels = Enumerable.Range(0, 41 * 30 * format.SamplesPerPixel).Select(i => (byte)(i * 7)).ToArray();
+            page.Store(pixels);
+            document.Add(page);
+            cache.Clear();
+            Assert.Equal((PixImageStates)0, page.State & PixImageStates.Loaded);
+            ColorFormat asked = format;
+            PixPalette palette;
+            Assert.Equal(pixels, page.GetRegionData(new Rectangle(0, 0, 41, 30), ref asked, out palette));
+            Assert.Equal(format, page.ColorFormat);
+        }
         cache.DeleteTemporaryFiles();
         Assert.False(File.Exists(file));
     }

@@ -88,8 +88,8 @@ namespace ZaldeRix.PixDoc
 
 
 		/// <summary>
-		/// Example: an image with no source file is saved as PixTIFF with CCITTFax3 compression, or
-		/// the nearest color format and compression the writer accepts for it.
+		/// Example: an image with no source file is saved as PixTIFF in its color format, or the
+		/// nearest one the writer accepts, with the first compression other than none offered for it.
 		/// </summary>
 		private void SaveImage(PixImage image)
 		{
@@ -107,7 +107,7 @@ namespace ZaldeRix.PixDoc
 			{
 				ColorFormat correctColorFormat;
 				PixCompression validCompression;
-				WriteFileDriver.ApproximateSaveSettings(PixFileType.PixTIFF, image.ColorFormat, PixCompression.CCITTFax3, out correctColorFormat, out validCompression);
+				WriteFileDriver.ApproximateSaveSettings(PixFileType.PixTIFF, image.ColorFormat, PixCompression.Unknown, out correctColorFormat, out validCompression);
 				fileType = PixFileType.PixTIFF;
 				settings = new PixCompressionSettings(correctColorFormat, validCompression);
 			}
