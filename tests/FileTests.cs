@@ -113,6 +113,17 @@ public class FileTests
         {
             WriteFileDriver.EnableJpegInTiff = true;
         }
+        // Red of an RGB page stays red in the file, saved as RGB and as a page of 256 colours.
+        PixImage red = PixImage.CreatePixImage(ColorFormat.Rgb, 2);
+        red.Store(new byte[] { 255, 0, 0, 255, 255, 255 });
+        string reds = NewFile();
+        using (PixImageStorage storage = PixImageStorage.Create(reds, PixFileType.Tiff))
+            foreach (ColorFormat format in new[] { ColorFormat.Rgb, ColorFormat.Palette8 })
+                storage.Append(red, new PixCompressionSettings(format, PixCompression.Lzw));
+        pages = Enumerable.Range(0, 2).Select(i => new PixImage(reds, i)).ToArray();
+        Assert.Equal(new[] { ColorFormat.Rgb, ColorFormat.Palette8 }, pages.Select(p => p.ColorFormat));
+        Assert.All(pages, p => Assert.Equal(Color.Red.ToArgb(), p.GetBitmap().GetPixel(0, 0).ToArgb()));
+
         Assert.Throws<PixInvalidFileFormatException>(() => PixImageStorage.Save(Image(5), PixFileType.Png, NewFile(),
             new PixCompressionSettings(ColorFormat.Empty, PixCompression.CMP_DEFAULT), OpenFileMode.Create));
     }

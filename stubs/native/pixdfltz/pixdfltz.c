@@ -27,10 +27,10 @@
  *
  * Not supported: other drivers (opening one fails with -4514), dialogs (they answer
  * Cancel), converters (the auto-pipe is always empty: only FROMPIXM changes its output format for
- * it, and gives a palette format only for a palette page, others as greys); PIXFREAD and PIXMISIS
- * deliver and store the format of the page as it is; PIXFPACK writes the format the data arrives
- * in. A driver that checks its values (the scanner) refuses a value set from outside that the
- * choice of the tag does not hold (-4503).
+ * it, and makes a palette of its own for a page without one that fits the format asked); PIXFREAD
+ * and PIXMISIS deliver and store the format of the page as it is; PIXFPACK writes the format the
+ * data arrives in. A driver that checks its values (the scanner) refuses a value set from outside
+ * that the choice of the tag does not hold (-4503).
  */
 #define _GNU_SOURCE
 #include <dlfcn.h>
@@ -785,32 +785,55 @@ static void from_autopipe(Drv *root, const TAGLIST *wanted)
       set_value(root, wanted->ids[i], 0, T_LONG, wanted->values[i]);
 }
 
-/* the page in the format of the tags, through pixmdlz's renderer */
+/* the page in the format of the tags, through pixmdlz's renderer. A palette format asked of a
+   page without a palette that fits gets a palette made here: a grey ramp for a grey page, else fixed
+   colours, red, green and blue in 3, 3 and 2 bits (256 colours) or 1, 2 and 1 bits (16 colours). */
 static int from_render(Drv *root)
 {
   State *s = &root->st;
   PixTiffRaster *r = &s->r;
   int64_t page = s->pixm, settings;
-  int pbps = pixm_get(page, 258, 1), ppho = pixm_get(page, 262, 1), fmt, invert = 0, rc;
+  int pbps = pixm_get(page, 258, 1), ppho = pixm_get(page, 262, 1), pspp = pixm_get(page, 277, 1), fmt, invert = 0, rc;
+  int own, rgb, rs, gs, rm, gm, bm;   /* a palette made here; of fixed colours; their shifts and masks */
+  unsigned char *buf = NULL;
+  size_t i;
   state_free(s);
   r->width = pixm_get(page, 256, 0); r->height = pixm_get(page, 257, 0);
   r->bps = (int)get_long(root, 258, 1); r->spp = (int)get_long(root, 277, 1); r->photometric = (int)get_long(root, 262, 1);
-  if (r->spp == 1 && r->photometric == 3 && !(ppho == 3 && pbps <= r->bps && (r->bps == 4 || r->bps == 8))) r->photometric = 1;
   if (r->spp == 1 && !(r->bps == 1 || r->bps == 4 || r->bps == 8)) r->bps = 8;
   if (r->spp == 1 && r->bps == 1 && r->photometric == 3) r->photometric = 1;
   if (r->spp != 1) { r->spp = 3; r->bps = 8; r->photometric = 2; }
-  if (r->spp == 3) fmt = 0x7300100;
+  own = r->photometric == 3 && !(ppho == 3 && pbps <= r->bps);
+  rgb = own && (pspp >= 3 || ppho == 3);      /* fixed colours, from the page rendered R,G,B */
+  rs = r->bps == 8 ? 5 : 3; gs = r->bps == 8 ? 2 : 1; rm = r->bps == 8 ? 7 : 1; gm = r->bps == 8 ? 7 : 3; bm = r->bps == 8 ? 3 : 1;
+  if (r->spp == 3 || rgb) fmt = 0x7300100;
   else if (r->bps == 1) { fmt = 0; invert = r->photometric == 1; }
   else { fmt = ((r->bps - 1) << 24) | (r->photometric == 3 ? 2 << 20 : 0); invert = r->photometric == 0; }
   r->xres_n = (int)get_long(root, 282, 0); r->xres_d = 1;
   r->yres_n = (int)get_long(root, 283, 0); r->yres_d = 1;
   r->stride = ((size_t)r->width * r->bps * r->spp + 7) / 8;
   if (!(r->data = calloc(r->stride * (size_t)r->height + 1, 1))) return PIXERR_NOMEM;
-  if ((rc = PixmSettingsNew(&settings, 0))) return rc;
-  rc = r->height > 0 ? PixmRectGetEx(page, settings, 0, 0, r->data, (int)r->stride, invert, fmt) : 0;
+  if (rgb && !(buf = malloc((size_t)r->width * 3 * r->height + 1))) return PIXERR_NOMEM;
+  if ((rc = PixmSettingsNew(&settings, 0))) { free(buf); return rc; }
+  rc = r->height > 0 ? PixmRectGetEx(page, settings, 0, 0, rgb ? buf : r->data, rgb ? r->width * 3 : (int)r->stride, invert, fmt) : 0;
   PixmSettingsFree(settings);
+  for (i = 0; !rc && rgb && i < (size_t)r->width * r->height; i++) {
+    unsigned char *c = buf + 3 * i;
+    int v = c[0] * (rm + 1) / 256 << rs | c[1] * (gm + 1) / 256 << gs | c[2] * (bm + 1) / 256;
+    r->data[r->stride * (i / r->width) + i % r->width * r->bps / 8] |= (unsigned char)(r->bps == 4 && i % r->width % 2 == 0 ? v << 4 : v);
+  }
+  free(buf);
   if (rc) return rc;
-  if (r->photometric == 3) {
+  if (own) {
+    int n = 1 << r->bps, k;
+    if (!(r->colormap = malloc((size_t)n * 6))) return PIXERR_NOMEM;
+    for (k = 0; k < n; k++) {
+      r->colormap[k] = (unsigned short)(rgb ? (k >> rs & rm) * 65535 / rm : k * 65535 / (n - 1));
+      r->colormap[n + k] = (unsigned short)(rgb ? (k >> gs & gm) * 65535 / gm : r->colormap[k]);
+      r->colormap[2 * n + k] = (unsigned short)(rgb ? (k & bm) * 65535 / bm : r->colormap[k]);
+    }
+    r->ncolors = n;
+  } else if (r->photometric == 3) {
     int pal, n;
     if ((rc = PixmPageGet(page, 320, &pal))) return rc;
     if (!(rc = PixmPaletteGet(pal, 1824, &n)) && n > 0) {
