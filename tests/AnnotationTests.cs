@@ -254,6 +254,21 @@ public class AnnotationTests
             grid.Refresh();
             orientation = Child(Child(category("Misc"), "Text"), "Orientation");
             Assert.Equal("Rotated 180 Mirrored", orientation.PropertyDescriptor.Converter.ConvertToString(orientation.Value));
+
+            // The font expands to its name, size and style, which take typed values.
+            textItem = Child(category("Misc"), "Text");
+            GridItem font = Child(textItem, "Font");
+            Hashtable fontValues = new Hashtable();
+            foreach (string[] typed in new[] { new[] { "Name", "Courier" }, new[] { "Size", "14" }, new[] { "Style", "Bold, Italic" } })
+            {
+                PropertyDescriptor sub = Child(font, typed[0]).PropertyDescriptor;
+                fontValues[sub.Name] = sub.Converter.ConvertFromString(typed[1]);
+            }
+            values["FontInfo"] = font.PropertyDescriptor.Converter.CreateInstance((ITypeDescriptorContext)font, fontValues);
+            textItem.PropertyDescriptor.SetValue(text,
+                textItem.PropertyDescriptor.Converter.CreateInstance((ITypeDescriptorContext)textItem, values));
+            Assert.Equal(new object[] { "Courier", 14f, FontStyle.Bold | FontStyle.Italic },
+                new object[] { text.Text.FontInfo.Name, text.Text.FontInfo.Size, text.Text.FontInfo.Style });
         }
     }
 

@@ -8,7 +8,7 @@ using ZaldeRix.Annotation.PropertyGridSupport;
 namespace ZaldeRix.Annotation
 {
 	[Serializable()]
-	[TypeConverter(typeof(FontInfo))]
+	[TypeConverter(typeof(FontInfoConverter))]
 	public struct FontInfo
 	{
         /// <summary>

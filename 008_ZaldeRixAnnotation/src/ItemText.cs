@@ -74,6 +74,7 @@ namespace ZaldeRix.Annotation
 		/// <summary>
 		/// Gets or sets the text formatting information.
 		/// </summary>
+        [PixAnnDisplayName("PropFontInfo")]
         public FontInfo FontInfo
         {
             get { return m_FontInfo; }

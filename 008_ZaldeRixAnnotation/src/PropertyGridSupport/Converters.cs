@@ -206,6 +206,14 @@ namespace ZaldeRix.Annotation.PropertyGridSupport
         }
     }
 
+    class FontInfoConverter : ItemStructConverter
+    {
+        protected override object NewValue()
+        {
+            return new ItemText("").FontInfo;
+        }
+    }
+
     class ItemLineConverter : ItemStructConverter
     {
         protected override object NewValue()
