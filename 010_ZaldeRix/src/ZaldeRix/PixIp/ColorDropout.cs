@@ -291,15 +291,14 @@ namespace ZaldeRix.PixIp
 		/// </summary>
 		internal override PixmImage Run(PixmImage pixmImage, PixIpResult filterResult, bool allowModify)
 		{
-			List<Color> centers = new List<Color>(), colors = new List<Color>();
-			List<int> magnitudes = new List<int>();
+			List<ColorSphere> spheres = new List<ColorSphere>();
+			List<Color> colors = new List<Color>();
 			Lock();
 			try
 			{
 				foreach (System.Collections.DictionaryEntry entry in m_ColorMap)
 				{
-					centers.Add(((ColorSphere)entry.Key).Color);
-					magnitudes.Add(((ColorSphere)entry.Key).Magnitude);
+					spheres.Add((ColorSphere)entry.Key);
 					colors.Add((Color)entry.Value);
 				}
 			}
@@ -311,9 +310,9 @@ namespace ZaldeRix.PixIp
 			byte[] pixels = pixmImage.GetBgrPixels();
 			for (int i = 0; i < pixels.Length; i += 3)
 			{
-				for (int k = 0; k < centers.Count; k++)
+				for (int k = 0; k < spheres.Count; k++)
 				{
-					if (PixmImage.GetSquaredDistance(pixels, i, centers[k]) <= magnitudes[k] * magnitudes[k])
+					if (PixmImage.GetSquaredDistance(pixels, i, spheres[k].Color) <= spheres[k].Magnitude * spheres[k].Magnitude)
 					{
 						pixels[i] = colors[k].B;
 						pixels[i + 1] = colors[k].G;
