@@ -816,6 +816,12 @@ namespace Drarivan.BarcodeXpressSdk
                 RemapWorkerFunctions(hModule);
                 workerDllLoaded = true;
             }
+            catch (Exception)
+            {
+                // Undo the increment so a failed load does not keep the engine counted as in use.
+                Interlocked.Decrement(ref _Instance);
+                throw;
+            }
             finally
             {
                 Monitor.Exit(t);
