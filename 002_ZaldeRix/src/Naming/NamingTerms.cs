@@ -460,7 +460,7 @@ namespace ZaldeRix.Naming
             #region Private
 
             /// <summary>
-            /// Before an operator is pushed, operators of strictly higher priority are moved to the
+            /// Before an operator is pushed, operators of higher or equal priority are moved to the
             /// output. For "2*p+1", '+' (1) pops '*' (2) first.
             /// </summary>
             private void PushToStack(
@@ -472,7 +472,7 @@ namespace ZaldeRix.Naming
                 {
                     char op1 = token.First;
                     while (signStack.Count != 0 &&
-                           GetSignPriority(op1) < GetSignPriority(signStack.Peek().First))
+                           GetSignPriority(op1) <= GetSignPriority(signStack.Peek().First))
                     {
                         output.Add(signStack.Pop());
                     }
