@@ -460,6 +460,7 @@ namespace ZaldeRix.PixDoc
 			
 				// read children
 				bool	done	= false;
+				bool	consumed	= false;
 				// An empty Children element has no end tag, so the child loop is skipped.
 				if (!validator.IsEmptyElement)
 				{
@@ -468,6 +469,7 @@ namespace ZaldeRix.PixDoc
 					// Reads until the closing Children tag.
 					do
 					{
+						consumed	= false;
 						switch (validator.NodeType)
 						{
 							case XmlNodeType.Element:
@@ -484,6 +486,7 @@ namespace ZaldeRix.PixDoc
 										// Create Document
 										XmlSerializer	pxdSerializer	= new XmlSerializer(typeof(PixDocument));
 										childNode	= (PixNode) pxdSerializer.Deserialize(validator);
+										consumed	= true;
 										break;
 									}
 									case "Image":
@@ -491,6 +494,7 @@ namespace ZaldeRix.PixDoc
 										// Create ImageNode
 										XmlSerializer	pixSerializer	= new XmlSerializer(typeof(PixImageNode));
 										childNode	= (PixNode) pixSerializer.Deserialize(validator);
+										consumed	= true;
 										break;
 									}
 								}
@@ -510,7 +514,7 @@ namespace ZaldeRix.PixDoc
 								break;
 							}
 						}
-					} while (validator.Read() && !done);
+					} while ((consumed || validator.Read()) && !done);
 				}
 			}
 		}
