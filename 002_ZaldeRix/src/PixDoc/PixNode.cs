@@ -238,6 +238,7 @@ namespace ZaldeRix.PixDoc
                     index = m_Children.IndexOf(nodePosition);
                     if (index == -1) 
                     {
+                        node.Parent = null;
                         throw new PixNodeNotFoundException(Resources.InsertPositionNotFound);
                     }
                     
