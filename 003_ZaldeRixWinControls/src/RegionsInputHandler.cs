@@ -338,6 +338,13 @@ namespace ZaldeRix.WinControls
 						ProcessNewRegion(m_TransparentRegion);
 				}
 
+				// Drops the resize permission lent for creation when ProcessNewRegion was not reached.
+				if (m_IsResizeForCreating)
+				{
+					m_AllowResize = false;
+					m_IsResizeForCreating = false;
+				}
+
 				m_TransparentRegion = null;
 			}
 		}
