@@ -128,13 +128,13 @@ namespace ZaldeRix.Annotation.Controls
             if (minX && e.HorizontalChange != 0)
             {
                 newLeft += e.HorizontalChange;
-                attemptedWidth = line.Points.Points.Max(x => x.X) - line.Points.Points.Min(point => point.X) + e.HorizontalChange;
+                attemptedWidth = line.Points.Points.Max(x => x.X) - line.Points.Points.Min(point => point.X) - e.HorizontalChange;
             }
 
             if (minY && e.VerticalChange != 0)
             {
                 newTop += e.VerticalChange;
-                attemptedHeight = line.Points.Points.Max(x => x.Y) - line.Points.Points.Min(point => point.Y) + e.VerticalChange;
+                attemptedHeight = line.Points.Points.Max(x => x.Y) - line.Points.Points.Min(point => point.Y) - e.VerticalChange;
             }
 
             if (maxX && e.HorizontalChange != 0)
