@@ -70,7 +70,6 @@ namespace ZaldeRix.Annotation.Controls
 		}
 		protected override void OnIsMouseCapturedChanged(DependencyPropertyChangedEventArgs e)
 		{
-			_control = null;
 			if (_control != null)
 			{
 				try
