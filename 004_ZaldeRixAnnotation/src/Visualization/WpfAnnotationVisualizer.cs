@@ -472,7 +472,7 @@ namespace ZaldeRix.Annotation.Visualization
          rotatedBounds.Width = rotatedBounds.Width/caption.Text.FontInfo.WidthScale;
          rotatedBounds.X = rotatedBounds.X/caption.Text.FontInfo.WidthScale;
          context.PushTransform(matrixTransform);
-         DrawCaptionText(context, formattedText, bounds.Location);
+         DrawCaptionText(context, formattedText, rotatedBounds.Location);
       }
 
       protected virtual Thickness ItemExtend(AnnotationItem item)
