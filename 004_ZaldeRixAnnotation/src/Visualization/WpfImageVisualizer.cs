@@ -126,8 +126,11 @@ namespace ZaldeRix.Annotation.Visualization {
 
       private static BitmapSource CreateTransparency(BitmapSource source, System.Windows.Media.Color dropoutColor) {
          // Bytes per pixel, rounded up; the loop reads four bytes per pixel and writes the result
-         // as Bgra32, so the source is expected to be a 32-bit BGRA layout. For a 32 bpp source,
+         // as Bgra32, so the source is first converted to a 32-bit BGRA layout. For a 32 bpp source,
          // pixelSize = (32 + 7) / 8 = 4 and a 100-pixel row gives stride 400.
+         if (source.Format != PixelFormats.Bgra32) {
+            source = new FormatConvertedBitmap(source, PixelFormats.Bgra32, null, 0);
+         }
          int pixelSize = (source.Format.BitsPerPixel + 7) / 8;
          int stride = pixelSize * source.PixelWidth;
          byte[] pixels = new byte[stride * source.PixelHeight];
