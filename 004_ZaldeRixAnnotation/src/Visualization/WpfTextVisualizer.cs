@@ -95,7 +95,7 @@ using System.Security;
                     // it on mouse up.
                     _savedSize = Control.Item.Size.ToSWSize();
                     _dragged = false;
-                    Point point = e.GetPosition(Control);
+                    Point point = e.GetPosition(Control.Parent as WpfAnnotationHost);
                     CreationStartPoint = point;
                     Control.Item.Bounds = new Rect(point, new Size()).TransformRectangle(Control.ReverseTransform).ToRectangleF();
 
