@@ -135,6 +135,8 @@ namespace ZaldeRix
             {
                 throw new ArgumentException();
             }
+            reader.MoveToElement();
+            reader.Skip();
         }
 
         void IXmlSerializable.WriteXml(XmlWriter writer)
