@@ -38,8 +38,10 @@ namespace ZaldeRix.PixCore
                 m_DriverName = driverName;
                 m_FullPath = fullPath;
                 // Supported models are copied so later changes to the caller's array do not affect
-                // this object; a null array throws NullReferenceException.
-                m_SupportedModels = (string[])supportedModels.Clone();
+                // this object; a null array stays null.
+                m_SupportedModels = supportedModels != null ?
+                    (string[])supportedModels.Clone() :
+                    null;
                 // Connected scanners may be null and stay null; otherwise the array is copied.
                 m_ConnectedScanners = connectedScanners != null ?
                     (string[])connectedScanners.Clone() :
