@@ -58,11 +58,10 @@ namespace ZaldeRix.PixCore
         /// <remarks>Documented by Dev04, 2009-09-24</remarks>
         public ChoiceItem(IChoiceItem item)
         {
-            // Type is taken from the source before copying, so a Range source keeps its three-slot
-            // first/step/last layout here; Values on such a source goes through GetRangeAsList,
-            // which this base class does not implement, so a Range source of this exact class
-            // throws.
-            m_Type = item.Type;
+            // The copy is always a List holding the source's expanded values; Values on a Range
+            // source goes through GetRangeAsList, which this base class does not implement, so a
+            // Range source of this exact class throws.
+            m_Type = ChoiceType.List;
             // Each value is cast to TTagValue, so a source whose values are of another type throws
             // InvalidCastException partway, leaving the values and conditions copied so far in
             // place.
