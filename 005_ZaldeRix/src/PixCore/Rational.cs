@@ -291,11 +291,12 @@ namespace ZaldeRix.PixCore
         public static implicit operator Rational(double value)
         {
             int d, n;
+            double abs = Math.Abs(value);
             // Magnitudes above 1 fix the numerator at 32767. For example 2.5 gives 32767/13107.
-            if (Math.Abs(value) > 1.0)
+            if (abs > 1.0)
             {
                 n = Int16.MaxValue;
-                d = (int)Math.Round((double)n / value, MidpointRounding.AwayFromZero); ;
+                d = (int)Math.Round((double)n / abs, MidpointRounding.AwayFromZero); ;
                 // The denominator is never below 1.
                 if(d < 1)
                     d = 1;
@@ -303,12 +304,14 @@ namespace ZaldeRix.PixCore
             else
             {
                 d = Int16.MaxValue;
-                // For example 0.5 gives round(16383.5) = 16384, so 16384/32767. A result below 1
-                // is raised to 1, giving 1/32767.
-                n = (int)Math.Round(value * d, MidpointRounding.AwayFromZero); ;
-                if (n < 1)
+                // For example 0.5 gives round(16383.5) = 16384, so 16384/32767. A non-zero result
+                // below 1 is raised to 1, giving 1/32767.
+                n = (int)Math.Round(abs * d, MidpointRounding.AwayFromZero); ;
+                if (n < 1 && abs > 0)
                     n = 1;
             }
+            if (value < 0)
+                n = -n;
             return new Rational(n, d);
         }
         #endregion
