@@ -203,8 +203,8 @@ namespace ZaldeRix.PixImaging
         public PixJpeg2000CompressionSettings(ColorFormat colorFormat, Int32 qualityLevel = 80)
             : base(colorFormat, PixCompression.JP2, qualityLevel)
         {
-            // InitializeCompressionTags always appends the two mode tags. When copying from
-            // settings that already hold them, CompressionTags ends up with duplicates.
+            // InitializeCompressionTags updates the two mode tags in place when copied settings
+            // already hold them, and appends them otherwise.
             InitializeCompressionTags(qualityLevel);
         }
 
@@ -245,8 +245,8 @@ namespace ZaldeRix.PixImaging
         {
             // The mode tags are added before the setter runs, so a new instance ends with the
             // lossless tag, then the default-rate tag, then the ratio tag.
-            AddCompressionTag(new TagInt((TagId)TagId_JP2Lossless, 0));
-            AddCompressionTag(new TagInt((TagId)TagId_JP2UseDefaultRate, 0));
+            SetCompressionTag(TagId_JP2Lossless, 0);
+            SetCompressionTag(TagId_JP2UseDefaultRate, 0);
             // This goes through the overridden setter, so an out-of-range quality throws here,
             // after the mode tags have been added.
             QualityLevel = qualityLevel;
@@ -302,8 +302,8 @@ namespace ZaldeRix.PixImaging
 
         public PixJpeg2000LosslessCompressionSettings(PixCompressionSettings settings) : base(settings)
         {
-            // The base copy constructor clones every tag first. The two tags added afterwards are
-            // appended after any tags that were copied.
+            // The base copy constructor clones every tag first. The two tags are then updated in
+            // place if copied, or appended after any tags that were copied.
             ThrowIfNotJpeg2000Compression(settings.Compression);
             InitializeCompressionTags();
         }
@@ -317,9 +317,9 @@ namespace ZaldeRix.PixImaging
         private void InitializeCompressionTags()
         {
             // Compression ratio - lossless.
-            AddCompressionTag(new TagInt((TagId)TagId_JP2Lossless, 1));
+            SetCompressionTag(TagId_JP2Lossless, 1);
             // Compression ratio - default
-            AddCompressionTag(new TagInt((TagId)TagId_JP2UseDefaultRate, 0));
+            SetCompressionTag(TagId_JP2UseDefaultRate, 0);
  }
 
         private void ThrowIfNotJpeg2000Compression(PixCompression compression)
@@ -716,8 +716,8 @@ namespace ZaldeRix.PixImaging
 
         public override Int32 GetHashCode()
         {
-            // Combines the compression and the color format with the hash of the tag list object.
-            return m_Compression.GetHashCode() ^ m_ColorFormat.GetHashCode() ^ m_CompressionTags.GetHashCode();
+            // Combines the compression and the color format with the number of tags.
+            return m_Compression.GetHashCode() ^ m_ColorFormat.GetHashCode() ^ m_CompressionTags.Count.GetHashCode();
         }
 
         /// <summary>
@@ -770,6 +770,22 @@ namespace ZaldeRix.PixImaging
         protected void AddCompressionTag(ITag compressionTag)
         {
             m_CompressionTags.Add(compressionTag);
+        }
+
+        /// <summary>
+        /// Sets the value of the tag with this id in place, or adds a new tag when there is none.
+        /// </summary>
+        protected void SetCompressionTag(Int32 tagId, Int32 value)
+        {
+            var tag = m_CompressionTags.FirstOrDefault(t => t.TagId == (TagId)tagId);
+            if (tag != null)
+            {
+                tag.Value = value;
+            }
+            else
+            {
+                AddCompressionTag(new TagInt((TagId)tagId, value));
+            }
         }
     }
 }
