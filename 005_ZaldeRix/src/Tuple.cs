@@ -49,7 +49,7 @@ namespace ZaldeRix
         {
             if (obj == null)
             {
-                throw new NullReferenceException("obj is null");
+                return false;
             }
             if (!(obj is Tuple<T1,T2>))
             {
