@@ -1863,7 +1863,7 @@ namespace ZaldeRix.WinControls
 		void INodeVisualSettingsSubscriber.PlaceSizeChanged(object sender, EventArgs e)
 		{
 			updateThumbnailsCacheCapacity();
-			RefreshStart();
+			ContainerNodeRecalc(m_TreeModel.RootThumbnailNode, RecalcReason.Refresh);
 		}
 
 		void INodeVisualSettingsSubscriber.RefreshNeeded(object sender, EventArgs e)
@@ -1908,12 +1908,13 @@ namespace ZaldeRix.WinControls
 			readonly ThumbnailView							m_AssociatedView;
 			readonly Func<PixThumbnailNode, int>			m_RowLengthCalculator;
 			readonly LinkedList<LevelInfo>					m_Levels = new LinkedList<LevelInfo>();
-			readonly object									m_Lock = new object();
+			readonly object									m_Lock;
 
 			public LevelsEngine(ThumbnailView view, Func<PixThumbnailNode, int> rowLengthCalculator)
 			{
 				m_AssociatedView = view;
 				m_RowLengthCalculator = rowLengthCalculator;
+				m_Lock = this;
 			}
 
 			private bool ValidateContainerNode(PixThumbnailNode node, RecalcReason reason)
