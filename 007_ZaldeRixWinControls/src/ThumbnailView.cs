@@ -675,7 +675,7 @@ namespace ZaldeRix.WinControls
                m_DragBoxFromMouseDown = new Rectangle(new Point(e.X - (dragSize.Width / 2), e.Y - (dragSize.Height / 2)),
                                                       dragSize);
                // The drag box and node are kept until the mouse leaves the box with the left
-               // button held; OnMouseMove clears them.
+               // button held or the button is released; OnMouseMove or OnMouseUp clears them.
                m_NodeToDrag = node;
             }
             if(node != null)
@@ -697,6 +697,8 @@ namespace ZaldeRix.WinControls
       {
          try
          {
+            m_NodeToDrag = null;
+            m_DragBoxFromMouseDown = Rectangle.Empty;
             var node = ClientRectangle.Contains(e.Location) ? m_DrawEngine.GetNodeAt(e.Location) : null;
             if(node != null)
                OnNodeMouseUp(new NodeMouseEventArgs(node, e));
