@@ -151,6 +151,7 @@ namespace ZaldeRix.WinControls
             public void Write(PixImage image) {
                 ColorFormat cf;
                 PixCompression compression;
+                int pageNo;
                 // Locks the file first and then the image; any other code taking both locks must
                 // use the same order to avoid a deadlock.
                 lock (this) {
@@ -168,14 +169,15 @@ namespace ZaldeRix.WinControls
                           process.Run().Dispose();
                         } catch (PixException) {
                           if (ThumbnailViewTracer.Trace.Enabled()) ThumbnailViewTracer.Trace.Error("Thumbnail save process if failed!");
+                          return;
                         }
+                        pageNo = m_Count++;
                     }
                 }
                 // The page number is the value of m_Count before the increment, so pages are
                 // numbered 0, 1, 2 in write order and match the PageNo set on the writer above.
-                // This runs even when the save process threw, so the image then points at a page
-                // that may not exist.
-                image.Features.TempStorageInformation = new PixStorageInformation(m_StorageFileName, m_Count++, PixFileType.PixTIFFBinary, new PixCompressionSettings(cf, compression), null);
+                // This runs only when the save process succeeded.
+                image.Features.TempStorageInformation = new PixStorageInformation(m_StorageFileName, pageNo, PixFileType.PixTIFFBinary, new PixCompressionSettings(cf, compression), null);
                 // The pixels are released only after TempStorageInformation is set, so the image
                 // can later be found in m_CacheFiles by file name and read back.
                 image.UnloadFromMemory();
