@@ -58,6 +58,7 @@ namespace ZaldeRix.WinControls
                         // The reset happens under the same lock as Add's enqueue check, so a node
                         // added after this point sets the event again and is not missed.
                         m_DataReadyEvent.Reset();
+                        m_WorkCompletedEvent.Set();
                     }
                     else
                     {
@@ -67,13 +68,22 @@ namespace ZaldeRix.WinControls
 
                 if (null != node)
                 {
-                    ProcessNode(node);
+                    try
+                    {
+                        ProcessNode(node);
+                    }
+                    catch (Exception exception)
+                    {
+                        if (ThumbnailViewTracer.Trace.Enabled())
+                        {
+                            ThumbnailViewTracer.Trace.Error("ThumbNailsCalculateThread - error during node processing: {0}", exception.Message);
+                        }
+                    }
                 }
                 else
                 {
                     // m_WorkCompletedEvent is set only while the queue is empty and the worker is
                     // idle; CompletePendingWork waits on it.
-                    m_WorkCompletedEvent.Set();
                     m_DataReadyEvent.WaitOne();
                     m_WorkCompletedEvent.Reset();
                 }
@@ -208,6 +218,7 @@ namespace ZaldeRix.WinControls
           lock (this) 
           {
             m_DelayedThumbnails.Enqueue(node);
+            m_WorkCompletedEvent.Reset();
           }
           // Set outside the lock; the worker checks the queue under the lock before waiting, so
           // the signal is not lost.
