@@ -495,7 +495,7 @@ namespace ZaldeRix.WinControls
 		{
 			// Walks forward in tree order from startNode, toggling nodes until endNode is reached.
 			// If endNode is never met, the walk ends at the last node.
-			for (var next = startNode; next != null; next = GetNextNodeRecursive(next))
+			for (var next = startNode; next != null; next = GetNextNodeRecursive(next.IsContainer ? next : next.Parent))
 			{
 				if (SelectRangeInternal(next, endNode))
 					return;
@@ -657,11 +657,11 @@ namespace ZaldeRix.WinControls
 		/// </summary>
 		private static PixThumbnailNode GetNextNodeRecursive(PixThumbnailNode currentNode)
 		{
-			var next = GetNextNode(currentNode);
+			var next = currentNode.Parent != null ? GetNextNode(currentNode) : null;
 			while (currentNode.Parent != null && next == null)
 			{
 				currentNode = currentNode.Parent;
-				next = GetNextNode(currentNode);
+				next = currentNode.Parent != null ? GetNextNode(currentNode) : null;
 			}
 
 			return currentNode = next;
