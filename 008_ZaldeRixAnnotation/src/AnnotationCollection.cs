@@ -295,7 +295,7 @@ namespace ZaldeRix.Annotation
 
         public override void CopyTo(AnnotationItem[] array, int arrayIndex)
         {
-            throw new NotSupportedException(AnnStrings.NotSupportedOperation);
+            base.CopyTo(array, arrayIndex);
         }
                 
         /// <summary>
