@@ -233,6 +233,7 @@ namespace ZaldeRix.Annotation
 				// the HostMode setter's checks do not run.
 				if (m_HostMode == AnnotationHost.HostModeType.Create)
 				{
+					this.FinishItemCreation();
 					m_HostMode = m_HostModeAfterCreate;
 				}
 				if (m_HostMode == AnnotationHost.HostModeType.Create)
@@ -1236,7 +1237,7 @@ namespace ZaldeRix.Annotation
 			// corrected only when it is the dragged edge moving outward; for a move, any edge is.
 			// Example: left at 5 and offset -12 gives -7, so X becomes -5 and the edge stops at 0.
 			PointF fixedOffset = (PointF)offset;
-			RectangleF area = (RectangleF)this.Bounds;
+			RectangleF area = new RectangleF(PointF.Empty, relativeMainSize);
 			RectangleF selRect = selectionBounds;
 
 			/// <Comments>
