@@ -419,10 +419,9 @@ namespace ZaldeRix.Annotation
             if (0 <= i)
             {
                 ItemPoints points = new ItemPoints(false);
-                // A single point is still read past inside the loop's guard. If numPts is 1,
-                // nothing is read and the item stays empty, so the byte count then falls short by
-                // 8 and the MBytes check rejects the file.
-                if (2 <= numPts)
+                // A single point is read inside the loop's guard as well and is kept as an open
+                // path.
+                if (1 <= numPts)
                 {
                     for (int j = 0; j < numPts; j++)
                     {
@@ -440,7 +439,7 @@ namespace ZaldeRix.Annotation
                     // A path whose last point equals its first is stored closed, and the repeated
                     // endpoint is dropped. PointF equality is exact, and the values here are whole
                     // numbers from Int16 offsets.
-                    if (points.Points[0] == points.Points[points.Points.Count - 1])
+                    if (points.Points.Count > 1 && points.Points[0] == points.Points[points.Points.Count - 1])
                     {
                         points.Closed = true;
                         // remove the duplicate endpoint
@@ -684,6 +683,7 @@ namespace ZaldeRix.Annotation
                 MemoryStream ms = new MemoryStream(fileHdr.BmpFileSize);
                 fileHdr.Write(ms);
                 ms.Write(bitmapbits, 0, bitmapbits.Length);
+                ms.Position = 0;
                 try
                 {
                     // The result is copied into a new Bitmap because an image loaded from a stream
@@ -1367,6 +1367,9 @@ namespace ZaldeRix.Annotation
                 {
                     switch (wBitCount)
                     {
+                        case 1:
+                            palsize = 2;
+                            break;
                         case 4:
                             palsize = 16;
                             break;
