@@ -751,11 +751,16 @@ namespace ZaldeRix.Annotation.Controls
 
         protected override void Dispose(bool disposing)
         {
-            // Only the visualizer is disposed here; the item and transformed item are not.
+            // The visualizer and the transformed item are disposed here; the item belongs to the
+            // document and is only unhooked.
             if (disposing)
             {
                 if (m_Visualizer != null)
                     m_Visualizer.Dispose();
+                if (m_Item != null)
+                    m_Item.Changed -= ItemChanged;
+                if (m_TransformedItem != null)
+                    m_TransformedItem.Dispose();
             }
             base.Dispose(disposing);
         }
