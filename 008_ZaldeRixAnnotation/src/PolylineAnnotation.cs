@@ -28,9 +28,9 @@ namespace ZaldeRix.Annotation
 		// Private members
 		private ItemLine m_Line = new ItemLine(Color.Black);
 		/// <summary>
-		/// Points start closed; the protected constructor changes this before initialization.
+		/// Points start open; the protected constructor changes this before initialization.
 		/// </summary>
-		private ItemPoints m_Points = new ItemPoints(true);
+		private ItemPoints m_Points = new ItemPoints(false);
 		private ItemArrowTip m_HeadTip = new ItemArrowTip(false);
 		private ItemArrowTip m_TailTip = new ItemArrowTip(false);
 
