@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 
 namespace ZaldeRix.Annotation
 {
@@ -34,13 +35,9 @@ internal class SyncCollection<T> : ICollection<T>, ICollection
     /// <param name="syncRoot">An object that is used for synchronization.</param>
 	public SyncCollection(ICollection<T> source, object syncRoot)
 	{
-		// Unwrapping a SyncCollection shares its inner storage rather than nesting one lock
-		// wrapper inside another, so every call takes only the lock given here.
-		if (source is SyncCollection<T>) {
-            m_Collection = ((SyncCollection<T>) source).m_Collection;
-        } else {
-            m_Collection = source;
-        }
+		// A SyncCollection source is kept as the wrapped collection, so every call takes the
+		// lock given here and then the source's own lock.
+        m_Collection = source;
         // The syncRoot argument is not checked for null here, unlike the SyncRoot setter, and a
         // null root makes every lock statement throw.
         m_SyncRoot = syncRoot;
@@ -227,6 +224,12 @@ internal class SyncCollection<T> : ICollection<T>, ICollection
     /// </summary>
     /// <remarks>See the 'SyncRoot' property.</remarks>
     [NonSerialized] object m_SyncRoot = new object();
+
+    [OnDeserializing]
+    private void OnDeserializing(StreamingContext context)
+    {
+        m_SyncRoot = new object();
+    }
 	#endregion
 }
 #endregion
