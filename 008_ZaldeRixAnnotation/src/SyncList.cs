@@ -75,7 +75,7 @@ namespace ZaldeRix.Annotation {
 		/// otherwise, it will reference the same elements as <paramref name="source"/>.</param>
 		public SyncList(IList<T> source, bool clone)
 			: this(
-				source, ((ICollection) source).IsSynchronized && !clone ? ((ICollection) source).SyncRoot : new object(),
+				source, source is ICollection && ((ICollection) source).IsSynchronized && !clone ? ((ICollection) source).SyncRoot : new object(),
 				clone)
 		{
 		}
@@ -102,7 +102,7 @@ namespace ZaldeRix.Annotation {
 			{
 				// With no synchronized source the lock is on a new object and excludes nothing, so
 				// the source must not change while it is serialized.
-				lock (((ICollection) source).IsSynchronized ? ((ICollection) source).SyncRoot : new object())
+				lock (source is ICollection && ((ICollection) source).IsSynchronized ? ((ICollection) source).SyncRoot : new object())
 				{
 					System.IO.MemoryStream stream = new System.IO.MemoryStream();
 					// The Clone streaming context tells serialization callbacks in the elements
@@ -463,6 +463,12 @@ namespace ZaldeRix.Annotation {
         /// <remarks>See the 'SyncRoot' property.</remarks>
         [NonSerialized]
         object m_SyncRoot = new object();
+
+        [OnDeserializing]
+        void OnDeserializing(StreamingContext context)
+        {
+            m_SyncRoot = new object();
+        }
 
         #endregion
     }
