@@ -157,7 +157,7 @@ namespace ZaldeRix.Annotation.Visualization
                             break;
                         case System.Windows.Forms.VisualStyles.VerticalAlignment.Center:
                             format.LineAlignment = StringAlignment.Center;
-                            tff |= TextFormatFlags.HorizontalCenter;
+                            tff |= TextFormatFlags.VerticalCenter;
                             break;
                         case System.Windows.Forms.VisualStyles.VerticalAlignment.Bottom:
                             format.LineAlignment = StringAlignment.Far;
@@ -174,7 +174,7 @@ namespace ZaldeRix.Annotation.Visualization
                             break;
                         case HorizontalAlignment.Center:
                             format.Alignment = StringAlignment.Center;
-                            tff |= TextFormatFlags.Right;
+                            tff |= TextFormatFlags.HorizontalCenter;
                             break;
                         case HorizontalAlignment.Right:
                             format.Alignment = StringAlignment.Far;
@@ -236,9 +236,10 @@ namespace ZaldeRix.Annotation.Visualization
                                     format.FormatFlags |= StringFormatFlags.NoWrap;
                             }
 
-                            // Unrotated black text goes through TextRenderer with word breaking.
-                            // All other text goes through GDI+ DrawString.
+                            // Unrotated, unscaled black text goes through TextRenderer with word
+                            // breaking. All other text goes through GDI+ DrawString.
                             if (text.Orientation == PixOrientation.RotateNoneFlipNone &&
+                                text.FontInfo.WidthScale == 1 &&
                                 text.Color.ToArgb() == Color.Black.ToArgb())
                             {
                                 graphics.TextRenderingHint = TextRenderingHint.AntiAliasGridFit;
