@@ -2668,11 +2668,11 @@ namespace ZaldeRix.Annotation
                         {
                             text.HorizontalAlignment = System.Windows.Forms.HorizontalAlignment.Center;
                         }
-                        if ((attr & AlignAttributes.JustifyTop) == AlignAttributes.JustifyTop)
+                        if ((attr & AlignAttributes.JustifyYCenter) == AlignAttributes.JustifyTop)
                         {
                             text.VerticalAlignment = VerticalAlignment.Top;
                         }
-                        else if ((attr & AlignAttributes.JustifyBottom) == AlignAttributes.JustifyBottom)
+                        else if ((attr & AlignAttributes.JustifyYCenter) == AlignAttributes.JustifyBottom)
                         {
                             text.VerticalAlignment = VerticalAlignment.Bottom;
                         }
