@@ -32,11 +32,17 @@ namespace ZaldeRix.Drivers
         /// </summary>
         static object m_AutoPipeLock = new Object();
 
+        bool m_Initialized;
+
         public NativeAutoPipe()
         {
             // Passing 0 skips the driver check; the returned status is wrapped in RetVal, so a
             // failing init surfaces at construction.
-            new RetVal(NativeMethods.PixAutoPipeInitEx(0));     // 0 passed, so don't check drv
+            lock (m_AutoPipeLock)
+            {
+                new RetVal(NativeMethods.PixAutoPipeInitEx(0));     // 0 passed, so don't check drv
+                m_Initialized = true;
+            }
         }
 
         static Int32 PixAutoPipeDone()
@@ -88,6 +94,9 @@ namespace ZaldeRix.Drivers
         [HandleProcessCorruptedStateExceptions]
         protected virtual void Dispose(bool disposing)
         {
+            if (!m_Initialized)
+                return;
+            m_Initialized = false;
             // Both branches call the same native release, since this class owns no managed
             // disposables.
             if (disposing)
