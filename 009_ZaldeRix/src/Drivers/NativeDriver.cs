@@ -249,7 +249,16 @@ namespace ZaldeRix.Drivers
             finally
             {
                 if (!InCtor)
-                    base.Dispose(true);
+                {
+                    try
+                    {
+                        this.ReleaseEndpoints();
+                    }
+                    finally
+                    {
+                        base.Dispose(true);
+                    }
+                }
             }
         }
         
@@ -305,7 +314,16 @@ namespace ZaldeRix.Drivers
             finally
             {
                 if (!InCtor)
-                    base.Dispose(true);
+                {
+                    try
+                    {
+                        this.ReleaseEndpoints();
+                    }
+                    finally
+                    {
+                        base.Dispose(true);
+                    }
+                }
             }
         }
 
