@@ -357,6 +357,7 @@ namespace ZaldeRix.Drivers
                         // summed, so the total matches the two passes in GetDriverDictionary.
                         if (this.IsDefaultBelsaniaDir ()) {
                             drvsCount = AvailableScannersList.NativeMethods.PixSelectionInit (ref selection, 0, null);
+                            AvailableScannersList.NativeMethods.PixSelectionDone (ref selection);
                         } else {
                             drvsCount = AvailableScannersList.NativeMethods.PixSelectionInit (ref selection, 1, PixRegister.BelsaniaDir);
                             AvailableScannersList.NativeMethods.PixSelectionDone (ref selection);
