@@ -147,9 +147,15 @@ namespace ZaldeRix.Drivers
             // held, so it is released here before handlers run; a handler that calls back into
             // this driver would otherwise contend for the lock.
             m_docDescriptor.Unlock();
-
-            if (null != PagesMoved) {
-                PagesMoved(this, new MovePagesEventArgs(this, src1, src2, pos));
+            try
+            {
+                if (null != PagesMoved) {
+                    PagesMoved(this, new MovePagesEventArgs(this, src1, src2, pos));
+                }
+            }
+            finally
+            {
+                m_docDescriptor.Lock();
             }
         }
 
@@ -163,9 +169,15 @@ namespace ZaldeRix.Drivers
             // Releases the document lock held across the native delete call before raising
             // PagesDeleted, in the same way as onPagesMoved.
             m_docDescriptor.Unlock();
-
-            if (null != PagesDeleted) {
-                PagesDeleted(this, new DeletePagesEventArgs(this, src1, src2));
+            try
+            {
+                if (null != PagesDeleted) {
+                    PagesDeleted(this, new DeletePagesEventArgs(this, src1, src2));
+                }
+            }
+            finally
+            {
+                m_docDescriptor.Lock();
             }
         }
 
@@ -307,15 +319,17 @@ namespace ZaldeRix.Drivers
                 wrapper.Dispose();
             }
 
-            // Handles are freed but the list is not cleared, so a second cleanup would free them
-            // again; FreeHGlobal on the same pointer would likewise repeat.
+            // Handles are freed and the list is cleared, and the notify pointer is reset, so a
+            // second cleanup frees nothing again.
             for(int i = 0; i < m_DelegateHandles.Count; i++)
             {
                 GCHandle handle = m_DelegateHandles[i];
                 handle.Free();
             }
+            m_DelegateHandles.Clear();
 
             Marshal.FreeHGlobal(m_notifyStruct);
+            m_notifyStruct = IntPtr.Zero;
         }
 
         //------------------------------------------------------------------
