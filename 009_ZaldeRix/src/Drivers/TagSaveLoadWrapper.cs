@@ -104,17 +104,14 @@ namespace ZaldeRix.Drivers
                 int lMaxVal = (valueSize - 1);
                 if (value > lMaxVal)
                 {
-                    // When the loaded string is too long, nothing is copied and valueSize - 1 is
-                    // returned.
+                    // When the loaded string is too long, it is truncated to valueSize - 1
+                    // characters and that count is returned.
                     value = lMaxVal;
                 }
-                else
-                {
-                    Marshal.Copy(bVal, 0, tagValue, value);
-                    // The PTR is created from the DLL, so Marshal.PtrToStringAnsi( ) walks off
-                    // the buffer and never knows that it has
-                    Marshal.WriteByte(tagValue, value, 0);
-                }
+                Marshal.Copy(bVal, 0, tagValue, value);
+                // The PTR is created from the DLL, so Marshal.PtrToStringAnsi( ) walks off
+                // the buffer and never knows that it has
+                Marshal.WriteByte(tagValue, value, 0);
             }
             catch (ZaldeRix.PixCore.PixException bm_x)
             {
