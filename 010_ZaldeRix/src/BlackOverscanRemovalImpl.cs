@@ -85,9 +85,9 @@ internal abstract partial class BlackOverscanRemovalImpl
 	{
 		int result = InlitePageWrapper.InliteLib.CropImage(binaryImage.InlitePageHandle, margins);
 
-		// Unlike the crop version, any non-zero handle, negative ones included, counts as success
-		// here.
-		if (result != 0)
+		// Only a positive handle counts as success here; zero or a negative error code yields
+		// null.
+		if (result > 0)
 			return new InliteImage(result);
 		else
 			return null;
