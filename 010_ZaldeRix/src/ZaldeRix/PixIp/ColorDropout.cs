@@ -265,7 +265,7 @@ namespace ZaldeRix.PixIp
 		{
 			if (   colorFormat.BitsPerSample != 8 
 				|| colorFormat.SamplesPerPixel != 3 
-				|| colorFormat.Photometric != PixPhotometric.Palette)
+				|| colorFormat.Photometric != PixPhotometric.Bgr)
 			{
 				return false;
 			}
