@@ -51,15 +51,17 @@ namespace ZaldeRix.PixIp
       if (newItem == null)
         throw new ArgumentNullException();
 
-      // The new filter is checked before replacing, but the old item keeps its Processor reference
-      // after SetItem.
-      if (newItem.Processor != null)
+      // The new filter is checked before replacing, and the old item's Processor reference is
+      // cleared when it is replaced.
+      PixIpFilter oldItem = base.Items[index];
+      if (newItem.Processor != null && (object)newItem != (object)oldItem)
         throw new ArgumentException(PixIpStrings.String("FilterIsAlreadyInsertedInProcessor"), "newItem");
 
       PixIpFilterProcessor processorTag = m_Processor;
       if ((object)processorTag == (object)newItem)
         throw new ArgumentException(PixIpStrings.String("CannotAddProcessorToItsFilterList"), "newItem");
 
+      oldItem.Processor = null;
       newItem.Processor = processorTag;
       base.SetItem(index, newItem);
     }
