@@ -131,6 +131,8 @@ namespace ZaldeRix.PixIp
 					// The clone shares the caller's source image rather than copying it, so Run
 					// cannot replace or release the caller's image.
 					srcImageClone.SetSourceImage(srcImage.GetSourceImage());
+					try
+					{
 					using (PixIpImage outputImage = Run(srcImageClone, internalResult.Results))
 					{
 						if (outputImage != null)
@@ -154,6 +156,9 @@ namespace ZaldeRix.PixIp
 						if (filterResult != null)
 							filterResult.Add("ResultsList", internalResult.Results);
 					}
+					}
+					finally
+					{
 					// Always true inside the using block.
 					if (srcImageClone != null)
 					{
@@ -162,6 +167,7 @@ namespace ZaldeRix.PixIp
 						IPixIpImage srcImg = srcImageClone.GetSourceImage();
 						if(srcImg != null)
 							srcImageClone.DetachImage(srcImg);
+					}
 					}
 
 				}
