@@ -389,8 +389,9 @@ namespace ZaldeRix.PixIp.Dialogs
             if (m_ChannelBox.Text == Properties.Resources.RGBMode)
             {
                 m_CurrentType = ChannelType.Rgb;
-                // Choosing RGB always resets the RGB curve to the Same preset.
-                Filter.SetPreset(PolynomialPreset.Same, m_CurrentType);
+                // Choosing RGB resets the RGB curve to the Same preset only while it is the identity.
+                if (Filter.PolynomialRgb.IsUnity())
+                    Filter.SetPreset(PolynomialPreset.Same, m_CurrentType);
             }
             else if (m_ChannelBox.Text == Properties.Resources.RMode)
             {
