@@ -598,7 +598,7 @@ namespace ZaldeRix.PixIp.Dialogs
                 {
                     // Copies stop once the destination would reach m_MaxFilterCount; a value of 0
                     // means no limit, as in every other count check in this class.
-                    if (m_MaxFilterCount != 0 && (listFiltersDest.Items.Count >= m_MaxFilterCount))
+                    if (m_MaxFilterCount != 0 && (listFiltersDest.Items.Count + selectedFilters.Count >= m_MaxFilterCount))
                     {
                         break;
                     }
