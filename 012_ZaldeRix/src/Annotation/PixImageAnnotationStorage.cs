@@ -356,11 +356,10 @@ namespace ZaldeRix.Annotation
                     if (driver.ImagesCount == info.PageNumber || insert)
                     {
                         driver.InsertEmptyPage(info.PageNumber);
-                        // The new page gets the document's reference width and resolution. Its
-                        // length is set to 0.
+                        // The new page gets the document's reference width, length and resolution.
                         ITag tag = new Tag<int>(TagId.ImageWidth, document.ReferencedImageSize.Width);
                         driver.IFTags.Page.Set(tag);
-                        tag = new Tag<int>(TagId.ImageLength, 0);
+                        tag = new Tag<int>(TagId.ImageLength, document.ReferencedImageSize.Height);
                         driver.IFTags.Page.Set(tag);
                         tag = new Tag<Rational>(TagId.XResolution, document.ReferencedDpi.X);
                         driver.IFTags.Page.Set(tag);
