@@ -106,7 +106,7 @@ namespace ZaldeRix.Caching
             {
                 // Only images in the Loaded state are tracked, and an image already in the loaded
                 // list is ignored.
-                if ((image.State & PixImageStates.Loaded) == PixImageStates.Loaded && !m_LoadedImages.Contains(image))
+                if ((image.State & PixImageStates.Loaded) == PixImageStates.Loaded && !m_LoadedImages.Contains(image) && !m_AlwaysInMemoryImages.Contains(image))
                     AddImageToCache(image);
             }
         }
