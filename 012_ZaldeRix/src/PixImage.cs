@@ -149,10 +149,11 @@ namespace ZaldeRix
             private readonly Action m_Precondition;
             private readonly Action m_Postcondition;
             private readonly string m_Name;
+            private readonly int m_ThreadId = Thread.CurrentThread.ManagedThreadId;
             
             /// <summary>
-            /// The stack is static, so IsRunning sees transactions from every PixImage instance and
-            /// every thread, not only this one.
+            /// The stack is static and holds transactions of every thread. IsRunning only reports
+            /// those started on the calling thread.
             /// </summary>
             private static readonly Stack<Transaction> m_Transactions = new Stack<Transaction>();
 
@@ -162,7 +163,7 @@ namespace ZaldeRix
                 {
                     foreach (var transaction in m_Transactions)
                     {
-                        if (transaction.Name.Equals(name))
+                        if (transaction.Name.Equals(name) && transaction.m_ThreadId == Thread.CurrentThread.ManagedThreadId)
                             return true;
                     }
                     return false;
@@ -215,9 +216,9 @@ namespace ZaldeRix
             }
 
             /// <summary>
-            /// Dispose pops whatever is on top of the stack rather than this instance, so
-            /// transactions must be disposed in the reverse order of their creation. A using block
-            /// keeps that order. The pop runs even when the postcondition throws.
+            /// Dispose removes this instance from the stack, wherever it lies, leaving the
+            /// transactions of other threads in place. The removal runs even when the postcondition
+            /// throws.
             /// </summary>
             public void Dispose()
             {
@@ -229,9 +230,23 @@ namespace ZaldeRix
                 {
                     lock (m_Transactions)
                     {
-                        m_Transactions.Pop();
+                        Remove(this);
                     }
                 }
+            }
+
+            private static void Remove(Transaction transaction)
+            {
+                var others = new Stack<Transaction>();
+                while (m_Transactions.Count > 0)
+                {
+                    var top = m_Transactions.Pop();
+                    if (ReferenceEquals(top, transaction))
+                        break;
+                    others.Push(top);
+                }
+                while (others.Count > 0)
+                    m_Transactions.Push(others.Pop());
             }
         }
 
@@ -2494,7 +2509,7 @@ namespace ZaldeRix
                     }
                     else if (pos > last)
                     {
-                        if (PageNumber > last && PageNumber <= pos)
+                        if (PageNumber > last && PageNumber < pos)
                             PageNumber -= last - first + 1;
                         else if (PageNumber >= first && PageNumber <= last)
                             PageNumber = first + (pos - last - 1) + (PageNumber - first);
