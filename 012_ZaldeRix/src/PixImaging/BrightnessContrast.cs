@@ -7,7 +7,7 @@ namespace ZaldeRix.PixImaging
 	/// Bightness and contrast adjustments of one image
 	/// </summary>
 	[Serializable]
-	[System.ComponentModel.TypeConverter(typeof(BrightnessContrast))]
+	[System.ComponentModel.TypeConverter(typeof(System.ComponentModel.ExpandableObjectConverter))]
 	[DebuggerDisplay("red: {Red}, green: {Green}, blue: {Blue}")]
 	public struct BrightnessContrast : System.IEquatable<BrightnessContrast>
 	{
