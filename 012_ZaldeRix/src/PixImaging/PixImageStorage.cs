@@ -477,17 +477,20 @@ namespace ZaldeRix.PixImaging
 			if (PixFileAccess.ReadWrite != m_AccessMode)
 				throw new PixCore.PixException(resources.InvalidAccessRights);
 
-			//
-			// for not-multipage formats defaul insert mode should be delete all pages from
-			// the existing image and save only the new image
-			if (!m_IsMultipage && insertMode == PageInsertMode.Default)
-				ReopenPipes(OpenFileMode.ForceSingleImage);
+			bool forceSingle = !m_IsMultipage && insertMode == PageInsertMode.Default;
 
-			// Validation runs after any reopen, against the storage's own file type and open mode.
-			CheckSaveParameters(image, m_FileType, m_FileName, pageNumber, insertMode, m_OpenFileMode);
+			// Validation runs before any reopen, against the storage's own file type and the open
+			// mode the save will use.
+			CheckSaveParameters(image, m_FileType, m_FileName, pageNumber, insertMode, forceSingle ? OpenFileMode.ForceSingleImage : m_OpenFileMode);
 
 			ColorFormat cf; PixCompression cmp;
 			CheckCompressionSettings(image, m_FileType, settings, out cf, out cmp);
+
+			//
+			// for not-multipage formats defaul insert mode should be delete all pages from
+			// the existing image and save only the new image
+			if (forceSingle)
+				ReopenPipes(OpenFileMode.ForceSingleImage);
 
 			PixCompressionSettings input = new PixCompressionSettings(cf, cmp, settings.CompressionTags);
 			return UnsafeSaveImage(image, pageNumber, input, insertMode);
