@@ -251,6 +251,7 @@ namespace ZaldeRix.PixScan {
                                 typeValues.Remove(typeToRemove);
                             }
                         }
+                        typeValues.Remove((int) PixBarcodeType.ePixOther);
                         foreach (int typeValue in typeValues) {
                             if (typeValue != (int) PixBarcodeType.ePixNoBarcodeType) {
                                 newTypeValues.Values.Add(typeValue);
