@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Runtime.CompilerServices;
 using ZaldeRix.PixCore;
 
 namespace ZaldeRix.PixScan
@@ -318,10 +319,9 @@ namespace ZaldeRix.PixScan
 
         public override int GetHashCode( )
         {
-            // The hash comes from the object reference, while Equals compares the wrapped driver,
-            // so two distinct wrappers that are equal can have different hashes.
+            // The hash comes from the wrapped driver object, matching what Equals compares.
             CheckDisposed();
-            return base.GetHashCode();
+            return (null == m_BaseDriver) ? 0 : RuntimeHelpers.GetHashCode(m_BaseDriver.Driver);
         }
 
         /// <summary>
