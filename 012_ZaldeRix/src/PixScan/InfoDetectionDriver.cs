@@ -29,7 +29,7 @@ namespace ZaldeRix.PixScan
 
         /// <summary>
         /// Null when the settings passed to OnInitialize are not InfoDetectionDriverData;
-        /// AddEndorser then dereferences it without a check.
+        /// AddEndorser then records nothing.
         /// </summary>
         private InfoDetectionDriverData m_DriverData;
 
@@ -216,6 +216,9 @@ namespace ZaldeRix.PixScan
 
                 return;
             }
+
+            if (m_DriverData == null)
+                return;
 
             var endorserInfo = 
                 new EndorserInformation(m_DriverData.EndorserInformationList.Count);
