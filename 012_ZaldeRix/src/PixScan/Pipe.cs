@@ -180,7 +180,7 @@ namespace ZaldeRix.PixScan
 			{
 				driverParent.Unlink( driver.IsisDriver.Driver );
 			}
-			else if( driver.IsisDriver.LinkedDrivers != null ) // Passed wrapper is the head...
+			else if( driver.IsisDriver.Driver == Head.IsisDriver.Driver && driver.IsisDriver.LinkedDrivers != null ) // Passed wrapper is the head...
 			{
 				// With no parent the driver is the head, so its first output becomes the new head;
 				// that is null if the output is not a wrapper in this pipe.
