@@ -1090,7 +1090,10 @@ namespace ZaldeRix.PixScan
 									                         m_PipeConfig.StreamsCount, (result.SideID == PixPageSide.Front)? "front" : "back");
 								}
 							}
-							m_InfoDriverData.PagesDeletedCount = 0;
+							if (!imageDeletedSecond)
+							{
+								m_InfoDriverData.PagesDeletedCount = 0;
+							}
 							CheckHWJobSeparator();
 							if (usingInfoDetectionDriver)
 							{
@@ -1420,6 +1423,11 @@ namespace ZaldeRix.PixScan
 						// restart scan
 					case PixHWJobSepMode.AllCopiesDetect:
 						pipe.Run();
+						scannedImage = m_PipeConfig.ScannedImage;
+						if (scannedImage != null)
+						{
+							scannedImage.StorageInformation = m_PipeConfig.ScannedImageStorageInfo;
+						}
 						break;
 					case PixHWJobSepMode.HaltAndEmpty:
 						// fall through
