@@ -157,10 +157,11 @@ namespace ZaldeRix.PixScan
           throw new PixCantOpenFileException(openMode);
 
         // This increments the reader count before the file is opened. If drv.OpenFile throws, the
-        // count stays raised until CloseFile is called.
+        // count is released again before the exception propagates.
         PixIFDriver drv = OpenFile(fileName, true, rio);
         if (drv != null)
         {
+          bool opened = false;
           drv.MonitorLock();
           try
           {
@@ -175,10 +176,13 @@ namespace ZaldeRix.PixScan
 
               FileChangeNotifier.Instance.StartMonitorFile(drv);
             }
+            opened = true;
           }
           finally
           {
             drv.MonitorUnlock();
+            if (!opened)
+              CloseFile(fileName, true, rio);
           }
         }
         return drv;
@@ -189,11 +193,12 @@ namespace ZaldeRix.PixScan
     {
       lock(m_Sync)
       {
-        // The writer count is taken before the checks below. A throw leaves it raised unless the
-        // caller still calls CloseFile.
+        // The writer count is taken before the checks below. A throw releases it again before the
+        // exception propagates.
         PixIFDriver fileDriver = OpenFile(fileName, false, rio);
         if (fileDriver != null)
         {
+          bool opened = false;
           fileDriver.MonitorLock();
           try
           {
@@ -217,10 +222,13 @@ namespace ZaldeRix.PixScan
               if (accessMode == PixFileAccess.Write && !IsEnoughAccessRights(fileDriver))
                 throw new PixCantOpenFileException(resources.InvalidAccessRights);
             }
+            opened = true;
           }
           finally
           {
             fileDriver.MonitorUnlock();
+            if (!opened)
+              CloseFile(fileName, false, rio);
           }
         }
 
