@@ -177,13 +177,16 @@ namespace ZaldeRix.PixScan
                 //If not found, check directly. We need sometimes to turn ACD on and then off again to get it to work.
                 if (!result)
                 {
-                    // The probe rewrites window and page-type tags, so DETECTPAGETYPEWNDNO is
-                    // saved here and restored in finally. It is restored even when the driver
-                    // throws.
+                    // The probe rewrites window and page-type tags, so DETECTPAGETYPEWNDNO and the
+                    // configured window counts are saved here and restored in finally. They are
+                    // restored even when the driver throws.
+                    IsisDriver.SaveTagValue(TagId.CONFIGUREDFWND);
+                    IsisDriver.SaveTagValue(TagId.CONFIGUREDBWND);
                     IsisDriver.SaveTagValue(TagId.DETECTPAGETYPEWNDNO);
                     try
                     {
                         result = TurnACD(true);
+                        TurnACD(false);
                     }
                     catch (PixException)
                     {
@@ -194,6 +197,8 @@ namespace ZaldeRix.PixScan
                     }
                     finally
                     {
+                        IsisDriver.RestoreTagValue(TagId.CONFIGUREDFWND);
+                        IsisDriver.RestoreTagValue(TagId.CONFIGUREDBWND);
                         IsisDriver.RestoreTagValue(TagId.DETECTPAGETYPEWNDNO);
                     }
                 }
@@ -418,6 +423,8 @@ namespace ZaldeRix.PixScan
                 // Lists every combination of samples-per-pixel, bits-per-sample and photometric
                 // that the driver offers. For example, choices {1,3}, {1,8} and {0,1} give 8
                 // entries. Without PMTYPE, each pair gets BlackIsZero.
+                try
+                {
                 foreach (Int32 samplesPerPixel in GetChoice(TagId.SAMPLEPERPIXEL).Values)
                 {
                     SamplesPerPixel = samplesPerPixel;
@@ -437,7 +444,11 @@ namespace ZaldeRix.PixScan
                         }
                     }
                 }
-                IsisDriver.RestoreTagValue(TagId.DETECTPAGETYPEWNDNO);
+                }
+                finally
+                {
+                    IsisDriver.RestoreTagValue(TagId.DETECTPAGETYPEWNDNO);
+                }
 
                 return result;
             }
