@@ -113,8 +113,7 @@ namespace ZaldeRix.PixScan
 
       try
       {
-        LoadThunk();
-        result = true;
+        result = LoadThunk() != null;
       }
       catch(Exception ex)
       {
