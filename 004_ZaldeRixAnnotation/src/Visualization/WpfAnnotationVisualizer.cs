@@ -254,7 +254,7 @@ namespace ZaldeRix.Annotation.Visualization
                if (CreationMode == false)
                {
                   CreationMode = true;
-                  WinPoint point = e.GetPosition(Control);
+                  WinPoint point = e.GetPosition(Control.Parent as WpfAnnotationHost);
                   CreationStartPoint = point;
                   // The item starts as a 1x1 rectangle at the press point, mapped back into item
                   // coordinates through ReverseTransform. This gives it non-zero bounds before the

@@ -22,7 +22,7 @@ namespace ZaldeRix.Annotation.Visualization {
       internal override bool DoCreationMouseDown(MouseButtonEventArgs e) {
          if (e.ChangedButton == CreationMouseButton && !CreationMode) {
             CreationMode = true;
-            System.Windows.Point p = e.GetPosition(Control);
+            System.Windows.Point p = e.GetPosition(Control.Parent as WpfAnnotationHost);
             CreationStartPoint = p;
             // The item keeps its size and is placed with its top-left at the click, then stored in
             // page coordinates through the reverse transform.
@@ -247,7 +247,7 @@ namespace ZaldeRix.Annotation.Visualization {
                // A new stroke drops any earlier points and starts with the press point, stored in
                // page coordinates.
                points.Points.Clear();
-               System.Windows.Point p = e.GetPosition(Control);
+               System.Windows.Point p = e.GetPosition(Control.Parent as WpfAnnotationHost);
                points.Points.Add(WpfTransformer.TransformPoint(p, Control.ReverseTransform).ToPointF());
                line.Points = points;
             }
