@@ -55,6 +55,13 @@ public class AnnotationTests
     public void WangSaveThenLoadGivesTheSameItems()
     {
         AnnotationDocument document = NewDocument();
+        ItemCaption caption = document.Items[0].Caption;
+        ItemText centered = caption.Text;
+        centered.Text = "caption";
+        centered.VerticalAlignment = System.Windows.Forms.VisualStyles.VerticalAlignment.Center;
+        caption.Text = centered;
+        caption.Visible = true;
+        document.Items[0].Caption = caption;
         MemoryStream stream = new MemoryStream();
         CommonAnnotationStorage.Save(document, stream);
         stream.Position = 0;
@@ -63,6 +70,8 @@ public class AnnotationTests
         Assert.Equal(document.Items.Select(i => i.GetType()), back.Items.Select(i => i.GetType()));
         Assert.Equal(document.Items.Select(i => i.Bounds), back.Items.Select(i => i.Bounds));
         Assert.Equal("note", ((TextAnnotation)back.Items[1]).Text.Text);
+        Assert.Equal(System.Windows.Forms.VisualStyles.VerticalAlignment.Center, back.Items[0].Caption.Text.VerticalAlignment);
+        Assert.Equal(back.Items.ToArray(), back.Items.ToList());   // the list copies out
         Assert.Equal(new PointF(70, 80), ((LineAnnotation)back.Items[2]).Points.Points[1]);
     }
 

@@ -25,6 +25,9 @@ public class CoreTests
         Assert.Equal(8 | 16384 << 16, Rational.RationalToPackInt(new Rational(50, 100000)));
         Assert.Throws<DivideByZeroException>(() => half / new Rational(0, 1));
         Assert.Throws<DivideByZeroException>(() => Rational.PackIntToRational(5));
+        // A double keeps its sign, and zero stays zero.
+        Assert.Equal(-2.0, (double)(Rational)(-2.0), 3);
+        Assert.Equal(Rational.Zero, (Rational)0.0);
     }
 
     [Fact]

@@ -66,6 +66,8 @@ public class DocumentTests
 
         Assert.True(schema.Check());
         Assert.Equal("scan" + Path.DirectorySeparatorChar + "03_009B", schema.Evaluate(config));
+        // Operators of one priority group from the left: p-1-1 is (p-1)-1.
+        Assert.Equal("002", new NamingSchema(new TermCollection { new ArithmeticExpressionTerm("p-1-1", true, 3) }).Evaluate(config));
 
         schema.Terms.Add(new ArithmeticExpressionTerm("p+x", false, 0));
         Assert.False(schema.Check());

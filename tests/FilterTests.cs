@@ -291,6 +291,10 @@ public class FilterTests : IDisposable
         Assert.Throws<ArgumentNullException>(() => first.FilterList.Add(null));
         first.FilterList.Clear();
         second.FilterList.Add(invert);
+        // A filter put back at its own place stays; one replaced by another is free again.
+        second.FilterList[0] = invert;
+        second.FilterList[0] = new BinaryInvert();
+        new PixIpFilterProcessor().FilterList.Add(invert);
 
         // A processor in a chain runs its own chain and reports its results under "ResultsList".
         first.FilterList.Add(new BinaryInvert());
