@@ -1,5 +1,5 @@
 // Stand-in for the ScanFix imaging SDK (outside code, not part of this project), with only the
-// members 010's BarcodeDetection calls. Its licence stays locked: License.UnlockRuntime accepts no
+// members PixIp's BarcodeDetection calls. Its licence stays locked: License.UnlockRuntime accepts no
 // key, and SmoothZoom then refuses with a ScanFixException, which BarcodeDetection reports as a
 // PixFilterException. Behind the licence, SmoothZoom doubles the image with smoothing.
 using System;

@@ -1,6 +1,6 @@
 /*
- * Stand-in for 001's native barcode worker (the 64-bit worker file that WorkerImports loads by
- * name). It exports the functions 001 calls and reads barcodes for real through zbar (Debian's
+ * Stand-in for the Drarivan wrapper's native barcode worker (the 64-bit worker file that WorkerImports loads by
+ * name). It exports the functions the wrapper calls and reads barcodes for real through zbar (Debian's
  * libzbar): Reader.Analyze's pixels are turned into 8-bit gray, scanned by zbar for the types and
  * directions asked, and each symbol found is kept as a result (type, value, area, corners,
  * reading direction, confidence, checksum characters).

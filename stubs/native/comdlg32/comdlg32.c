@@ -1,5 +1,5 @@
 /*
- * Stand-in for the Windows comdlg32 call that ZaldeRix's save dialog makes (006 PixSaveDialog):
+ * Stand-in for the Windows comdlg32 call that ZaldeRix's save dialog makes (Dialogs' PixSaveDialog):
  * GetSaveFileNameW. Nobody is there to type, so a setting is the user's answer: the environment
  * variable ZALDERIX_SAVE_FILE holds the file name entered and saved (UTF-8); unset or empty, the
  * user cancels. The dialog is made of stand-in user32 windows (../user32), laid out like the

@@ -1,6 +1,6 @@
 /*
- * Stand-in for the Windows kernel32 calls that 001's worker loader makes (NativeOS, WorkerImports)
- * and 009's drivers make (GetModuleFileName, WritePrivateProfileString), each mapped onto what
+ * Stand-in for the Windows kernel32 calls that the Drarivan worker loader makes (NativeOS, WorkerImports)
+ * and the Drivers make (GetModuleFileName, WritePrivateProfileString), each mapped onto what
  * Linux offers: LoadLibrary/GetProcAddress/FreeLibrary onto dlopen/dlsym/dlclose,
  * GetNativeSystemInfo onto uname/sysconf, GetSystemDirectory onto the system library folder,
  * GetModuleFileName onto dlinfo (a module is a dlopen handle, as LoadLibrary gives),

@@ -1,5 +1,5 @@
 /*
- * Stand-in for the Windows user32 calls that ZaldeRix's save dialog makes (006 NativeMethods),
+ * Stand-in for the Windows user32 calls that ZaldeRix's save dialog makes (Dialogs' NativeMethods),
  * made on the windows of the stand-in common dialog (../comdlg32). A window here is an entry in a
  * small table: its parent, its control ID, its rectangle on the screen and its text. The dialog
  * builds its windows with CreateWindowExW, SetWindowTextW and DestroyWindow; GetParent, SetParent,
