@@ -132,7 +132,7 @@ public class AnnotationTests
         Mouse(control, LeftUp, x1, y1);
     }
 
-    // J21: over a page in a PixView, items are created, selected, moved, resized, edited and
+    // Over a page in a PixView, items are created, selected, moved, resized, edited and
     // deleted with the mouse, and the overlay follows zoom and scroll.
     [Fact]
     public void HostOverAViewEditsItemsWithTheMouse()
@@ -220,7 +220,7 @@ public class AnnotationTests
         return parent.GridItems.Cast<GridItem>().Single(item => item.Label == label);
     }
 
-    // J23: a property grid on an item shows the names, categories and values the resources give
+    // A property grid on an item shows the names, categories and values the resources give
     // them, and edits go back through the converters the way the grid applies them: a typed text
     // through the property's converter, a structure's subproperty through the structure's
     // converter rebuilding it.

@@ -61,7 +61,7 @@ public class BarcodeTests
     }
 
     [Fact]
-    public void J28_ReaderReadsTwoSymbologiesInOneBitmap()
+    public void ReaderReadsTwoSymbologiesInOneBitmap()
     {
         using (Bitmap bitmap = new Bitmap(560, 480, PixelFormat.Format24bppRgb))
         using (BarcodeXpress engine = new BarcodeXpress())
@@ -97,7 +97,7 @@ public class BarcodeTests
     }
 
     [Fact]
-    public void J28_MissingWorkerGivesTheLoadersError()
+    public void MissingWorkerGivesTheLoadersError()
     {
         InternalErrorException e = Assert.Throws<InternalErrorException>(() => new BarcodeXpress(Path.GetTempPath(), NativeLoader.LoadLibrary));
         Assert.Equal("Could not locate native BarcodeXpress dll at the provided location.", e.Message);
@@ -106,7 +106,7 @@ public class BarcodeTests
     [DllImport("pixpermz")]
     static extern void PixPermTestGrant(string section, uint permissions);
 
-    // A bilevel 200 dpi page with an EAN-13 at (40, 30), drawn as in the J28 test (none for null).
+    // A bilevel 200 dpi page with an EAN-13 at (40, 30), drawn as in the reader test (none for null).
     static PixImage EanPage(string digits)
     {
         using (Bitmap bitmap = new Bitmap(360, 180, PixelFormat.Format24bppRgb))
@@ -156,9 +156,9 @@ public class BarcodeTests
         }
     }
 
-    // J13: a barcode sheet starts a new document and keeps its barcodes in the image's features.
+    // A barcode sheet starts a new document and keeps its barcodes in the image's features.
     [Fact]
-    public void J13_BarcodeSheetsSplitTheDocument()
+    public void BarcodeSheetsSplitTheDocument()
     {
         PixPermTestGrant("PIXIP", uint.MaxValue);
         try
@@ -211,10 +211,10 @@ public class BarcodeTests
         }
     }
 
-    // J13: a patch sheet of a type in Types starts a new document, read in either direction, and
+    // A patch sheet of a type in Types starts a new document, read in either direction, and
     // keeps its code in the image's features; a patch T sheet, not in Types, does not.
     [Fact]
-    public void J13_PatchSheetsOfTheListedTypesSplitTheDocument()
+    public void PatchSheetsOfTheListedTypesSplitTheDocument()
     {
         PixPermTestGrant("PIXIP", uint.MaxValue);
         try

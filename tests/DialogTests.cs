@@ -21,8 +21,8 @@ public class DialogTests
     [DllImport("pixpermz")]
     static extern void PixPermTestGrant(string section, uint permissions);
 
-    // Each filter form (J27), the filter chain editor (J26), the region form and the scanner
-    // selection (J25) opens laid out from its resources and fills in its settings without an error.
+    // Each filter form, the filter chain editor, the region form and the scanner
+    // selection opens laid out from its resources and fills in its settings without an error.
     [Fact]
     public void EveryDialogFormOpens()
     {
@@ -92,7 +92,7 @@ public class DialogTests
         Assert.Null(new PixIpFilterInfo("BinaryInvert", "Invert", "").ShowConfigurationDialog(new PixIpFilterConfigDialogParams(), null));
     }
 
-    // The save dialog (J24) runs its hook in the common dialog stand-in, which takes the name
+    // The save dialog runs its hook in the common dialog stand-in, which takes the name
     // typed from ZALDERIX_SAVE_FILE: the hosted control's choices come back (the type of the
     // name's filter, its first colour format and that one's first compression) with the type's
     // extension added; with no name the dialog answers Cancel and keeps no choice.

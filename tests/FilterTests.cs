@@ -94,7 +94,7 @@ public class FilterTests : IDisposable
     static readonly string[] Block = { "........", ".####...", ".####...", ".####...", "........" };
 
     // What the refusing stand-in answers: the double with its grant withdrawn refuses every section
-    // as the stand-in does, so no filter is listed and none can be made (J15 refused).
+    // as the stand-in does, so no filter is listed and none can be made.
     [Fact]
     public void WithoutTheLicenceNoFilterIsListedOrMade()
     {
@@ -381,7 +381,7 @@ public class FilterTests : IDisposable
         }
     }
 
-    // The forms of Rotation and the color filters (J27) open through ConfigureFilter on a color
+    // The forms of Rotation and the color filters open through ConfigureFilter on a color
     // page, run the filter in their preview, and hand back on OK the setting a user changed.
     [Fact]
     public void RotationAndColorFilterFormsPreviewTheFilterAndHandItBack()
