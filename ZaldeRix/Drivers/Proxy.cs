@@ -467,7 +467,7 @@ namespace ZaldeRix.Drivers
                 }
                 finally
                 {
-                    this.m_PageDrv.Close(); ;
+                    this.m_PageDrv.Close();
                     this.m_PageDrv = null;
                 }
             }
@@ -487,7 +487,7 @@ namespace ZaldeRix.Drivers
                 }
                 finally
                 {
-                    this.m_ZoneDrv.Close(); ;
+                    this.m_ZoneDrv.Close();
                     this.m_ZoneDrv = null;
                 }
             }

@@ -296,7 +296,7 @@ namespace ZaldeRix.PixCore
             if (abs > 1.0)
             {
                 n = Int16.MaxValue;
-                d = (int)Math.Round((double)n / abs, MidpointRounding.AwayFromZero); ;
+                d = (int)Math.Round((double)n / abs, MidpointRounding.AwayFromZero);
                 // The denominator is never below 1.
                 if(d < 1)
                     d = 1;
@@ -306,7 +306,7 @@ namespace ZaldeRix.PixCore
                 d = Int16.MaxValue;
                 // For example 0.5 gives round(16383.5) = 16384, so 16384/32767. A non-zero result
                 // below 1 is raised to 1, giving 1/32767.
-                n = (int)Math.Round(abs * d, MidpointRounding.AwayFromZero); ;
+                n = (int)Math.Round(abs * d, MidpointRounding.AwayFromZero);
                 if (n < 1 && abs > 0)
                     n = 1;
             }

@@ -29,7 +29,7 @@ namespace ZaldeRix.PixCore
         {
             // Leaves the value list empty, so reading Value before setting it throws
             // ArgumentOutOfRangeException.
-            m_TagId = TagId; ;
+            m_TagId = TagId;
         }
 
         /// <summary>

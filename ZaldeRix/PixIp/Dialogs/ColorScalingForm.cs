@@ -157,7 +157,7 @@ namespace ZaldeRix.PixIp.Dialogs
         private bool SetStateToFilter()
         {
             Filter.Mode = (ScalingMode)comboBoxMode.SelectedIndex;
-            Filter.ScaleFactor = (float)(float)numericScaleFactor.Value;
+            Filter.ScaleFactor = (float)numericScaleFactor.Value;
             Filter.PageResolution = (int)numericResolution.Value;
             Filter.PageWidth = m_CustomCoordinate.Distance1;
             Filter.PageHeight = m_CustomCoordinate.Distance2;

@@ -725,7 +725,7 @@ namespace ZaldeRix.PixIp.Dialogs
                         int index = (int)(indexes[i]) + dropPosition - lastItem;
                         if (listFiltersDest.Items.Contains(selectedFilters[i])) { listFiltersDest.Items.Remove(selectedFilters[i]); }
                         listFiltersDest.Items.Insert(index, selectedFilters[i]);
-                        listFiltersDest.SetSelected(index, true); ;
+                        listFiltersDest.SetSelected(index, true);
                     }
                 }
                 else
