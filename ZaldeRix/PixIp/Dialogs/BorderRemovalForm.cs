@@ -207,7 +207,7 @@ namespace ZaldeRix.PixIp.Dialogs
         private void UpdateControls()
         {
             bool sameParameters = checkSameValues.Checked;
-            m_CustomCoordinate.SameValues = !sameParameters;
+            m_CustomCoordinate.SeparateValues = !sameParameters;
         }
 
         #endregion

@@ -172,7 +172,7 @@ namespace ZaldeRix.PixIp.Dialogs
         /// <summary>
         /// Enables or disables the Second, Third and Fourth points
         /// </summary>
-        public bool SameValues
+        public bool SeparateValues
         {
             set
             {
