@@ -105,7 +105,7 @@ namespace ZaldeRix.Caching
             lock (m_SyncRoot)
             {
                 // Only images in the Loaded state are tracked, and an image already in the loaded
-                // list is ignored.
+                // or the pinned list is ignored.
                 if ((image.State & PixImageStates.Loaded) == PixImageStates.Loaded && !m_LoadedImages.Contains(image) && !m_AlwaysInMemoryImages.Contains(image))
                     AddImageToCache(image);
             }
