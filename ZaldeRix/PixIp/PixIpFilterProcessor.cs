@@ -133,41 +133,41 @@ namespace ZaldeRix.PixIp
 					srcImageClone.SetSourceImage(srcImage.GetSourceImage());
 					try
 					{
-					using (PixIpImage outputImage = Run(srcImageClone, internalResult.Results))
-					{
-						if (outputImage != null)
+						using (PixIpImage outputImage = Run(srcImageClone, internalResult.Results))
 						{
-							// A PixmImage output is copied so the returned image outlives the
-							// output wrapper disposed at the end of the using block; any other
-							// image type is detached from that wrapper instead.
-							PixmImage pixmSource = outputImage.GetSourceImage() as PixmImage;
-							if (pixmSource != null)
+							if (outputImage != null)
 							{
-								PixmImage clone = new PixmImage();
-								PixmImage.Copy(pixmSource, clone, pixmSource.ColorFormat, new ClrmapInfo());
-								result = clone;
+								// A PixmImage output is copied so the returned image outlives the
+								// output wrapper disposed at the end of the using block; any other
+								// image type is detached from that wrapper instead.
+								PixmImage pixmSource = outputImage.GetSourceImage() as PixmImage;
+								if (pixmSource != null)
+								{
+									PixmImage clone = new PixmImage();
+									PixmImage.Copy(pixmSource, clone, pixmSource.ColorFormat, new ClrmapInfo());
+									result = clone;
+								}
+								else
+								{
+									result = outputImage.GetSourceImage();
+									outputImage.DetachImage(result);
+								}
 							}
-							else
-							{
-								result = outputImage.GetSourceImage();
-								outputImage.DetachImage(result);
-							}
+							if (filterResult != null)
+								filterResult.Add("ResultsList", internalResult.Results);
 						}
-						if (filterResult != null)
-							filterResult.Add("ResultsList", internalResult.Results);
-					}
 					}
 					finally
 					{
-					// Always true inside the using block.
-					if (srcImageClone != null)
-					{
-						// The reason why we don't dispose of the Src from the clone of the source image is because we
-						// didn't want their GC handle to be released and it's still being used by the source image
-						IPixIpImage srcImg = srcImageClone.GetSourceImage();
-						if(srcImg != null)
-							srcImageClone.DetachImage(srcImg);
-					}
+						// Always true inside the using block.
+						if (srcImageClone != null)
+						{
+							// The reason why we don't dispose of the Src from the clone of the source image is because we
+							// didn't want their GC handle to be released and it's still being used by the source image
+							IPixIpImage srcImg = srcImageClone.GetSourceImage();
+							if(srcImg != null)
+								srcImageClone.DetachImage(srcImg);
+						}
 					}
 
 				}
