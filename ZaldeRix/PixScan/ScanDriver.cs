@@ -425,25 +425,25 @@ namespace ZaldeRix.PixScan
                 // entries. Without PMTYPE, each pair gets BlackIsZero.
                 try
                 {
-                foreach (Int32 samplesPerPixel in GetChoice(TagId.SAMPLEPERPIXEL).Values)
-                {
-                    SamplesPerPixel = samplesPerPixel;
-                    foreach (Int32 bitsPerSample in GetChoice(TagId.RECBPS).Values)
+                    foreach (Int32 samplesPerPixel in GetChoice(TagId.SAMPLEPERPIXEL).Values)
                     {
-                        BitsPerSample = bitsPerSample;
-                        if (TagExists(TagId.PMTYPE))
+                        SamplesPerPixel = samplesPerPixel;
+                        foreach (Int32 bitsPerSample in GetChoice(TagId.RECBPS).Values)
                         {
-                            foreach (Int32 photometric in GetChoice(TagId.PMTYPE).Values)
+                            BitsPerSample = bitsPerSample;
+                            if (TagExists(TagId.PMTYPE))
                             {
-                                result.Add(new ColorFormat(samplesPerPixel, bitsPerSample, (PixPhotometric)photometric));
+                                foreach (Int32 photometric in GetChoice(TagId.PMTYPE).Values)
+                                {
+                                    result.Add(new ColorFormat(samplesPerPixel, bitsPerSample, (PixPhotometric)photometric));
+                                }
+                            }
+                            else
+                            {
+                                result.Add(new ColorFormat(samplesPerPixel, bitsPerSample, PixPhotometric.BlackIsZero));
                             }
                         }
-                        else
-                        {
-                            result.Add(new ColorFormat(samplesPerPixel, bitsPerSample, PixPhotometric.BlackIsZero));
-                        }
                     }
-                }
                 }
                 finally
                 {
