@@ -1067,11 +1067,16 @@ namespace ZaldeRix
     #region Default Implementation
 
     /// <summary>
-    /// Dispose(true) and the finalizer both run the same cleanup; the zero checks make a second
-    /// call a no-op.
+    /// Dispose(true) also frees the cached thresholded page, then runs the finalizer's cleanup;
+    /// the zero checks make a second call a no-op.
     /// </summary>
     private void DisposeManaged()
     {
+      if (m_ThresholdedPixmPage != null)
+      {
+        m_ThresholdedPixmPage.Dispose();
+        m_ThresholdedPixmPage = null;
+      }
       DisposeUnmanaged();
     }
 

@@ -85,8 +85,10 @@ public class FileTests
             Assert.Equal(2, second.StorageInformation.PageNumber);
             storage.Overwrite(Image(21), 0, new PixCompressionSettings(ColorFormat.BlackWhite1, PixCompression.G4));
             storage.Delete(3);
-            // The code moves pages of BMP, PDF and XPS files only.
-            Assert.Throws<PixFeatureNotSupportedByFormatException>(() => storage.Move(0, 2));
+            // A moved page tells its image where it went; moved back to the end, the order is as before.
+            storage.Move(2, 0);
+            Assert.Equal(0, second.StorageInformation.PageNumber);
+            storage.Move(0, 3);
         }
         PixImage[] pages = Enumerable.Range(0, 3).Select(i => new PixImage(file, i)).ToArray();
         Assert.Equal(new[] { 21, 20, 8 }, pages.Select(p => p.Width));

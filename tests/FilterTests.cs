@@ -133,6 +133,8 @@ public class FilterTests : IDisposable
         BinaryInvert include = new BinaryInvert();
         include.Region = new PixIpRegion(new Rectangle(0, 0, 3, 2));
         Assert.Equal(new[] { "###.....", "#..##...", ".####...", ".####...", "........" }, Rows(Run(page, include).Image));
+        // An include region off the page leaves the page as it is.
+        Assert.Equal(Block, Rows(Run(page, new BinaryErosion { Region = new PixIpRegion(new Rectangle(50, 50, 3, 2)) }).Image));
         BinaryInvert exclude = new BinaryInvert();
         PixIpDistance zero = new PixIpDistance(0, PixIpDistanceUnit.px);
         exclude.Region = new PixIpRegion(zero, zero, new PixIpDistance(3, PixIpDistanceUnit.px), new PixIpDistance(2, PixIpDistanceUnit.px), PixIpRegionType.ExcludeRegion);

@@ -150,6 +150,15 @@ public class ScanTests
         // The blank back of the first sheet is gone; page1 is the next front.
         Assert.Equal(new[] { PixPageSide.Front, PixPageSide.Front, PixPageSide.Back }, sides.ToArray());
         Assert.Equal(new[] { 7, 8, 9 }, Enumerable.Range(0, 3).Select(i => new PixImage(file, i).Width));
+
+        // A sheet whose front is dropped, and then the whole page at its back, counts no page.
+        Type duplex = typeof(PixDocument).Assembly.GetType("ZaldeRix.PixDoc.DuplexPageProcessing");
+        object pages = Activator.CreateInstance(duplex, new PixDocument(), new BatchCounters());
+        foreach (var step in new[] { Tuple.Create(PixPageSide.Front, JobSeparatorAction.DiscardSide),
+            Tuple.Create(PixPageSide.Back, JobSeparatorAction.DiscardPage), Tuple.Create(PixPageSide.Front, JobSeparatorAction.None) })
+            duplex.GetMethod("Add", new[] { typeof(PageSide), typeof(JobSeparatorAction) })
+                .Invoke(pages, new object[] { new PageSide { SideID = step.Item1 }, step.Item2 });
+        Assert.Equal(1, ((BatchCounters)duplex.GetProperty("Counters").GetValue(pages)).PageCount);
     }
 
     [Fact]

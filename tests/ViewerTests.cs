@@ -45,6 +45,16 @@ public class ViewerTests
             Assert.Equal(new Point(100, 50), view.ClientToPage(view.PageToClient(new Point(100, 50))));
             Assert.Throws<PixException>(() => view.Scale = new ZaldeRix.PixImaging.Scaling(0, 1));
 
+            // An imported transformer shows at once and is reported.
+            view.Scale = new Scaling(1, 1);
+            int changes = 0;
+            view.ViewSettingsChanged += (sender, e) => changes++;
+            PixImageTransformer transformer = view.ExportTransformer();
+            transformer.Scale = new Scaling(2, 2);
+            view.ImportTransformer(transformer);
+            Assert.Equal(1, changes);
+            Assert.Equal(new Size(400, 200), view.AutoScrollMinSize);
+
             document.Remove(node);
             Assert.Equal(0, thumbnails.RootThumbnailNode.ScalarChildren.Count);
         }
@@ -132,6 +142,16 @@ public class ViewerTests
             thumbnails.Invalidate();
             Assert.True(WaitFor(() => Loaded(cached)));
             Assert.Equal(stored.FileName, cached.ThumbnailImage.StorageInformation.FileName);
+
+            // The wheel turned towards the user scrolls down, away from the user up.
+            thumbnails.Height = 100;
+            VScrollBar bar = thumbnails.Controls.OfType<VScrollBar>().Single();
+            Assert.True(WaitFor(() => bar.Visible));
+            MethodInfo wheel = typeof(Control).GetMethod("OnMouseWheel", BindingFlags.NonPublic | BindingFlags.Instance);
+            wheel.Invoke(thumbnails, new object[] { new MouseEventArgs(MouseButtons.None, 0, 10, 10, -120) });
+            Assert.True(bar.Value > 0);
+            wheel.Invoke(thumbnails, new object[] { new MouseEventArgs(MouseButtons.None, 0, 10, 10, 120) });
+            Assert.Equal(0, bar.Value);
         }
     }
 
@@ -185,6 +205,15 @@ public class ViewerTests
             cancel = true;
             Drag(view, new Point(60, 60), new Point(80, 70));
             Assert.Equal(new Rectangle(70, 55, 60, 30), region.PageRectangle);
+            // Without a brush the region paints its outline, from (40, 50) in the view, and no fill.
+            ((SolidColorDrawingStrategy)region.DrawingStrategy).RegionBrush = null;
+            using (Bitmap shown = new Bitmap(300, 200))
+            using (Graphics graphics = Graphics.FromImage(shown))
+            {
+                typeof(Control).GetMethod("OnPaint", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(view, new object[] { new PaintEventArgs(graphics, new Rectangle(0, 0, 300, 200)) });
+                Assert.Equal(Color.Black.ToArgb(), shown.GetPixel(40, 60).ToArgb());
+            }
 
             // Mono's X11 clipboard gives no image back in-process (Clipboard.GetImage is null), so
             // the copy is read from the store Mono keeps as the clipboard's owner.

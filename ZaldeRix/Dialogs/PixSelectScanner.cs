@@ -29,6 +29,11 @@ namespace ZaldeRix.Dialogs
         private string twainDriverName = "";
         private string[] m_LicensedScanners;
         private string[] m_ProhibitedScanners;
+        /// <summary>
+        /// The scanner named to the constructor, selected when the checkbox handler builds the
+        /// list before any node is selected.
+        /// </summary>
+        private string m_ScannerName = "";
 
         private IContainer components;
         private Button btnOK;
@@ -146,12 +151,14 @@ namespace ZaldeRix.Dialogs
 
         /// <summary>
         /// When connectedStatus is true, the setter changes Checked, which raises CheckedChanged.
-        /// That handler subscribes to plug events and builds the list itself.
+        /// That handler subscribes to plug events and builds the list itself, with scannerName
+        /// selected.
         /// </summary>
         void OnInitDialog(string scannerName, bool connectedStatus)
         {
             InitializeComponent();
             m_UpdateIfNeeded = true;
+            m_ScannerName = scannerName;
             ShowOnlyConnectedScanners = connectedStatus;
             UpdateScannerList(scannerName);
         }
@@ -593,7 +600,7 @@ namespace ZaldeRix.Dialogs
                 ScanDriversManager.ConnectedScannerChanged -= ScanDriversManager_ConnectedScannerChanged;
             }
 
-            UpdateScannerList(m_ScannerTreeView.SelectedNode != null ? m_ScannerTreeView.SelectedNode.Name : "");
+            UpdateScannerList(m_ScannerTreeView.SelectedNode != null ? m_ScannerTreeView.SelectedNode.Name : m_ScannerName);
         }
 
         private void PixSelectScanner_FormClosing(object sender, FormClosingEventArgs e)

@@ -129,8 +129,8 @@ namespace ZaldeRix.PixDoc
          // An already discarded page is left alone, so the counters are not lowered twice for it.
          if (!m_CurrentPage.PageDiscarded)
          {
-            // The front side's nodes are taken out of RootDocument, and its side count dropped,
-            // only if the front side was kept.
+            // The front side's nodes are taken out of RootDocument, and its side and page counts
+            // dropped, only if the front side was kept; a discarded front side counted neither.
             if (!m_CurrentPage.FrontSide.SideDiscarded)
             {
                // remove PixNodes from PixDocument
@@ -143,10 +143,10 @@ namespace ZaldeRix.PixDoc
                m_CurrentPage.FrontSide.ClearImages();
 
                Counters.SideCount--;
+               Counters.PageCount--;
             }
 
             m_CurrentPage.PageDiscarded = true;
-            Counters.PageCount--;
          }
       }
    }

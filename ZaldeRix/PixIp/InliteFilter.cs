@@ -40,10 +40,12 @@ namespace ZaldeRix.PixIp
 				{
 					if (m_InliteFilter.Region.RegionType == PixIpRegionType.IncludeRegion)
 					{
-						// If CreateROI returns null the filter falls back to the full page handle.
+						// If CreateROI returns null, for a region off the page, the page is left as
+						// it is.
 						roi = targetImage.CreateROI(m_InliteFilter.Region);
-						if (roi != null)
-							pageHandle = roi.PageHandle;
+						if (roi == null)
+							return targetImage;
+						pageHandle = roi.PageHandle;
 					}
 					else if (m_InliteFilter.Region.RegionType == PixIpRegionType.ExcludeRegion)
 					{

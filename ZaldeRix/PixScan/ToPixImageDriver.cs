@@ -103,9 +103,9 @@ namespace ZaldeRix.PixScan
 			// Lock the driver before the base SetTag so the tag write and the output-tag list
 			// update happen under one lock.
 			LockDriver();
-			base.SetTag( tag );
 			try
 			{
+				base.SetTag( tag );
 				switch( (int) tag.TagId )
 				{
 					case (int) TagId.BitsPerSample:

@@ -13,7 +13,7 @@ namespace ZaldeRix.PixScan {
 	/// </summary>
 	/// <remarks>See <see cref="FileDriver">FileDriver class</see> for more information</remarks>
 	public class WriteFileDriver : FileDriver {
-		private static readonly PixFileType[] m_MoveSupportedTypes = { PixFileType.IF_BMP, PixFileType.IF_PDF, PixFileType.IF_XPS };
+		private static readonly PixFileType[] m_MoveSupportedTypes = { PixFileType.Tiff, PixFileType.IF_BMP, PixFileType.IF_PDF, PixFileType.IF_XPS };
 
 		#region Public Constructors
 		/// <summary>
@@ -535,8 +535,8 @@ namespace ZaldeRix.PixScan {
 		}
 
 		private static void MovePages(PixIFDriver ifDriver, int startNo, int lastNo, int position) {
-			// Only BMP, PDF and XPS are accepted. This list is separate from the format feature
-			// flags that DeletePages checks.
+			// Only TIFF, BMP, PDF and XPS are accepted. This list is separate from the format
+			// feature flags that DeletePages checks.
 			if (!IsMoveFeatureSupported(ifDriver.FileType)) {
 					throw new PixFeatureNotSupportedByFormatException(ifDriver.FileType, "MovePage");
 			}

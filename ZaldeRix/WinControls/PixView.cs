@@ -688,6 +688,8 @@ namespace ZaldeRix.WinControls
 			m_ImageTransformer.Changed -= new EventHandler(TransformerChanged);
 			m_ImageTransformer = transformer.Clone();
 			m_ImageTransformer.Changed += new EventHandler(TransformerChanged);
+			UpdateView();
+			OnViewSettingsChanged();
 		}
         /// <summary>
         /// This event fires after any changes of the controls display settings.

@@ -182,11 +182,13 @@ namespace ZaldeRix.WinControls
 		{
 			Rectangle clientRect = Region.GetClientRectangle(view);
 
-			graphics.FillRectangle(m_RegionBrush, 
-				clientRect.X - view.HorizontalScroll.Value, 
-				clientRect.Y - view.VerticalScroll.Value, 
-				clientRect.Width, 
-				clientRect.Height);
+			// A null brush means no fill.
+			if (m_RegionBrush != null)
+				graphics.FillRectangle(m_RegionBrush, 
+					clientRect.X - view.HorizontalScroll.Value, 
+					clientRect.Y - view.VerticalScroll.Value, 
+					clientRect.Width, 
+					clientRect.Height);
 			graphics.DrawRectangle(m_RegionPen, 
 				clientRect.X - view.HorizontalScroll.Value, 
 				clientRect.Y - view.VerticalScroll.Value, 

@@ -758,9 +758,9 @@ namespace ZaldeRix.WinControls
       }
       protected override void OnMouseWheel(MouseEventArgs e)
       {
-         // Positive delta, a wheel turn away from the user, maps to SmallIncrement; each notch
-         // scrolls three small steps whatever its size.
-         ScrollType scrollType = e.Delta > 0 ? ScrollType.SmallIncrement : ScrollType.SmallDecrement;
+         // Positive delta, a wheel turn away from the user, maps to SmallDecrement and scrolls up;
+         // each notch scrolls three small steps whatever its size.
+         ScrollType scrollType = e.Delta > 0 ? ScrollType.SmallDecrement : ScrollType.SmallIncrement;
          int multiplier = MouseWheelScrollMultiplier;
          m_DrawEngine.ScrollTo(scrollType, multiplier);
          base.OnMouseWheel(e);

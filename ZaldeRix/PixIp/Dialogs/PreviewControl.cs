@@ -858,10 +858,9 @@ namespace ZaldeRix.PixIp.Dialogs
         private void fileOpenToolStripMenuItem_Click(object sender, System.EventArgs e)
         {
             string path = ShowOpenFileDialog();
-            // Reapplies the current filter to the new image. SetFilter must have been called
-            // before, because Peek on an empty stack throws InvalidOperationException.
+            // Reapplies the current filter, if SetFilter has given one, to the new image.
             if (ChangeImageByPath(path))
-                if (ApplyFilterChanging)
+                if (ApplyFilterChanging && m_UndoFiltersStack.Count > 0)
                     ApplyFilter(m_UndoFiltersStack.Peek());
         }
 
